@@ -1,0 +1,33 @@
+using System.Diagnostics;
+
+namespace Contracts
+{
+    /// <summary>
+    /// Параметры события ошибки для клиентского устройства
+    /// </summary>
+    public class ErrorRaisedEventArgs
+    {
+        /// <summary>
+        /// Текст ошибки
+        /// </summary>
+        public string ErrorText { get; set; }
+        /// <summary>
+        /// Имя метода, вызвавшего ошибку
+        /// </summary>
+        public string MethodName { get; set; }
+        /// <summary>
+        /// Message is formatted with string.Format, so literal braces in the text must be doubled
+        /// or Format throws.
+        /// </summary>
+        public ErrorRaisedEventArgs(string messagetext, params object[] args) :
+            this(string.Format(messagetext, args))
+        { }
+        public ErrorRaisedEventArgs(string messagetext = "")
+        {
+            ErrorText = messagetext;
+            // Frame 1 skips this constructor; through the params overload that frame is the other
+            // constructor, not the caller that raised the error.
+            MethodName = new StackTrace(1).GetFrame(0).GetMethod().Name;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Contracts
+{
+    /// <summary>
+    /// Reports a change of sensor status as a bool.
+    /// </summary>
+    public interface ISensor
+    {
+        event Events.SensorStatusChangedEventHandler SensorStatusChanged;
+    }
+}

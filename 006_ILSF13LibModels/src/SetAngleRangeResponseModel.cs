@@ -1,0 +1,26 @@
+using ILSF13Lib.Sdk;
+using System.Linq;
+
+namespace ILSF13Lib.Models
+{
+    public class SetAngleRangeResponseModel : BasePacketModel
+    {
+        public override bool IsValidCommand
+        {
+            get
+            {
+                if (Command == null || Command.Length < 2)
+                {
+                    return false;
+                }
+
+                var cmd = new[]
+                {
+                    (byte)(Sdk.Sdk.SetAngleRangeCommand[0] + 0x10),
+                    Sdk.Sdk.SetAngleRangeCommand[1]
+                };
+                return Command.Take(2).SequenceEqual(cmd);
+            }
+        }
+    }
+}

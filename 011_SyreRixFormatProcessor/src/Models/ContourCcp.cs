@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Linq;
+using SyreRix.FormatProcessor.Interfaces;
+using SyreRix.FormatProcessor.Shared;
+
+namespace SyreRix.FormatProcessor.Models
+{
+    /// <summary>
+    /// CCP contour. It starts with one empty line, which the loader fills.
+    /// </summary>
+    public class ContourCcp : IContour2D
+    {
+        public double Timestamp { get; set; }
+
+        /// <summary>
+        /// Item - line
+        /// </summary>
+        public List<List<Point2D>> Lines { get; set; }
+
+        public ContourCcp()
+        {
+            Lines = new List<List<Point2D>> { new List<Point2D>() };
+        }
+
+        public override string ToString()
+        {
+            var count = 0;
+            if (Lines.Count > 0)
+                count = Lines.Sum(i => i.Count);
+            return $"Timestamp: {Timestamp}, Points number: {count}";
+        }
+    }
+}

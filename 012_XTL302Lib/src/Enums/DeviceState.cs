@@ -1,0 +1,9 @@
+namespace XTL302Lib.Enums
+{
+    public enum DeviceState : int
+    {
+        Measurement = 0,
+        Idle,
+        Undefinite = 255,
+    };
+}
