@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using _3iT1Lib.Models;
 using Contracts;
-using Contracts.Events;
+using static Contracts.Events;
 
 namespace _3iT1ScannerLib.Models
 {
@@ -247,7 +247,7 @@ namespace _3iT1ScannerLib.Models
 
                 DataReceived?.Invoke(this, new NetworkDataReceivedEventArgs
                 {
-                    DataType = NetworkDataReceivedEventArgs.DataTypeEnum.LASERSCANNER,
+                    DataType = NetworkDataReceivedEventArgs.DataTypeEnum.dtANY,
                     Data = result
                 });
             }

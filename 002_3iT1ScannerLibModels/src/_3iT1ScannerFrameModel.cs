@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Contracts.Models;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 
 namespace _3iT1ScannerLib.Models
 {

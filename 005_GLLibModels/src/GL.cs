@@ -4,10 +4,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Contracts;
-using Contracts.Events;
+using static Contracts.Events;
 using Contracts.Models;
 using Contracts.Tools;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using GLLib.Models;
 using Ladar2d;
 
@@ -355,7 +355,7 @@ namespace GLLib.Models
 
                     // A copy is sent so subscribers do not share this frame's collections.
                     var dataObj = msg.Clone();
-                    CallDataReceivedEvent(this, new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.RAW, dataObj));
+                    CallDataReceivedEvent(this, new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.dtANY, dataObj));
                 }
                 
             }

@@ -7,7 +7,7 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Contracts;
 using Contracts.Models;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using ILSF13Lib.Models;
 
 namespace ILSF13Lib.Models
@@ -316,7 +316,7 @@ namespace ILSF13Lib.Models
 
 
                         var frame = scannerframe.Clone();
-                        CallDataReceivedEvent(this, new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.ScanFrame, frame));
+                        CallDataReceivedEvent(this, new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.dtANY, frame));
                     }
                 }
             }

@@ -1,5 +1,5 @@
 using Contracts.Enums;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 
 using System.Collections.Generic;
 

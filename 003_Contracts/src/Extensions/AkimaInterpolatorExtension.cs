@@ -1,6 +1,6 @@
 using Contracts.Enums;
 using Contracts.Interpolation;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using System.Collections.Generic;
 using System.Linq;
 

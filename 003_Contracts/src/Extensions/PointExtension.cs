@@ -1,4 +1,4 @@
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using HelixToolkit.Wpf.SharpDX;
 using System.Collections.Generic;
 using System.Windows.Media.Media3D;

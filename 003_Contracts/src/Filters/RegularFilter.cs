@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Contracts.Enums;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 
 namespace Contracts.Filters
 {

@@ -1,4 +1,4 @@
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;

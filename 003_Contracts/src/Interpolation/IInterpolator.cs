@@ -1,4 +1,4 @@
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using System.Collections.Generic;
 
 namespace Contracts.Interpolation

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using Contracts.Tools;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 
 namespace Contracts.Models
 {
@@ -123,6 +123,7 @@ namespace Contracts.Models
             return frame;
         }
 
+#if WINDOWS
         /// <summary>
         /// A negative lineIndex draws all lines; nothing is written when there are no points.
         /// </summary>
@@ -149,6 +150,7 @@ namespace Contracts.Models
                 DrawTools.SavePointsToPng(path, points, backgroungColor, pointColor, offset);
             }
         }
+#endif
 
         /// <summary>
         /// Copies each line list, but the point objects themselves are shared with the source

@@ -1,6 +1,6 @@
 using Contracts.Enums;
-using Contracts.Events;
-using Contracts.Tools.MathTools;
+using static Contracts.Events;
+using static Contracts.Tools.MathTools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -145,7 +145,7 @@ namespace Contracts.Models
                     // must hold longer than the timeout before an event fires.
                     if ((time - _crossingHandler.Item2) * 1000 > _parameters.StatusChangeTimeout)
                     {                      
-                        if (isCrossing && _captureMode == Contracts.Enums.CaptureModeEnum.cmSTOPED)
+                        if (isCrossing && _captureMode == Contracts.Enums.CaptureModeEnum.cmSTOPPED)
                         {
                             SensorStatusChanged?.Invoke(this, true);
                             // Storing 3600 as the start time keeps the elapsed time negative until

@@ -5,7 +5,7 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Media;
-using MathTools;
+using static Contracts.Tools.MathTools;
 
 namespace Contracts.Tools
 {

@@ -2,7 +2,7 @@ using System.Buffers.Binary;
 using System.Net;
 using System.Net.Sockets;
 using Contracts.Models;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using CX1S3Lib.Sdk;
 
 namespace CX1S3Lib.Models;
@@ -363,7 +363,7 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                             var output = frame.Clone();
                             CallDataReceivedEvent(this,
                                 new Contracts.NetworkDataReceivedEventArgs(
-                                    Contracts.NetworkDataReceivedEventArgs.DataTypeEnum.Frame, output));
+                                    Contracts.NetworkDataReceivedEventArgs.DataTypeEnum.dtANY, output));
                         }
 
                         frame = new CX1S3ScannerFrameModel();

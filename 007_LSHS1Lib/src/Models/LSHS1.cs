@@ -349,7 +349,7 @@ namespace LSHS1Lib.Models
                                 // берём фрейм, клонируем его, дальше работу ведём уже не с ним, отправляем его во вне
                                 var frameClone = frame.Clone();
 
-                                CallDataReceivedEvent(this, new Contracts.NetworkDataReceivedEventArgs(Contracts.NetworkDataReceivedEventArgs.DataTypeEnum.ByteArray, frameClone));
+                                CallDataReceivedEvent(this, new Contracts.NetworkDataReceivedEventArgs(Contracts.NetworkDataReceivedEventArgs.DataTypeEnum.dtANY, frameClone));
                             }
 
                             frame = new LSHS1ScannerFrameModel

@@ -1,7 +1,7 @@
 using Contracts.Models;
 using System.Buffers.Binary;
 using System;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using System.Collections.Generic;
 
 namespace LSHS1Lib.Models

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Contracts;
 using Contracts.Models;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using Pavo2Lib.Models;
 using Pavo2Lib.Sdk;
 
@@ -408,7 +408,7 @@ namespace Pavo2Lib.Model
                                 Task.Run(() =>
                                     CallDataReceivedEvent(this,
                                         new NetworkDataReceivedEventArgs(
-                                            NetworkDataReceivedEventArgs.DataTypeEnum.DataTypeList,
+                                            NetworkDataReceivedEventArgs.DataTypeEnum.dtANY,
                                             frameHandled)));
 
                             }

@@ -1,10 +1,10 @@
 using Contracts;
 using Contracts.Commands;
 using Contracts.Controls.Tool3D.ViewModels;
-using Contracts.Events;
+using static Contracts.Events;
 using Contracts.Models;
 using Contracts.Tools;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using FontAwesome6;
 using GLLib.Models;
 using LSD102ALib.Models;

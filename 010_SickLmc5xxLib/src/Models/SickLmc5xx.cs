@@ -1,6 +1,6 @@
 using Contracts;
 using Contracts.Models;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using SickLmc5xxLib.Model;
 using System;
 using System.CodeDom;
@@ -702,7 +702,7 @@ namespace SickLmc5xxLib.Models
                 if (!string.IsNullOrEmpty(response))
                 {
                     CallDataReceivedEvent(this,
-                        new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.LaserScannerFrame,
+                        new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.dtANY,
                     Sick_Parse_Frame(response)));
                 }
             }

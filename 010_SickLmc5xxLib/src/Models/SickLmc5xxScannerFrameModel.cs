@@ -1,6 +1,6 @@
 using Contracts;
 using Contracts.Models;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using System;
 using System.Collections.Generic;
 

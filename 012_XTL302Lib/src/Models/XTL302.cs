@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Contracts;
 using Contracts.Models;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using XTL302Lib.Enums;
 
 namespace XTL302Lib.Models
@@ -402,7 +402,7 @@ namespace XTL302Lib.Models
                     {
                         newFrame.LaserScanerFrame.Timestamp = (currenttime - _starttime).TotalSeconds;
                     }
-                    CallDataReceivedEvent(this, new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.LaserScannerFrame, newFrame));
+                    CallDataReceivedEvent(this, new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.dtANY, newFrame));
                 }
 
                 _currentFrame.LaserScanerFrame = new LaserScannerFrameModel();

@@ -1,5 +1,5 @@
 using Contracts;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using Torsator.Ldcp;
 using System;
 using System.Collections.Generic;
@@ -333,7 +333,7 @@ namespace _3iT1Lib.Models
                             _3iT1FrameModel frame = HandleFrame(rawFrame, angleStep);
                             CallDataReceivedEvent(this, new NetworkDataReceivedEventArgs()
                             {
-                                DataType = NetworkDataReceivedEventArgs.DataTypeEnum.Autodetect,
+                                DataType = NetworkDataReceivedEventArgs.DataTypeEnum.dtANY,
                                 Data = frame
                             });
                         });

@@ -2,7 +2,7 @@ using Contracts.Controls.Shared.ViewModels;
 using Contracts.Controls.Tool3D.Models;
 using Contracts.Extensions;
 using Contracts.Models;
-using Contracts.Tools.MathTools;
+using static Contracts.Tools.MathTools;
 using HelixToolkit.Wpf.SharpDX;
 using System;
 using System.Collections.Generic;
