@@ -6,8 +6,8 @@ using SyreRix.FormatProcessor.Shared;
 namespace SyreRix.FormatProcessor
 {
     /// <summary>
-    /// Picks a format reader from the file extension. Parse and Reflect each build a fresh format
-    /// object, so Reflect never acts on data loaded by Parse.
+    /// Picks a format reader from the file extension. Reflect loads the file and reflects what it
+    /// loaded.
     /// </summary>
     public class Processor
     {
@@ -29,7 +29,7 @@ namespace SyreRix.FormatProcessor
 
         public IContour2DFormat Reflect(ReflectionType reflectionType = ReflectionType.X)
         {
-            var format = GetFormat();
+            var format = Parse();
             format?.Reflect(reflectionType);
             return format;
         }

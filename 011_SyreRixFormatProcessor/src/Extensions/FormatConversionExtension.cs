@@ -23,6 +23,15 @@ namespace SyreRix.FormatProcessor.Extensions
             double timestamp = 0;
             foreach (var contour in format.Contours)
             {
+                // The interval stored on a contour is the gap back to the previous timestamp. For
+                // example, timestamps 1.00 and 1.02 give 20000 on the second contour, and the
+                // first contour gets 0.
+                if (counter > 0)
+                {
+                    number = (int)Math.Round((contour.Timestamp - timestamp) * 1000000);
+                }
+                timestamp = contour.Timestamp;
+
                 var contourBcp = new ContourBcp()
                 {
                     PacketCounter = ++counter,
@@ -38,15 +47,6 @@ namespace SyreRix.FormatProcessor.Extensions
                     }
                 }
                 result.Contours.Add(contourBcp);
-
-                // The interval stored on a contour is the gap back to the previous timestamp. For
-                // example, timestamps 1.00 and 1.02 give 20000 on the second contour, and the
-                // first contour gets 0.
-                if (counter > 1)
-                {
-                    number = (int)((contour.Timestamp - timestamp) * 1000000);
-                }
-                timestamp = contour.Timestamp;
             }
 
             return result;

@@ -48,16 +48,15 @@ namespace SyreRix.FormatProcessor.Models
                     for (var j = 0; j < length; j++)
                     {
                         var x = reader.ReadUInt16();
-                        // Y is stored doubled. Integer division drops the half step, so a stored 7
-                        // loads as 3.
-                        var y = reader.ReadUInt16() / 2;
+                        // Y is stored doubled, so half steps survive.
+                        var y = reader.ReadUInt16() / 2.0;
                         contour.Lines[0].Add(new Point2D(x, y));
                     }
+                    // The interval of a contour is the gap back to the previous one, as ToBcp
+                    // writes it. For example, 20000 gives 0.02 seconds later.
+                    timestamp += contour.FrameInterval / 1000000.0;
                     contour.Timestamp = timestamp;
                     Contours.Add(contour);
-                    // The interval of a contour sets the timestamp of the next one. For example,
-                    // 20000 gives 0.02 seconds later.
-                    timestamp += contour.FrameInterval / 1000000.0;
                 }
             }
         }
