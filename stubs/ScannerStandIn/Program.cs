@@ -47,6 +47,8 @@ public static class Program
     {
         switch (model.ToUpperInvariant())
         {
+            case "LSD102A":
+                return new LSD102AStandIn(ports.Length > 0 ? ports[0] : LSD102ALib.Sdk.Sdk.DefaultPort, scene);
             default:
                 return null;
         }
