@@ -67,6 +67,12 @@ namespace Contracts.Extensions
                 prevPoint = new Point2D<double>(akotrPoint.X, akotrPoint.Y, akotrPoint.Intensity);
             }
 
+            // Интерполяция последнего среза
+            if (akoordPoints.Any())
+            {
+                Interpolate(akimaInterpolator, akoordPoints, resultPoints, prevZValue, interpolatedPlane, step);
+            }
+
             return resultPoints;
         }
 

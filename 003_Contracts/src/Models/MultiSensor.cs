@@ -22,7 +22,7 @@ namespace Contracts.Models
         private double _thresholdWeight;
         protected MultiSensorParametersModel _parameters;
         protected CaptureModeEnum _captureMode;
-        protected Tuple<bool, double, bool> _crossingHandler;
+        protected Tuple<bool, double, bool> _crossingHandler = new Tuple<bool, double, bool>(false, 0, true);
 
         /// <summary>
         /// Must run before ProcessFrame, since the threshold and laser height used there are
