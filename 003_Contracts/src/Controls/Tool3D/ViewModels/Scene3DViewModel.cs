@@ -516,7 +516,7 @@ namespace Contracts.Controls.Tool3D.ViewModels
                         }
                         else
                         {
-                            _transforms.Add(Transform3D.Identity);
+                            _transforms.Add(System.Windows.Media.Media3D.Transform3D.Identity);
                         }
                     }
 
