@@ -423,6 +423,7 @@ namespace ScanViewer.ViewModels
             {
                 return _switchViewModeCommand ??= new CommandHandler(p =>
                 {
+                    Mode = Mode == ViewMode.m2D ? ViewMode.m3D : ViewMode.m2D;
                 }, null);
             }
         }

@@ -6,10 +6,10 @@ using System.Windows.Data;
 namespace Contracts.Controls.Tool3D.Converters
 {
     /// <summary>
-    /// Shows a view only in its own mode: Visible when the bound value's name equals the
-    /// parameter (e.g. "m3D"), Collapsed otherwise.
+    /// Shows an element for one enum value (a view mode, a scanner type): Visible when the
+    /// bound value's name equals the parameter (e.g. "m3D"), Collapsed otherwise.
     /// </summary>
-    public class ViewModeToVisibilityConverter : IValueConverter
+    public class EnumToVisibilityConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
