@@ -47,6 +47,8 @@ public static class Program
     {
         switch (model.ToUpperInvariant())
         {
+            case "XTL302":
+                return new XTL302StandIn(ports.Length > 0 ? ports[0] : 8010, scene);
             default:
                 return null;
         }
