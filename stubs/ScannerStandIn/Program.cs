@@ -49,6 +49,8 @@ public static class Program
         {
             case "XTL302":
                 return new XTL302StandIn(ports.Length > 0 ? ports[0] : 8010, scene);
+            case "PAVO2":
+                return new Pavo2StandIn(ports.Length > 0 ? ports[0] : 8020, scene);
             default:
                 return null;
         }

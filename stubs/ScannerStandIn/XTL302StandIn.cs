@@ -55,7 +55,7 @@ public class XTL302StandIn : IStandIn
         var reader = new BinaryReader(stream);
         var writer = new BinaryWriter(stream);
         var identity = new BasePacketModel { Data = new byte[34] };
-        var streamer = Task.Run(() => Stream(writer));
+        _ = Task.Run(() => Stream(writer));
         try
         {
             while (!_stop.IsCancellationRequested)
