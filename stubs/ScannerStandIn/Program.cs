@@ -47,6 +47,8 @@ public static class Program
     {
         switch (model.ToUpperInvariant())
         {
+            case "LSHS1":
+                return new LSHS1StandIn(ports, scene);
             default:
                 return null;
         }

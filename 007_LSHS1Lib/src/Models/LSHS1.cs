@@ -203,7 +203,7 @@ namespace LSHS1Lib.Models
                         IsConnected = true;
                         Task.Run(() => ProcessDifop());
 
-                        while (!_deviceParameters.IsValid) ;
+                        if (!_syncer.WaitOne(Timeout)) throw new TimeoutException();
                     }
                     catch (Exception exception)
                     {
@@ -527,6 +527,7 @@ namespace LSHS1Lib.Models
             i_byte = 1204;
             foreach (var item in Sdk.Sdk.GetSetParametersTail) bytesToSend[i_byte++] = item;
 
+            _difopClient.Send(bytesToSend, bytesToSend.Length);
             _isScanParametersUpdateRequired = true;
             // This waits with no timeout until ProcessDifop parses a control packet.
             _syncer.WaitOne();
