@@ -49,6 +49,8 @@ public static class Program
         {
             case "LSHS1":
                 return new LSHS1StandIn(ports, scene);
+            case "CX1S3":
+                return new CX1S3StandIn(ports, scene);
             default:
                 return null;
         }

@@ -150,10 +150,10 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                     IsConnected = true;
                     
                     // Connect blocks until the first valid parameter packet arrives, because
-                    // SetParameters needs _lastParametersBuffer as a template. If none arrives,
-                    // this wait has no timeout.
+                    // SetParameters needs _lastParametersBuffer as a template. If none arrives
+                    // within Timeout, Connect fails.
                     Task.Run(() => { ProcessDifop(); });
-                    _syncer.WaitOne();
+                    if (!_syncer.WaitOne(Timeout)) throw new TimeoutException();
                 }
                 catch (Exception ex)
                 {
@@ -302,7 +302,6 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                             .SequenceEqual(Sdk.Sdk.DoubleEchoInitialFrame))
                         {
                             _echoValue = 2;
-                            _isInitialFrame = false;
                             break;
                         }
 
@@ -311,7 +310,6 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                             .SequenceEqual(Sdk.Sdk.SingleEchoInitialFrame))
                         {
                             _echoValue = 1;
-                            _isInitialFrame = false;
                             break;
                         }
                     }
@@ -374,6 +372,7 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                         frame.RawPoints.Clear();
 
                         _isInitialFrame = false;
+                        continue;
                     }
                     
                     // Вертикальный угол (V.Angle)
