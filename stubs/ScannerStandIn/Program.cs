@@ -53,6 +53,10 @@ public static class Program
                 return new XTL302StandIn(ports.Length > 0 ? ports[0] : 8010, scene);
             case "PAVO2":
                 return new Pavo2StandIn(ports.Length > 0 ? ports[0] : 8020, scene);
+            case "LSHS1":
+                return new LSHS1StandIn(ports, scene);
+            case "CX1S3":
+                return new CX1S3StandIn(ports, scene);
             default:
                 return null;
         }
