@@ -42,8 +42,6 @@ namespace Contracts
         /// </summary>
         public override bool Connect()
         {
-            // Needs the port built by the string constructor; on an instance from the SerialPort
-            // constructor _comport is null.
             bool result = true;
             if (CanConnect)
             {
@@ -237,12 +235,14 @@ namespace Contracts
             catch { IsInitialized = false; }
         }
         /// <summary>
-        /// Leaves every field null and IsInitialized false; Connect is refused and Dispose skips
-        /// the null timer and port.
+        /// Конструктор COM клиента устройства сканирования
+        /// с готовым COM портом (его параметры сохраняются)
         /// </summary>
-        public ScanSystemCOMClient(SerialPort comport, int timeout)
+        public ScanSystemCOMClient(SerialPort comport, int timeout) : this(comport.PortName, timeout)
         {
-
+            _comport.Dispose();
+            _comport = comport;
+            _comport.DataReceived += DataReceivedHandle;
         }
 
         /// <summary>
