@@ -151,10 +151,11 @@ namespace Torsator.Ldcp
 			}
 			catch
 			{
-				// EndRead returning 0 at end of stream is not checked, so a new read is still
-				// started.
 				return;
 			}
+
+			if(endIndex == 0)
+				return;
 
 			int startIndex = 0;
 			int index = 0;

@@ -141,6 +141,7 @@ namespace _3iT1Lib.Models
                                 // restart.
                                 _device.PersistSettings();
                                 _device.Reboot();
+                                _device.Close();
                             }
                             else
                             {

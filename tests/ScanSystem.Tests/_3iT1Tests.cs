@@ -1,0 +1,71 @@
+using _3iT1ScannerLib.Models;
+using ScannerStandIn;
+using Xunit;
+
+namespace ScanSystem.Tests;
+
+public class _3iT1Tests
+{
+    private const ushort Port = 18040;
+
+    [Fact]
+    public void WholeCycleAgainstTheStandInSeesTheWallAndKeepsTheNewFrameRate()
+    {
+        using var standIn = Program.Create("3IT1", new int[] { Port }, new Scene(2.0));
+        standIn.Start();
+        var scanner = new _3iT1Scanner("127.0.0.1", Port);
+        _3iT1ScannerFrameModel frame = null;
+        var received = new ManualResetEventSlim();
+        scanner.DataReceived += (s, e) => { Interlocked.CompareExchange(ref frame, e.Data as _3iT1ScannerFrameModel, null); received.Set(); };
+
+        Assert.True(scanner.Connect());
+        object[] parameters = Array.Empty<object>();
+        Assert.True(scanner.GetActionParameters(ref parameters));
+        Assert.Equal(10, ((_3iT1ScannerParametersModel)parameters[0]).FrameRate);
+        // A new rate makes the library reboot the device, which closes the connection.
+        Assert.True(scanner.SetActionParameters(new _3iT1ScannerParametersModel { FrameRate = 5, AngleSpread = 90, DistanceMax = 250 }));
+        Assert.True(scanner.StartAction());
+        Assert.True(received.Wait(5000));
+        Assert.True(scanner.StopAction());
+        Assert.True(scanner.Disconnect());
+
+        // The wall 2 m ahead lies at Y = 200 cm; the spread keeps 45..135° and the distance limit 250 cm.
+        var points = frame.LaserScanerFrame.Lines[0];
+        Assert.InRange(points.Count, 500, 700);
+        Assert.All(points, p => Assert.InRange(p.Y, 199.5, 200.5));
+        Assert.All(frame.RawPoints, p => Assert.InRange(p.Azimuth, 45, 135));
+        Assert.All(frame.RawPoints, p => Assert.InRange(p.Distance, 199.5, 250));
+
+        var fresh = new _3iT1Scanner("127.0.0.1", Port);
+        Assert.True(fresh.GetActionParameters(ref parameters));
+        Assert.Equal(5, ((_3iT1ScannerParametersModel)parameters[0]).FrameRate);
+    }
+
+    [Fact]
+    public void DeviceClosingTheConnectionLeavesTheProcessAlive()
+    {
+        var standIn = Program.Create("3IT1", new int[] { Port }, new Scene(2.0));
+        standIn.Start();
+        var scanner = new _3iT1Scanner("127.0.0.1", Port);
+        Assert.True(scanner.Connect());
+
+        standIn.Dispose();
+        // A read loop that kept reading the closed stream would overflow the stack within this wait.
+        Thread.Sleep(3000);
+
+        Assert.True(scanner.Disconnect());
+    }
+
+    [Fact]
+    public void ConnectWhereNoDeviceAnswersFailsWithAnError()
+    {
+        var scanner = new _3iT1Scanner("127.0.0.1", Port);
+        var errors = new List<string>();
+        scanner.ErrorRaised += (s, e) => errors.Add(e.ErrorText);
+
+        Assert.False(scanner.Connect());
+        Assert.False(scanner.IsConnected);
+        Assert.False(scanner.StartAction());
+        Assert.Equal(2, errors.Count);
+    }
+}
