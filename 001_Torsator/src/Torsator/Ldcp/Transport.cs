@@ -191,7 +191,12 @@ namespace Torsator.Ldcp
 				state._lineBuilder.Write(state._receiveBuffer, startIndex, (index - startIndex));
 			}
 
-			state._networkStream.BeginRead(state._receiveBuffer, 0, state._receiveBuffer.Length, new AsyncCallback(PrimaryChannelReadCallback), state);
+			try
+			{
+				state._networkStream.BeginRead(state._receiveBuffer, 0, state._receiveBuffer.Length, new AsyncCallback(PrimaryChannelReadCallback), state);
+			}
+			catch(ObjectDisposedException)
+			{ }
 		}
 
 		private static void PrimaryChannelWriteCallback(IAsyncResult result)
