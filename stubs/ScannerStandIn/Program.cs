@@ -47,6 +47,8 @@ public static class Program
     {
         switch (model.ToUpperInvariant())
         {
+            case "GL":
+                return new GLStandIn(ports, scene);
             case "3IT1":
                 return new _3iT1StandIn(ports, scene);
             default:
