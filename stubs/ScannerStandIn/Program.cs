@@ -57,6 +57,10 @@ public static class Program
                 return new LSHS1StandIn(ports, scene);
             case "CX1S3":
                 return new CX1S3StandIn(ports, scene);
+            case "GL":
+                return new GLStandIn(ports, scene);
+            case "3IT1":
+                return new _3iT1StandIn(ports, scene);
             default:
                 return null;
         }

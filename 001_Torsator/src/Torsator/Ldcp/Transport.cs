@@ -151,10 +151,11 @@ namespace Torsator.Ldcp
 			}
 			catch
 			{
-				// EndRead returning 0 at end of stream is not checked, so a new read is still
-				// started.
 				return;
 			}
+
+			if(endIndex == 0)
+				return;
 
 			int startIndex = 0;
 			int index = 0;
@@ -190,7 +191,12 @@ namespace Torsator.Ldcp
 				state._lineBuilder.Write(state._receiveBuffer, startIndex, (index - startIndex));
 			}
 
-			state._networkStream.BeginRead(state._receiveBuffer, 0, state._receiveBuffer.Length, new AsyncCallback(PrimaryChannelReadCallback), state);
+			try
+			{
+				state._networkStream.BeginRead(state._receiveBuffer, 0, state._receiveBuffer.Length, new AsyncCallback(PrimaryChannelReadCallback), state);
+			}
+			catch(ObjectDisposedException)
+			{ }
 		}
 
 		private static void PrimaryChannelWriteCallback(IAsyncResult result)
