@@ -4,7 +4,7 @@
 // ports, rotation word at payload offset 40) twice a second to the host's DIFOP port, and it
 // applies a write packet (Sdk.SetParametersHeader, the same fields, rotation word at packet offset
 // 40) sent to that port. From 127.0.0.1:2369 it sends data packets (1212 bytes) to the host's MSOP
-// port: single echo 171 blocks of 7 bytes (0, azimuth in 0.01°, distance in metres and 1/256,
+// port: single echo 171 blocks of 7 bytes (0, azimuth in 0.01°, distance in centimetres and 1/256,
 // intensity), double echo 109 blocks of 11 bytes (a second distance and intensity, here the same
 // wall); each turn begins with a block holding Sdk.SingleEchoInitialFrame or DoubleEchoInitialFrame.
 // One turn at 0.5° steps per 1/(speed/20) s, only the rays that meet the wall. It keeps the ports
@@ -126,7 +126,7 @@ public class CX1S3StandIn : IStandIn
                 }
                 else
                 {
-                    var distance = (int)Math.Round(range * 256);
+                    var distance = (int)Math.Round(range * 100 * 256);
                     block[0] = 0;
                     BinaryPrimitives.WriteUInt16BigEndian(block.Slice(1), (ushort)(step * 50));
                     for (var echo = 0; echo < size / 4; echo++)

@@ -4,7 +4,7 @@
 // and packet-sent words at payload offsets 46 and 50) twice a second to the host's DIFOP port, and
 // it applies a write packet (Sdk.SetParametersHeader, the same fields, rotation and packet-sent at
 // packet offsets 46 and 50) sent to that port. From 127.0.0.1:2369 it sends data packets (1206
-// bytes, 172 blocks of 7 bytes: 0, azimuth in 0.01°, distance in metres and 1/256, intensity) to
+// bytes, 172 blocks of 7 bytes: 0, azimuth in 0.01°, distance in centimetres and 1/256, intensity) to
 // the host's MSOP port: one turn at 0.5° steps per 1/(speed/15) s, only the rays that meet the wall.
 // It keeps the ports and addresses it is given but always sends to 127.0.0.1 at the start ports.
 //   ScannerStandIn LSHS1 [msop difop]   (host ports, defaults 6699 7788)
@@ -114,7 +114,7 @@ public class LSHS1StandIn : IStandIn
                     continue;
                 }
                 var block = packet.AsSpan(7 * blocks++, 7);
-                var distance = (int)Math.Round(range * 256);
+                var distance = (int)Math.Round(range * 100 * 256);
                 block[0] = 0;
                 BinaryPrimitives.WriteUInt16BigEndian(block.Slice(1), (ushort)(step * 50));
                 BinaryPrimitives.WriteUInt16BigEndian(block.Slice(3), (ushort)(distance >> 8));

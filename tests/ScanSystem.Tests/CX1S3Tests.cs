@@ -58,7 +58,7 @@ public class CX1S3Tests
         {
             Assert.Equal((0f, 359.5f), (turn.RawPoints[0].Azimuth, turn.RawPoints[^1].Azimuth));
             var points = Assert.Single(turn.LaserScanerFrame.Lines);
-            Assert.All(points, p => Assert.Equal(3.5, p.X, 0.01));
+            Assert.All(points, p => Assert.Equal(350, p.X, 1));
             Assert.Equal(echoes == 2 ? new byte[] { 200, 100 } : [200], points.Select(p => p.Intensity).Distinct());
         }
     }

@@ -50,7 +50,7 @@ public class LSHS1Tests
         {
             var points = Assert.Single(turn.LaserScanerFrame.Lines);
             Assert.InRange(points.Count, 300, 349);
-            Assert.All(points, p => Assert.Equal(3.5, p.X, 0.01));
+            Assert.All(points, p => Assert.Equal(350, p.X, 1));
             Assert.Equal(0f, turn.RawPoints[0].Azimuth);
         }
         Assert.InRange(turns[3].LaserScanerFrame.Timestamp - turns[1].LaserScanerFrame.Timestamp, 0, 1);

@@ -197,6 +197,7 @@ namespace XTL302Lib.Models
 
                 lock (_locker)
                 {
+                    IsConnected = false;
                     _stream.Close();
                     _writer.Close();
                     _reader.Close();
