@@ -47,6 +47,8 @@ public static class Program
     {
         switch (model.ToUpperInvariant())
         {
+            case "SICKLMC5XX":
+                return new SickLmc5xxStandIn(ports.Length > 0 ? ports[0] : 2111, scene);
             default:
                 return null;
         }

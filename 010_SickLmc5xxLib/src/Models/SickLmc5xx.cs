@@ -291,8 +291,9 @@ namespace SickLmc5xxLib.Models
             // Остановка захвата данных
             if (_isstarted)
             {
-                // Stopping sends commands on the same stream the frame loop reads; the shared lock
-                // serialises them.
+                // The frame loop ends after its current read, before the stop commands take the
+                // stream; the shared lock serialises them.
+                IsStarted = false;
                 Sick_Stop_Measure();
 
                 // Остановка таймера для периодических сообщений
@@ -617,15 +618,17 @@ namespace SickLmc5xxLib.Models
             res.AddRange(Encoding.ASCII.GetBytes(cmd));
             res.Add(0x03);
 
-            // Only the write is locked here; the reply is read under the lock again, so another
-            // thread may take the response in between.
+            // The command is written and its reply read under one lock, so the frame loop cannot
+            // take the reply; scan telegrams queued before the reply are passed over.
             lock (_locker)
             {
                 // Отправка команды
                 _ns.Write(res.ToArray(), 0, res.Count);
-            }
 
-            return Sick_Get_Response();
+                string reply;
+                while ((reply = Sick_Get_Response()).StartsWith("sSN LMDscandata")) { }
+                return reply;
+            }
         }
 
         /// <summary>
