@@ -47,6 +47,8 @@ public static class Program
     {
         switch (model.ToUpperInvariant())
         {
+            case "ILSF13":
+                return new ILSF13StandIn(ports.Length > 0 ? ports[0] : 4001, scene);
             case "SICKLMC5XX":
                 return new SickLmc5xxStandIn(ports.Length > 0 ? ports[0] : 2111, scene);
             default:

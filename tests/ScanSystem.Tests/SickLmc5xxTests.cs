@@ -44,10 +44,10 @@ public class SickLmc5xxTests
 
             var points = frame.LaserScanerFrame.Lines[0];
             Assert.Equal(Enumerable.Range(0, 221).Count(i => scene.Range(-10 + i * 0.5) > 0), points.Count);
-            Assert.Equal(-10, frame.RawPoints[0].Angle, 6);
+            Assert.Equal(-10, frame.RawPoints[0].Angle, 1e-6);
             // Ranges come in mm and the library gives cm: the wall is the line X = 200
             Assert.All(points, p => Assert.InRange(p.X, 199.9, 200.1));
-            Assert.Equal(200 * Math.Tan(-10 * Math.PI / 180), points[0].Y, 1);
+            Assert.Equal(200 * Math.Tan(-10 * Math.PI / 180), points[0].Y, 0.1);
             Assert.All(frames, f => Assert.NotEmpty(f.LaserScanerFrame.Lines[0]));
             while (frames.TryTake(out _)) { }
         }
