@@ -61,6 +61,10 @@ public static class Program
                 return new GLStandIn(ports, scene);
             case "3IT1":
                 return new _3iT1StandIn(ports, scene);
+            case "ILSF13":
+                return new ILSF13StandIn(ports.Length > 0 ? ports[0] : 4001, scene);
+            case "SICKLMC5XX":
+                return new SickLmc5xxStandIn(ports.Length > 0 ? ports[0] : 2111, scene);
             default:
                 return null;
         }
