@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Net;
 using System.Net.Sockets;
 using Contracts;
 using ILSF13Lib.Models;
@@ -55,10 +54,7 @@ public class ILSF13Tests
     [Fact]
     public void ConnectWhereNoDeviceAnswersFailsWithAnError()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var closedPort = Loopback.ClosedPort();
         using var device = new ILSF13("127.0.0.1", closedPort, 2000);
         var errors = new List<ErrorRaisedEventArgs>();
         device.ErrorRaised += (s, e) => errors.Add(e);

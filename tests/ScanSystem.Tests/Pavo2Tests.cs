@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Net;
 using System.Net.Sockets;
 using Pavo2Lib.Model;
 using ScannerStandIn;
@@ -53,10 +52,7 @@ public class Pavo2Tests
     [Fact]
     public void ConnectWhereNoDeviceAnswersFails()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.ClosedPort();
         using var device = new Pavo2("127.0.0.1", port, 2000);
         var errors = new List<string>();
         device.ErrorRaised += (s, e) => errors.Add(e.ErrorText);

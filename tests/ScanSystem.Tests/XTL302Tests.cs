@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Net;
 using System.Net.Sockets;
 using Contracts;
 using ScannerStandIn;
@@ -54,10 +53,7 @@ public class XTL302Tests
     [Fact]
     public void ConnectWhereNoDeviceAnswersFails()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.ClosedPort();
         using var device = new XTL302("127.0.0.1", port, 2000);
         var errors = new List<string>();
         device.ErrorRaised += (s, e) => errors.Add(e.ErrorText);
