@@ -25,9 +25,8 @@ namespace Contracts
         public ErrorRaisedEventArgs(string messagetext = "")
         {
             ErrorText = messagetext;
-            // Frame 1 skips this constructor; through the params overload that frame is the other
-            // constructor, not the caller that raised the error.
-            MethodName = new StackTrace(1).GetFrame(0).GetMethod().Name;
+            // The first frame outside this class's constructors is the caller that raised the error.
+            MethodName = new StackTrace(1).GetFrames().First(f => f.GetMethod().DeclaringType != typeof(ErrorRaisedEventArgs)).GetMethod().Name;
         }
     }
 }

@@ -174,6 +174,7 @@ namespace Contracts
                             }
                             finally
                             {
+                                _ns = null;
                                 if (ns != null)
                                     ((IDisposable)ns).Dispose();
                             }

@@ -251,6 +251,12 @@ public class ContractsTests : IDisposable
         Assert.Equal("(1,0,0)", Turned(Matrix.CreateRotationY(quarter), 0, 0, 1));
         Assert.Equal("(-1,-2,3)", Turned(Matrix.Mult(Matrix.CreateRotationZ(quarter), Matrix.CreateRotationZ(quarter)), 1, 2, 3));
         Assert.Equal("19 22 43 50 ", Matrix.Mult(new Matrix(new double[] { 1, 2, 3, 4 }, 2), new Matrix(new double[] { 5, 6, 7, 8 }, 2)).ToString());
+        var product = Matrix.Mult(new Matrix(new double[,] { { 1, 2, 3 }, { 4, 5, 6 } }), new Matrix(new double[] { 7, 8, 9, 10, 11, 12 }, 2, 3));
+        Assert.Equal("58 64 139 154 ", product.ToString());
+        var tall = new Matrix(new double[] { 1, 2, 3, 4, 5, 6 }, 2, 3);
+        Assert.Equal(4, tall[3]);
+        tall.Trans();
+        Assert.Equal(("1 3 5 2 4 6 ", 3, 2), (tall.ToString(), tall.SizeX, tall.SizeY));
         Assert.Equal("(0,-1,0)", Text(new[] { flat }));
     }
 
@@ -296,9 +302,9 @@ public class ContractsTests : IDisposable
     {
         public readonly List<bool> Events = new();
 
-        public Sensor(CaptureModeEnum mode)
+        public Sensor(CaptureModeEnum mode, MultiSensorParametersModel parameters = null)
         {
-            SetParameters(new MultiSensorParametersModel());
+            SetParameters(parameters ?? new MultiSensorParametersModel());
             _captureMode = mode;
             SensorStatusChanged += (s, status) => { lock (Events) Events.Add(status); };
         }
@@ -306,20 +312,20 @@ public class ContractsTests : IDisposable
         public CaptureModeEnum Mode { set => _captureMode = value; }
 
         // A wall 150 deep across the default 120° sector; wider than 104 is a crossing.
-        public void Feed(double time, double halfWidth)
+        public void Feed(double time, double halfWidth, double depth = 150)
         {
             var frame = new LaserScannerFrameModel { Timestamp = time };
             for (var x = -halfWidth; x <= halfWidth; x += 10)
-                frame.Lines[0].Add(new Point3D<double>(x, 150));
+                frame.Lines[0].Add(new Point3D<double>(x, depth));
             ProcessFrame(frame);
         }
 
         // Frames go on until an event comes, since each is handled on its own task.
-        public bool FeedUntilEvent(ref double time, double halfWidth)
+        public bool FeedUntilEvent(ref double time, double halfWidth, double depth = 150)
         {
             for (var i = 0; i < 40 && Events.Count == 0; i++, time += 0.1)
             {
-                Feed(time, halfWidth);
+                Feed(time, halfWidth, depth);
                 Thread.Sleep(50);
             }
             return Events.Count == 1;
@@ -332,15 +338,22 @@ public class ContractsTests : IDisposable
     public void MultiSensorReportsACrossingThatHoldsLongerThanTheTimeout()
     {
         var sensor = new Sensor(CaptureModeEnum.cmSTOPPED);
-        var time = 100.0;
+        var time = 5000.0; // past the first hour of capture
 
         Assert.True(sensor.FeedUntilEvent(ref time, 100));
-        Assert.True(sensor.Events[0]);
+        for (var i = 0; i < 3; i++, time += 0.1)
+            sensor.Feed(time, 100);
+        Thread.Sleep(200);
+        Assert.Equal(new[] { true }, sensor.Events);
 
         sensor.Events.Clear();
         sensor.Mode = CaptureModeEnum.cmSTARTED;
         Assert.True(sensor.FeedUntilEvent(ref time, 20));
         Assert.False(sensor.Events[0]);
+
+        // (±5, 12.2) lie 22.3° either side of the axis, inside a 45° sector.
+        var narrow = new Sensor(CaptureModeEnum.cmSTOPPED, new() { LaserScannerCalibrations = { IntersectionSensorSectorAngle = 45, MaxY = 30 } });
+        Assert.True(narrow.FeedUntilEvent(ref time, 5, 12.2));
     }
 
     [Fact]
@@ -348,17 +361,20 @@ public class ContractsTests : IDisposable
     {
         var flicker = new Sensor(CaptureModeEnum.cmSTOPPED);
         var clear = new Sensor(CaptureModeEnum.cmSTOPPED);
+        var deepest = new Sensor(CaptureModeEnum.cmSTOPPED, new() { LaserScannerCalibrations = { MaxY = 0 } });
 
         for (var i = 0; i < 6; i++)
         {
             flicker.Feed(1 + i * 0.15, i % 2 == 0 ? 100 : 20);
             Assert.True(flicker.Handled(1 + i * 0.15));
             clear.Feed(1 + i * 0.15, 20);
+            deepest.Feed(1 + i * 0.15, -1);
         }
         Thread.Sleep(200);
 
         Assert.Empty(flicker.Events);
         Assert.Empty(clear.Events);
+        Assert.Empty(deepest.Events);
     }
 
     // Contours

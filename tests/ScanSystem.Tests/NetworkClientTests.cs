@@ -303,6 +303,7 @@ public class NetworkClientTests
                 Assert.False(lost.IsSet);
             }
             Assert.True(lost.Wait(Wait));
+            Assert.True(SpinWait.SpinUntil(() => !server.Send(new byte[] { 1 }), Wait));
         }
         finally { server.Stop(); }
     }

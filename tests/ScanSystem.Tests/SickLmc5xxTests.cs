@@ -64,6 +64,6 @@ public class SickLmc5xxTests
 
         Assert.False(device.Connect());
         Assert.False(device.IsConnected);
-        Assert.Single(errors);
+        Assert.Equal("Connect", Assert.Single(errors).MethodName);
     }
 }

@@ -123,7 +123,9 @@ public class SyreRixTests : IDisposable
         } };
         ccp.SaveToFile(PathOf("r.ccp"));
 
-        Assert.Equal("1: 7,1 4,4 | 2: 0,3", Dump(new Processor(PathOf("r.ccp")).Reflect(ReflectionType.X)));
+        var reflected = new Processor(PathOf("r.ccp")).Reflect(ReflectionType.X);
+        Assert.Equal("1: 7,1 4,4 | 2: 0,3", Dump(reflected));
+        Assert.Equal(new byte[] { 5, 15 }, reflected.Contours[0].Lines[0].Select(p => p.Intensity));
         Assert.Equal("1: 2,3 5,0 | 2: 9,1", Dump(new Processor(PathOf("r.ccp")).Reflect(ReflectionType.Y)));
         Assert.Equal("1: 9,3 | 2: 2,1 5,4", Dump(new Processor(PathOf("r.ccp")).Reflect(ReflectionType.Z)));
     }

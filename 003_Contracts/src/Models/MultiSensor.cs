@@ -53,7 +53,7 @@ namespace Contracts.Models
             // 2*300*tan(60°) ≈ 1039.
             _laserWidth = (int)(2 * maxY * Math.Tan((angle / 2) * Math.PI / 180));
             _laserHeight = maxY - _parameters.LaserScannerCalibrations.MinY;
-            var area = _laserHeight * _laserWidth;
+            var area = (double)_laserHeight * _laserWidth;
 
             // ThresholdWeight is a percentage of the sector area, e.g. 10 of 300*1039 gives about
             // 31170.
@@ -86,8 +86,8 @@ namespace Contracts.Models
             var time = source.Timestamp;
             var data = new List<Point2D<double>>();
 
-            var startAngle = 90 - _parameters.LaserScannerCalibrations.IntersectionSensorSectorAngle / 2;
-            var stopAngle = 90 + _parameters.LaserScannerCalibrations.IntersectionSensorSectorAngle / 2;
+            var startAngle = 90 - _parameters.LaserScannerCalibrations.IntersectionSensorSectorAngle / 2.0;
+            var stopAngle = 90 + _parameters.LaserScannerCalibrations.IntersectionSensorSectorAngle / 2.0;
 
             int linesCount = source.Lines[0].Count;
 
@@ -148,10 +148,10 @@ namespace Contracts.Models
                         if (isCrossing && _captureMode == Contracts.Enums.CaptureModeEnum.cmSTOPPED)
                         {
                             SensorStatusChanged?.Invoke(this, true);
-                            // Storing 3600 as the start time keeps the elapsed time negative until
-                            // the state flips and the time is reset.
+                            // Storing +infinity as the start time keeps the elapsed time negative
+                            // until the state flips and the time is reset.
                             _crossingHandler = new Tuple<bool, double, bool>(isCrossing,
-                                3600, false); //Сброс таймера
+                                double.PositiveInfinity, false); //Сброс таймера
                         }
 
                         if (!isCrossing &&
@@ -159,7 +159,7 @@ namespace Contracts.Models
                         {
                             SensorStatusChanged?.Invoke(this, false);
                             _crossingHandler = new Tuple<bool, double, bool>(isCrossing,
-                                3600, false); //Сброс таймера
+                                double.PositiveInfinity, false); //Сброс таймера
                         }
                     }
                 }

@@ -47,22 +47,22 @@ namespace Contracts.Tools
             }
 
             /// <summary>
-            /// Flat index split with SizeY as the divisor, so it matches row-major ToArray order
-            /// only for square matrices; for 3x3, index 5 maps to m[1, 2].
+            /// Flat index in row-major ToArray order; for 3x3, index 5 maps to m[1, 2].
             /// </summary>
             public double this[int index]
             {
-                get { return m[index / SizeY, index - (index / SizeY) * SizeY]; }
-                set { m[index / SizeY, index - (index / SizeY) * SizeY] = value; }
+                get { return m[index / SizeX, index - (index / SizeX) * SizeX]; }
+                set { m[index / SizeX, index - (index / SizeX) * SizeX] = value; }
             }
 
             /// <summary>
-            /// Keeps the caller's array without copying and leaves SizeX and SizeY at 0, so
-            /// ToArray, ToString and WriteXml see an empty matrix.
+            /// Keeps the caller's array without copying; its first dimension gives SizeY.
             /// </summary>
             public Matrix(double[,] matrix)
             {
                 m = matrix;
+                SizeY = matrix.GetLength(0);
+                SizeX = matrix.GetLength(1);
             }
 
             public Matrix(double[] matrix, int size) :
@@ -158,21 +158,19 @@ namespace Contracts.Tools
             }
 
             /// <summary>
-            /// Here a.SizeX is used as the row count of the result and a.SizeY as the shared inner
-            /// dimension, so the size properties are read in the opposite sense to the constructor;
-            /// the loops are consistent only for square operands such as the 4x4 rotations.
+            /// The result has a's rows (SizeY) and b's columns (SizeX).
             /// </summary>
             public static Matrix Mult(Matrix a, Matrix b)
             {
-                var c = new Matrix(a.SizeX, b.SizeY);
+                var c = new Matrix(b.SizeX, a.SizeY);
                 // Mismatched sizes return a zero matrix of the result size instead of throwing.
-                if (a.SizeY == b.SizeX)
+                if (a.SizeX == b.SizeY)
                 {
-                    for (int i = 0; i < a.SizeX; i++)
+                    for (int i = 0; i < a.SizeY; i++)
                     {
-                        for (int j = 0; j < b.SizeY; j++)
+                        for (int j = 0; j < b.SizeX; j++)
                         {
-                            for (int k = 0; k < a.SizeY; k++)
+                            for (int k = 0; k < a.SizeX; k++)
                             {
                                 c[i, j] += a[i, k] * b[k, j];
                             }
@@ -213,18 +211,17 @@ namespace Contracts.Tools
             [Obsolete]
             public void Trans()
             {
-                // The new array is declared [SizeY, SizeX] and filled as T[j, i] while reading
-                // m[i, j] with i up to SizeX; SizeX and SizeY are left unchanged.
-                var T = new double[SizeY, SizeX];
-                for (int i = 0; i <= SizeX - 1; i++)
+                var T = new double[SizeX, SizeY];
+                for (int i = 0; i <= SizeY - 1; i++)
                 {
-                    for (int j = 0; j <= SizeY - 1; j++)
+                    for (int j = 0; j <= SizeX - 1; j++)
                     {
                         T[j, i] = m[i, j];
                     }
                 }
 
                 m = T;
+                (SizeX, SizeY) = (SizeY, SizeX);
             }
 
             public System.Xml.Schema.XmlSchema GetSchema()

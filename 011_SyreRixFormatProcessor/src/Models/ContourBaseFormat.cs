@@ -156,13 +156,13 @@ namespace SyreRix.FormatProcessor.Models
                 for (var i = 0; i < count; i++)
                 {
                     var contour = Contours[i];
-                    // New points are built from X and Y alone, so intensity resets to 0. Lines
-                    // after the first are not mirrored.
+                    // New points keep the intensity. Lines after the first are not mirrored.
                     if (contour.Lines.Count > 0)
                         contour.Lines[0] = new List<Point2D>(contour.Lines[0].Select(p => new Point2D()
                         {
                             X = reflectionType == ReflectionType.X ? maxValue - p.X : p.X,
                             Y = reflectionType == ReflectionType.Y ? maxValue - p.Y : p.Y,
+                            Intensity = p.Intensity,
                         }));
                     
                 }
