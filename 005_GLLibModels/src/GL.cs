@@ -327,7 +327,7 @@ namespace GLLib.Models
 
                         // 255 is used when the wave has no intensity data.
                         float intens = 255f;
-                        if (wave < ranges.wave_data[wave].intensities.Length)
+                        if (i < ranges.wave_data[wave].intensities.Length)
                         {
                             intens = ranges.wave_data[wave].intensities[i];
                         }

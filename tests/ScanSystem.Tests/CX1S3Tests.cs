@@ -74,5 +74,11 @@ public class CX1S3Tests
 
         Assert.False(scanner.IsConnected);
         Assert.Contains(errors, e => e.Contains("недоступно для подключения"));
+
+        // Once the device is up, the next Connect (ScanViewer's new client) binds the same ports.
+        using var standIn = Program.Create("CX1S3", [6698, 7787], new Scene(3.5));
+        standIn.Start();
+        using var again = new CX1S3(6698, 7787, "127.0.0.1", 2000);
+        Assert.True(again.Connect());
     }
 }

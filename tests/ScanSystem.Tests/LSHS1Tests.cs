@@ -67,5 +67,11 @@ public class LSHS1Tests
 
         Assert.False(scanner.IsConnected);
         Assert.Contains(errors, e => e.Contains("недоступно для подключения"));
+
+        // Once the device is up, the next Connect (ScanViewer's new client) binds the same ports.
+        using var standIn = Program.Create("LSHS1", [6699, 7788], new Scene(3.5));
+        standIn.Start();
+        using var again = new LSHS1(6699, 7788, "127.0.0.1", 2000);
+        Assert.True(again.Connect());
     }
 }

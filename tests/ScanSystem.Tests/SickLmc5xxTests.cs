@@ -25,13 +25,13 @@ public class SickLmc5xxTests
         Assert.True(device.Connect());
         // 100 Hz: scan telegrams are nearly always queued on the stream when the stop commands go out
         Assert.True(device.SetActionParameters(
-            new SickLmc5xxScannerParametersModel { RotateSpeed = 100, AngularResolution = 0.5, StartAngle = -10, StopAngle = 100 },
+            new SickLmc5xxScannerParametersModel { RotateSpeed = 100, AngularResolution = 0.1667, StartAngle = -45, StopAngle = 45 },
             new SickLmc5xxNetworkParametersModel { Ip = "127.0.0.5", Port = 2112 }));
         object[] parameters = null;
         Assert.True(device.GetActionParameters(ref parameters));
         var scan = (SickLmc5xxScannerParametersModel)parameters[0];
         var network = (SickLmc5xxNetworkParametersModel)parameters[1];
-        Assert.Equal((100u, 0.5, -10, 100), (scan.RotateSpeed, scan.AngularResolution, scan.StartAngle, scan.StopAngle));
+        Assert.Equal((100u, 0.1667, -45, 45), (scan.RotateSpeed, scan.AngularResolution, scan.StartAngle, scan.StopAngle));
         Assert.Equal(("127.0.0.5", (ushort)2112), (network.Ip, network.Port));
 
         // A second start only works when the first stop took its replies back from the scan stream.
@@ -39,14 +39,17 @@ public class SickLmc5xxTests
         {
             Assert.True(device.StartAction());
             Assert.True(frames.TryTake(out var frame, 3000));
+            Thread.Sleep(500);
             device.StopAction();
 
+            // Each run's time starts at its own start.
+            Assert.InRange(frame.LaserScanerFrame.Timestamp, 0, 0.3);
             var points = frame.LaserScanerFrame.Lines[0];
-            Assert.Equal(Enumerable.Range(0, 221).Count(i => scene.Range(-10 + i * 0.5) > 0), points.Count);
-            Assert.Equal(-10, frame.RawPoints[0].Angle, 1e-6);
+            Assert.Equal(540, points.Count);
+            Assert.Equal(-45, frame.RawPoints[0].Angle, 1e-6);
             // Ranges come in mm and the library gives cm: the wall is the line X = 200
             Assert.All(points, p => Assert.InRange(p.X, 199.9, 200.1));
-            Assert.Equal(200 * Math.Tan(-10 * Math.PI / 180), points[0].Y, 0.1);
+            Assert.Equal(200 * Math.Tan(-45 * Math.PI / 180), points[0].Y, 0.1);
             Assert.All(frames, f => Assert.NotEmpty(f.LaserScanerFrame.Lines[0]));
             while (frames.TryTake(out _)) { }
         }

@@ -1,5 +1,9 @@
+using System.Net;
+using System.Net.Sockets;
 using _3iT1ScannerLib.Models;
+using Newtonsoft.Json.Linq;
 using ScannerStandIn;
+using Torsator.Ldcp;
 using Xunit;
 
 namespace ScanSystem.Tests;
@@ -67,5 +71,39 @@ public class _3iT1Tests
         Assert.False(scanner.IsConnected);
         Assert.False(scanner.StartAction());
         Assert.Equal(2, errors.Count);
+    }
+
+    [Fact]
+    public void DeviceReadsRepliesSplitFromTheirLineEndAndIsNotAnsweredByALateReply()
+    {
+        // An LDCP peer that writes each reply's CRLF apart from its JSON and answers settings/persist late.
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task.Run(() =>
+        {
+            using var client = listener.AcceptTcpClient();
+            client.NoDelay = true;
+            var ns = client.GetStream();
+            var reader = new StreamReader(ns);
+            for (string line; (line = reader.ReadLine()) != null;)
+            {
+                var request = JObject.Parse(line);
+                var late = (string)request["method"] == "settings/persist";
+                Thread.Sleep(late ? 1500 : 0);
+                var result = (string)request["params"]?["entry"] == "scan.frequency" ? 10 : 0;
+                ns.Write(System.Text.Encoding.ASCII.GetBytes($"{{\"jsonrpc\":\"2.0\",\"id\":{request["id"]},\"result\":{result}}}"));
+                Thread.Sleep(50);
+                ns.Write("\r\n"u8);
+            }
+        });
+        var device = new Device(new NetworkLocation(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port)) { Timeout = 1000 };
+
+        device.Open();
+        Assert.Throws<TimeoutException>(device.PersistSettings);
+        Thread.Sleep(700);
+        Assert.Equal(10, device.GetScanFrequency());
+        Assert.Equal(10, device.GetScanFrequency());
+        device.Close();
+        listener.Stop();
     }
 }

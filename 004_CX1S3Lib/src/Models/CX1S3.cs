@@ -161,6 +161,8 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                         new Contracts.ErrorRaisedEventArgs("{0}: Устройство недоступно для подключения. {1}",
                             Name, ex.Message));
                     isok = false;
+                    // Releases the ports bound above, so the next Connect can bind them.
+                    Disconnect();
                     IsConnected = false;
                 }
             }

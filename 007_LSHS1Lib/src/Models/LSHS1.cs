@@ -209,6 +209,8 @@ namespace LSHS1Lib.Models
                     {
                         CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Устройство недоступно для подключения. {1}", Name, exception.Message));
                         isSuccess = false;
+                        // Releases the ports bound above, so the next Connect can bind them.
+                        Disconnect();
                         IsConnected = false;
                     }
                 }

@@ -270,7 +270,7 @@ namespace SickLmc5xxLib.Models
                 _buffer.Clear();
 
                 // Запуск таймера для периодических сообщений
-                _timewatcher.Start();
+                _timewatcher.Restart();
 
                 // Запуск обработки сообщений от устроства
                 GetFramesAsync();
@@ -765,7 +765,7 @@ namespace SickLmc5xxLib.Models
             cmd += $" +{scannerParameters.RotateSpeed * 100}"; // Частота сканирования 50Гц = 50*100Гц
             // The second value is sent as a fixed 1.
             cmd += " +1"; // По умолчанию
-            cmd += $" +{(uint)(scannerParameters.AngularResolution * 10000)}"; // Угловое разрешение 0.1667 = 0.1667*10000
+            cmd += $" +{(uint)Math.Round(scannerParameters.AngularResolution * 10000)}"; // Угловое разрешение 0.1667 = 0.1667*10000
             cmd += $" {(scannerParameters.StartAngle < 0 ? "" : "+")}{scannerParameters.StartAngle * 10000}"; // Начальный угол -5 = -5*10000
             cmd += $" {(scannerParameters.StopAngle < 0 ? "" : "+")}{scannerParameters.StopAngle * 10000}"; // Конечный угол 185 = 185*10000
 

@@ -63,6 +63,9 @@ namespace Torsator.Ldcp
 			lock(this)
 			{
 				request.Add("id", new JValue(++_id));
+				// A reply that came after its command timed out must not answer this one.
+				lock(_responseQueue)
+					_responseQueue.Clear();
 
 				_transport.TransmitMessage(request);
 
@@ -74,8 +77,7 @@ namespace Torsator.Ldcp
 						timedOut = !System.Threading.Monitor.Wait(_responseQueue, Timeout);
 					}
 
-					// A late reply with an old id is treated as a timeout and stays queued until a
-					// later matching reply clears it.
+					// A reply with another id is treated as a timeout.
 					if(timedOut || (_responseQueue.Peek()["id"].Value<int>() != _id))
 					{
 						throw new TimeoutException();

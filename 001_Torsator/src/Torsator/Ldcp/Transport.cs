@@ -163,8 +163,9 @@ namespace Torsator.Ldcp
 			{
 				if((state._receiveBuffer[index] == '\r') || (state._receiveBuffer[index] == '\n'))
 				{
-					// Empty lines, as between CR and LF, are skipped.
-					if(index > startIndex) // current line has content
+					// Empty lines, as between CR and LF, are skipped; text held from the last read
+					// is finished here.
+					if((index > startIndex) || (state._lineBuilder.Length > 0)) // current line has content
 					{
 						state._lineBuilder.Write(state._receiveBuffer, startIndex, index - startIndex);
 						state._lineBuilder.Seek(0, SeekOrigin.Begin);
