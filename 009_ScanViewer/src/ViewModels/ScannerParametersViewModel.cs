@@ -907,6 +907,9 @@ public class ScannerParametersViewModel : INotifyPropertyChanged
         scannerParametersModel.PortDifop = LSHS1Parameters.DifopPort;
         scannerParametersModel.RotateSpeed = LSHS1Parameters.RotateSpeed;
         scannerParametersModel.MacAddress = LSHS1Parameters.MacAddress;
+        // Rotation and packet sending are always requested on save; the form has no field for them.
+        scannerParametersModel.IsRotate = true;
+        scannerParametersModel.IsDevicePacketSent = true;
         
         return _device.SetActionParameters(scannerParametersModel);
     }
