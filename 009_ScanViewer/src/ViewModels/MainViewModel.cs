@@ -368,17 +368,16 @@ namespace ScanViewer.ViewModels
         private static Logger _logger = LogManager.GetCurrentClassLogger();
 
         #region Commands
-        private void OpenSettings(object p)
+        private async void OpenSettings(object p)
         {
             if (new Views.SettingsView(_config, _settings).ShowDialog() == true)
             {
                 IsLoading = true;
+                // Indices are recorded before disconnecting, so the reconnect pass depends on
+                // the earlier state, not on IsConnected afterwards.
+                List<int> connectedScannerIndex = new();
                 if (Scanners.Any())
                 {
-                    // Indices are recorded before disconnecting, so the reconnect pass depends on
-                    // the earlier state, not on IsConnected afterwards.
-                    List<int> connectedScannerIndex = new();
-
                     int scannerIndex = 0;
                     foreach (ScannerViewModel scannerVM in Scanners)
                     {
@@ -388,16 +387,18 @@ namespace ScanViewer.ViewModels
                         scannerIndex++;
                     }
 
-                    Disconnect();
-
-                    foreach (int index in connectedScannerIndex)
-                    {
-                        Scanners[index].ConnectDisconnectCommand.Execute(null);
-                    }
+                    // Awaited off the UI thread, so the disconnects have finished before
+                    // RestoreSettings replaces the view models.
+                    await Task.WhenAll(connectedScannerIndex.Select(index => Task.Run(Scanners[index].Disconnect)));
                 }
                 // Rereads the settings file rather than using the _settings object passed to the
                 // dialog.
                 RestoreSettings();
+                // The recorded indices are connected on the new view models.
+                foreach (ScannerViewModel scannerVM in Scanners.Where((vm, index) => connectedScannerIndex.Contains(index)))
+                {
+                    scannerVM.ConnectDisconnectCommand.Execute(null);
+                }
                 IsLoading = false;
 
             }

@@ -1160,7 +1160,7 @@ namespace ScanViewer.ViewModels
         /// <summary>
         /// Отключение
         /// </summary>
-        private void Disconnect()
+        public void Disconnect()
         {
             if (_device == null)
             {
