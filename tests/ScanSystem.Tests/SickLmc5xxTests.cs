@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Net.Sockets;
 using Contracts;
 using ScannerStandIn;
@@ -37,13 +38,15 @@ public class SickLmc5xxTests
         // A second start only works when the first stop took its replies back from the scan stream.
         for (var run = 0; run < 2; run++)
         {
+            var clock = Stopwatch.StartNew();
             Assert.True(device.StartAction());
             Assert.True(frames.TryTake(out var frame, 3000));
+            var sinceStart = clock.Elapsed.TotalSeconds;
             Thread.Sleep(500);
             device.StopAction();
 
-            // Each run's time starts at its own start.
-            Assert.InRange(frame.LaserScanerFrame.Timestamp, 0, 0.3);
+            // Each run's time starts at its own start, not where the last run stopped.
+            Assert.InRange(frame.LaserScanerFrame.Timestamp, 0, sinceStart);
             var points = frame.LaserScanerFrame.Lines[0];
             Assert.Equal(540, points.Count);
             Assert.Equal(-45, frame.RawPoints[0].Angle, 1e-6);
