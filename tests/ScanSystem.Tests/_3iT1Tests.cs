@@ -100,7 +100,7 @@ public class _3iT1Tests
 
         device.Open();
         Assert.Throws<TimeoutException>(device.PersistSettings);
-        Thread.Sleep(700);
+        Thread.Sleep(1500);
         Assert.Equal(10, device.GetScanFrequency());
         Assert.Equal(10, device.GetScanFrequency());
         device.Close();
