@@ -86,8 +86,11 @@ namespace Contracts
 
                     // Buffers are cleared after the thread has started, so data arriving in
                     // between may be discarded.
-                    _buffer.Clear();
-                    _expectedbuffersize.Clear();
+                    lock (_locker)
+                    {
+                        _buffer.Clear();
+                        _expectedbuffersize.Clear();
+                    }
                     if (_comport.BytesToWrite > 0)
                         _comport.DiscardOutBuffer();
                     if (_comport.BytesToRead > 0)
@@ -121,7 +124,8 @@ namespace Contracts
                 // A missing or non-int length queues 0, which Handling takes at once as an empty
                 // reply and raises no event.
                 if (args.Length > 1 && args[1] is int) expectedsize = (int)args[1];
-                _expectedbuffersize.Enqueue(expectedsize);
+                lock (_locker)
+                    _expectedbuffersize.Enqueue(expectedsize);
 
                 if (args[0] is byte[])
                 {

@@ -77,10 +77,10 @@ namespace Contracts
         public void SetFrame(ISavedFrame frame, string path)
         {
             // Frames given before Start or after Stop are dropped silently and never disposed.
-            if (!_isstarted)
-                return;
             lock (_locker)
             {
+                if (!_isstarted)
+                    return;
                 _frameslist.Add(new Tuple<ISavedFrame, string>(frame, path));
             }
         }
@@ -120,8 +120,10 @@ namespace Contracts
             {
                 List<Tuple<ISavedFrame, string>> frames = new List<Tuple<ISavedFrame, string>>();
                 int frameslistcount = 0;
+                bool isstarted = true;
                 lock (_locker)
                 {
+                    isstarted = _isstarted;
                     frameslistcount = _frameslist.Count;
                     if (frameslistcount > 0)
                     {
@@ -150,7 +152,7 @@ namespace Contracts
                 }
                 else
                 {
-                    if (!_isstarted)
+                    if (!isstarted)
                         break;
                 }
                 // Polling delay of 50 ms; it also sets the latency between SetFrame and the save

@@ -170,7 +170,7 @@ namespace Contracts
                 request.Timeout = _timeout;
             try
             {
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     string answer = "";

@@ -95,7 +95,7 @@ namespace Contracts
             string resultstring = "";
 
             if (_isstarted == false)
-                base.StartAction();
+                result = base.StartAction();
 
             if (!result)
                 CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Ошибка при запуске устройства {1}", this.Name, resultstring));
@@ -156,7 +156,7 @@ namespace Contracts
         {
             bool result = true;
             if (this.IsConnected == false)
-                return result;
+                return false;
 
             // A null request is treated as empty: nothing is written, but a read is still
             // attempted, so a call with no data polls for pending bytes.
@@ -164,15 +164,15 @@ namespace Contracts
                 data = new byte[0];
             if (data.Length > 0)
             {
-                if (expectedlength > 0)
-                    _expectedbuffersize.Enqueue(expectedlength);
                 try
                 {
                     _ns.Write(data, 0, data.Length);
+                    if (expectedlength > 0)
+                        _expectedbuffersize.Enqueue(expectedlength);
                 }
-                catch { }
+                catch { result = false; }
             }
-            // The read happens even if the write failed, because write errors are swallowed above.
+            // The read happens even if the write failed, so bytes already received are still delivered.
             CheckData();
             return result;
         }

@@ -119,10 +119,9 @@ namespace Contracts
         {
             bool result = true;
             string mess = "";
-            // result is never set false here, so the error branch below is not reached.
             if (!_isstarted)
             {
-                base.StartAction();
+                result = base.StartAction();
             }
 
             if (!result)
@@ -187,7 +186,7 @@ namespace Contracts
             bool result = true;
 
             if (!IsConnected)
-                return result;
+                return false;
             if (data == null)
             {
                 data = new byte[0];
@@ -198,7 +197,7 @@ namespace Contracts
                 {
                     _ns.Write(data, 0, data.Length);
                 }
-                catch { }
+                catch { result = false; }
             }
 
             CheckData();

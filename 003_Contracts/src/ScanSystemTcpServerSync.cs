@@ -71,9 +71,9 @@ namespace Contracts
             // is true.
             if (!IsStarted)
             {
-                IsStarted = true;
                 _server = new TcpListener(IPAddress.Any, LocalPort);
                 _server.Start();
+                IsStarted = true;
 
                 _listenThread = new Thread(ListenThread);
                 // Background thread, so it does not keep the process alive on exit.

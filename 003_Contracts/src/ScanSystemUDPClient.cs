@@ -79,6 +79,7 @@ namespace Contracts
                 catch (Exception ex)
                 {
                     CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Устройство недоступно для подключения. {1}", this.Name, ex.Message));
+                    this._udpclient?.Close();
                     result = false;
                     this.IsConnected = false;
                 }
@@ -99,7 +100,7 @@ namespace Contracts
             string resultstring = "";
 
             if (_isstarted == false)
-                base.StartAction();
+                result = base.StartAction();
 
             if (!result)
                 CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Ошибка при запуске устройства {1}", this.Name, resultstring));
@@ -153,7 +154,7 @@ namespace Contracts
         {
             bool result = true;
             if (this.IsConnected == false)
-                return result;
+                return false;
 
             if (data == null)
                 data = new byte[0];

@@ -76,6 +76,7 @@ namespace Contracts
                 catch (Exception ex)
                 {
                     CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Устройство недоступно для подключения. {1}", this.Name, ex.Message));
+                    this._udpclient?.Close();
                     result = false;
                     this.IsConnected = false;
                 }
@@ -96,7 +97,7 @@ namespace Contracts
             string resultstring = "";
 
             if (_isstarted == false)
-                base.StartAction();
+                result = base.StartAction();
 
             if (!result)
                 CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Ошибка при запуске устройства {1}", this.Name, resultstring));

@@ -116,6 +116,37 @@ public class NetworkClientTests
     }
 
     [Fact]
+    public void TcpClientSendFailsOnAResetConnectionAndKeepsNoLengthForIt()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var reset = new ManualResetEventSlim();
+        Task.Run(() =>
+        {
+            using (var first = listener.AcceptTcpClient())
+                first.LingerState = new LingerOption(true, 0); // closing it resets the connection
+            reset.Set();
+            using var second = listener.AcceptTcpClient();
+            var ns = second.GetStream();
+            ns.Read(new byte[16], 0, 16);
+            ns.Write(new byte[] { 0xB1, 0xB2 });
+            ns.Read(new byte[16], 0, 16);
+        });
+        using var client = new ScanSystemTCPClient("127.0.0.1", Port(listener), 1000);
+        var events = new Events(client);
+        Assert.True(client.Connect());
+        Assert.True(reset.Wait(Wait));
+        client.Send(null); // takes in the reset
+
+        Assert.False(client.Send(new byte[] { 1 }, 4));
+        client.Disconnect();
+        Assert.True(client.Connect());
+        client.Send(new byte[] { 2 }, 2);
+        Assert.Equal(new byte[] { 0xB1, 0xB2 }, Next(events.Data));
+        listener.Stop();
+    }
+
+    [Fact]
     public void TcpClient2RaisesTheReplyAndReportsASilentPeer()
     {
         var (listener, requests) = TcpPeer(new byte[] { 7, 6, 5 });
@@ -175,6 +206,26 @@ public class NetworkClientTests
 
         Assert.Equal(new byte[] { 4, 5, 6 }, client.Send(new byte[] { 6, 5, 4 }));
         Assert.Equal(new byte[] { 6, 5, 4 }, Next(requests));
+    }
+
+    [Fact]
+    public void UdpClientsFreeTheirLocalPortWhenConnectFails()
+    {
+        var makers = new Func<int, int, AbstractNetworkClient>[]
+        {
+            (local, remote) => new ScanSystemUDPClient(local, "127.0.0.1", remote, 1000),
+            (local, remote) => new ScanSystemUDPClient2(local, "127.0.0.1", remote, 1000),
+        };
+        foreach (var make in makers)
+        {
+            int local;
+            using (var probe = new UdpClient(0))
+                local = ((IPEndPoint)probe.Client.LocalEndPoint!).Port;
+            using var failed = make(local, 70000); // no such port: Connect fails after the bind
+            Assert.False(failed.Connect());
+            using var next = make(local, 9);
+            Assert.True(next.Connect());
+        }
     }
 
     [Fact]

@@ -10,8 +10,8 @@ namespace Contracts.Tools
             if (IPAddress.TryParse(sip, out var ip))
             {
                 var bytes = ip.GetAddressBytes();
-                // An IPv6 address has 16 bytes, so only its fourth byte changes.
-                if (bytes.Length > 3)
+                // Only an IPv4 address has a broadcast; any other keeps the None fallback.
+                if (bytes.Length == 4)
                 {
                     bytes[3] = 255;
                     result = new IPAddress(bytes).ToString();
