@@ -47,9 +47,7 @@ namespace Contracts.Extensions
 
         public static Point3D ToMediaPoint3D(this Point3D<double> point)
         {
-            // The float cast rounds each coordinate to single precision even though the WPF point
-            // stores doubles.
-            return new Point3D { X = (float)point.X, Y = (float)point.Y, Z = (float)point.Z };
+            return new Point3D { X = point.X, Y = point.Y, Z = point.Z };
         }
 
         public static Point3D<double> ToPointCloudPoint3D(this Point3D point, byte intensity = 0)
@@ -64,8 +62,7 @@ namespace Contracts.Extensions
             {
                 var mediaPoint = point.ToMediaPoint3D();
                 var transformedPoint = matrix.Transform(mediaPoint);
-                // Intensity is copied from the source point, while coordinates pass through the
-                // float rounding of ToMediaPoint3D.
+                // Intensity is copied from the source point.
                 newPoints3D.Add(transformedPoint.ToPointCloudPoint3D(point.Intensity));
             }
 

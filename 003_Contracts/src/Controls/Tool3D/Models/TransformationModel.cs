@@ -58,8 +58,10 @@ namespace Contracts.Controls.Tool3D.Models
             matrix.Invert();
             var topLeft = matrix.Transform(new Point3D(RoiFilter.Left, RoiFilter.Bottom, 0));
             var bottomRight = matrix.Transform(new Point3D(RoiFilter.Right, RoiFilter.Top, 0));
+            // A rotation or flip can swap the corners, so the bounds are their minimum and maximum.
             model.Geometry.Positions = new Vector3Collection(model.Geometry.Positions.Where(p =>
-                p.X >= topLeft.X && p.X <= bottomRight.X && p.Y >= topLeft.Y && p.Y <= bottomRight.Y));
+                p.X >= Math.Min(topLeft.X, bottomRight.X) && p.X <= Math.Max(topLeft.X, bottomRight.X) &&
+                p.Y >= Math.Min(topLeft.Y, bottomRight.Y) && p.Y <= Math.Max(topLeft.Y, bottomRight.Y)));
         }
     }
 }

@@ -238,6 +238,7 @@ namespace Contracts.Controls.Tool3D.ViewModels
         public void Clear()
         {
             Elements.Clear();
+            _transforms.Clear();
         }
 
         public void Add(IEnumerable<Point3D<double>> positions, System.Windows.Media.Color color, int pointSize = 1)
@@ -430,18 +431,19 @@ namespace Contracts.Controls.Tool3D.ViewModels
 
                 var initial = new Vector3D()
                 {
-                    X = Math.Abs(_initialDragVector.X - currentCenter.X),
-                    Y = Math.Abs(_initialDragVector.Y - currentCenter.Y)
+                    X = _initialDragVector.X - currentCenter.X,
+                    Y = _initialDragVector.Y - currentCenter.Y
                 };
                 var current = new Vector3D()
                 {
-                    X = Math.Abs(position.X - currentCenter.X),
-                    Y = Math.Abs(position.Y - currentCenter.Y)
+                    X = position.X - currentCenter.X,
+                    Y = position.Y - currentCenter.Y
                 };
-                // Rotates about Z by half the angle of the change in absolute offset from the
-                // center. The half angle damps the rotation speed.
+                // Rotates about Z by half the angle (in degrees) that the pointer swept around the
+                // center since the previous position. The half angle damps the rotation speed.
                 var quaternion = new Quaternion(new Vector3D(0, 0, 1),
-                    -0.5 * Math.Atan2(current.Y - initial.Y, current.X - initial.X));
+                    -0.5 * Math.Atan2(initial.X * current.Y - initial.Y * current.X,
+                        initial.X * current.X + initial.Y * current.Y) * 180 / Math.PI);
                 matrix.RotateAt(quaternion, currentCenter);
             }
             else
@@ -487,8 +489,8 @@ namespace Contracts.Controls.Tool3D.ViewModels
         /// <summary>
         /// Builds one transform per scanner path. A file that exists is loaded and applied to the
         /// element at the same index. A missing file keeps the element's current transform, or
-        /// identity when there is no element. When several paths are given, the ROI settings come
-        /// from the last model read.
+        /// identity when there is no element. Elements beyond the given paths keep their current
+        /// transform. When several paths are given, the ROI settings come from the last model read.
         /// </summary>
         public void Load(string[] scannerPaths, string roiFilterPath)
         {
@@ -521,6 +523,11 @@ namespace Contracts.Controls.Tool3D.ViewModels
                     }
 
                     index++;
+                }
+
+                for (; index < Elements.Count; index++)
+                {
+                    _transforms.Add(Elements[index].Transform);
                 }
             }
             else if (!string.IsNullOrEmpty(roiFilterPath))
@@ -642,8 +649,10 @@ namespace Contracts.Controls.Tool3D.ViewModels
             var centerX = center.X;
             var centerY = center.Y;
             var centerZ = center.Z;
+            // GetXWidth gives negative infinity when no point qualifies, so any width that is not
+            // positive falls back to 50.
             var width = GetXWidth() * ViewAngleRatio;
-            ((OrthographicCamera) Camera).Width = width == 0 ? 50 : width;
+            ((OrthographicCamera) Camera).Width = width > 0 ? width : 50;
             ((OrthographicCamera) Camera).NearPlaneDistance = -InitialDistance;
             Camera?.AnimateTo(new Point3D(centerX, centerY, centerZ + InitialDistance),
                 new Vector3D(0, 0, -InitialDistance),
@@ -666,7 +675,7 @@ namespace Contracts.Controls.Tool3D.ViewModels
                 var element = Elements[i];
                 var v = ((PointGeometryModel3D) element).Geometry.Positions;
                 var matrix = element.Transform.Value;
-                var ponits = v.Select(p => p.ToVector3D()).ToArray();
+                var ponits = v.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
                 matrix.Transform(ponits);
                 ponits = ponits.Where(p =>
                     p.X >= RoiFilter.Left && p.X <= RoiFilter.Right && p.Y >= RoiFilter.Bottom && p.Y <= RoiFilter.Top
@@ -794,8 +803,10 @@ namespace Contracts.Controls.Tool3D.ViewModels
                 bottomRight = matrix.Transform(bottomRight);
 
                 var points = ((PointGeometryModel3D) element).Geometry.Positions.ToPoint3DCollection();
+                // A rotation or flip can swap the corners, so the bounds are their minimum and maximum.
                 points = points.Where(p =>
-                        p.X >= topLeft.X && p.X <= bottomRight.X && p.Y >= topLeft.Y && p.Y <= bottomRight.Y)
+                        p.X >= Math.Min(topLeft.X, bottomRight.X) && p.X <= Math.Max(topLeft.X, bottomRight.X) &&
+                        p.Y >= Math.Min(topLeft.Y, bottomRight.Y) && p.Y <= Math.Max(topLeft.Y, bottomRight.Y))
                     .ToList();
                 ((PointGeometryModel3D) element).Geometry.Positions = new Vector3Collection(points.ToVector3Collection());
             }
