@@ -538,9 +538,7 @@ public class ScannerParametersViewModel : INotifyPropertyChanged
                             deviceParameters.EndAngle = scannerParameters.EndAngle;
                             deviceParameters.PointsPerDegree = scannerParameters.PointsPerDegree;
                             deviceParameters.RotateSpeed = scannerParameters.RotateSpeed;
-                            // Intensity is always shown as enabled after reading, whatever the
-                            // device reports.
-                            deviceParameters.EnableIntensity = true;
+                            deviceParameters.EnableIntensity = scannerParameters.EnableIntensity;
                         }
                         else if (obj is XTL302Lib.Models.XTL302NetworkParametersModel networkParameters)
                         {

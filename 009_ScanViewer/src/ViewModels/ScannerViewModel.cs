@@ -1032,6 +1032,14 @@ namespace ScanViewer.ViewModels
                 }
                 else
                 {
+                    _device.DataReceived -= OnScannerData;
+                    _device.ErrorRaised -= OnScannerError;
+
+                    if (_device is IDisposable disposable)
+                    {
+                        disposable.Dispose();
+                    }
+
                     MessageBox.Show("Не удалось установить соединение со сканером.", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
@@ -1862,12 +1870,15 @@ namespace ScanViewer.ViewModels
 
             using (StreamWriter sw = new StreamWriter(fileName))
             {
-                sw.WriteLine("# .PCD v.5 - Point Cloud Data file format");
+                sw.WriteLine("# .PCD v0.7 - Point Cloud Data file format");
+                sw.WriteLine("VERSION 0.7");
                 sw.WriteLine("FIELDS x y z i");
                 sw.WriteLine("SIZE 4 4 4 1"); // x - 4 byte, y - 4 byte, z - 4 byte, i - 1 byte
-                sw.WriteLine("TYPE F F F B");
+                sw.WriteLine("TYPE F F F U");
+                sw.WriteLine("COUNT 1 1 1 1");
                 sw.WriteLine($"WIDTH {coloredPositions.Count}");
                 sw.WriteLine("HEIGHT 1");
+                sw.WriteLine("VIEWPOINT 0 0 0 1 0 0 0");
                 sw.WriteLine($"POINTS {coloredPositions.Count}");
                 sw.WriteLine("DATA ascii");
 
