@@ -153,12 +153,29 @@ public class SyreRixTests : IDisposable
             new ContourCcp { Timestamp = 1.00, Lines = { [0] = Line(5, 1, 8, 2) } },
             new ContourCcp { Timestamp = 1.02, Lines = { [0] = Line(-3, 1) } },
             new ContourCcp { Timestamp = 1.05, Lines = { [0] = Line(4, 4) } },
+            new ContourCcp { Timestamp = 1.06 },
         } };
 
         var bcp = ccp.ToBcp();
 
-        Assert.Equal(new uint[] { 0, 20000, 30000 }, bcp.Contours.Cast<ContourBcp>().Select(c => c.FrameInterval));
-        Assert.Equal(new uint[] { 1, 2, 3 }, bcp.Contours.Cast<ContourBcp>().Select(c => c.PacketCounter));
-        Assert.Equal("0: 0,1 3,2 | 0: 0,1 | 0: 0,4", Dump(bcp));
+        Assert.Equal(new uint[] { 0, 20000, 30000, 10000 }, bcp.Contours.Cast<ContourBcp>().Select(c => c.FrameInterval));
+        Assert.Equal(new uint[] { 1, 2, 3, 4 }, bcp.Contours.Cast<ContourBcp>().Select(c => c.PacketCounter));
+        Assert.Equal("0: 0,1 3,2 | 0: 0,1 | 0: 0,4 | 0: ", Dump(bcp));
+    }
+
+    [Fact]
+    public void BcpAndCcpSaveCountOnlyTheContoursOfTheirOwnType()
+    {
+        var contours = new List<IContour2D>
+        {
+            new ContourBcp { PacketCounter = 1, Lines = { [0] = Line(1, 2) } },
+            new ContourCcp { Timestamp = 1, Lines = { [0] = Line(3, 4) } },
+            new ContourBcp { PacketCounter = 2, FrameInterval = 20000, Lines = { [0] = Line(5, 6) } },
+        };
+        new ContourBcpFormat { Contours = contours }.SaveToFile(PathOf("m.bcp"));
+        new ContourCcpFormat { Contours = contours }.SaveToFile(PathOf("m.ccp"));
+
+        Assert.Equal("0: 1,2 | 0.02: 5,6", Dump(new Processor(PathOf("m.bcp")).Parse()));
+        Assert.Equal("1: 3,4", Dump(new Processor(PathOf("m.ccp")).Parse()));
     }
 }

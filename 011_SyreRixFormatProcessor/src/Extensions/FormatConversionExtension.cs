@@ -37,9 +37,9 @@ namespace SyreRix.FormatProcessor.Extensions
                     PacketCounter = ++counter,
                     FrameInterval = (uint)number,
                 };
-                if (contour.Lines.Count > 0)
+                // A contour whose first line has no points stays empty.
+                if (contour.Lines.Count > 0 && contour.Lines[0].Count > 0)
                 {
-                    // Throws if a contour's first line has no points.
                     var min = contour.Lines[0].Min(p => p.X);
                     foreach (var point in contour.Lines[0])
                     {

@@ -68,11 +68,10 @@ namespace SyreRix.FormatProcessor.Models
             {
                 writer.Write(Signature);
                 var count = Contours.Count;
-                writer.Write(count);
+                // Contours that are not ContourBcp are skipped, so only the others are counted.
+                writer.Write(Contours.OfType<ContourBcp>().Count());
                 for (var i = 0; i < count; i++)
                 {
-                    // Contours that are not ContourBcp are skipped, yet the count written above
-                    // still includes them, so such a file reads back misaligned.
                     if (Contours[i] is ContourBcp contourBcp)
                     {
                         writer.Write(contourBcp.PacketCounter);

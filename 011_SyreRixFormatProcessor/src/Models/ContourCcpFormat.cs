@@ -60,7 +60,8 @@ namespace SyreRix.FormatProcessor.Models
             {
                 writer.Write(Signature);
                 var count = Contours.Count;
-                writer.Write(count);
+                // Contours that are not ContourCcp are skipped, so only the others are counted.
+                writer.Write(Contours.OfType<ContourCcp>().Count());
                 for (var i = 0; i < count; i++)
                 {
                     if (Contours[i] is ContourCcp contourCcp)
