@@ -164,8 +164,8 @@ namespace GLLib.Models
         }
 
         /// <summary>
-        /// The result is always true, so the error branch below is never reached and ErrorRaised is
-        /// never raised from here.
+        /// The result is always true, so the error branch below is never reached; ErrorRaised comes
+        /// only from the poller task, when the poller ends on an error.
         /// </summary>
         public unsafe bool StartAction()
         {
@@ -187,9 +187,12 @@ namespace GLLib.Models
                     {
                         _poller.Run();
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        //ignored
+                        // The poller has ended on the error: the capture is stopped and the error
+                        // reported.
+                        StopAction();
+                        CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Ошибка получения данных кадра: {1}.", Name, ex.GetBaseException().Message));
                     }
                     
                 });

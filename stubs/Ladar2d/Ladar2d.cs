@@ -114,7 +114,7 @@ namespace Ladar2d
 
     /// <summary>
     /// Keeps a TCP connection to each registered device while Run blocks, reconnecting once a
-    /// second when it drops, until Stop.
+    /// second when it drops, until Stop. An exception thrown by a frame callback ends Run with it.
     /// </summary>
     public class LadarPoller : IDisposable
     {
@@ -134,7 +134,10 @@ namespace Ladar2d
             Task[] loops;
             lock (_ladars)
             {
-                loops = _ladars.Select(l => Task.Run(() => Poll(l))).ToArray();
+                // Taken while devices are registered, so before a Stop's Dispose: a loop that starts
+                // late still sees the stop.
+                var token = _ladars.Count > 0 ? _stop.Token : CancellationToken.None;
+                loops = _ladars.Select(l => Task.Run(() => Poll(l, token))).ToArray();
             }
             Task.WaitAll(loops);
         }
@@ -165,9 +168,9 @@ namespace Ladar2d
             _stop.Dispose();
         }
 
-        private async Task Poll(Ladar ladar)
+        private async Task Poll(Ladar ladar, CancellationToken token)
         {
-            var token = _stop.Token;
+            var delivering = false;
             while (!token.IsCancellationRequested)
             {
                 try
@@ -191,11 +194,13 @@ namespace Ladar2d
                             var frame = new byte[length];
                             header.CopyTo(frame, 0);
                             await stream.ReadExactlyAsync(frame.AsMemory(Ladar.HeaderLength), token);
+                            delivering = true;
                             Deliver(ladar, frame);
+                            delivering = false;
                         }
                     }
                 }
-                catch
+                catch when (!delivering)
                 {
                     // Refused, dropped or stopped: reported as disconnected and tried again.
                 }

@@ -38,6 +38,26 @@ public class GLTests
     }
 
     [Fact]
+    public void AFrameHandlerThatThrowsEndsTheCaptureWithAnError()
+    {
+        using var standIn = Program.Create("GL", new[] { Port }, new Scene(2.0));
+        standIn.Start();
+        var scanner = new GL("127.0.0.1", Port, 1000);
+        string error = null;
+        var raised = new ManualResetEventSlim();
+        scanner.DataReceived += (s, e) => throw new InvalidOperationException("frame refused");
+        scanner.ErrorRaised += (s, e) => { error = e.ErrorText; raised.Set(); };
+
+        Assert.True(scanner.Connect());
+        Assert.True(scanner.StartAction());
+        Assert.True(raised.Wait(10000));
+        Assert.False(scanner.IsStarted);
+        Assert.Contains("frame refused", error);
+        Assert.True(scanner.StopAction());
+        Assert.True(scanner.Disconnect());
+    }
+
+    [Fact]
     public void StartWhereNoDeviceAnswersGivesNoFramesAndStopEndsThePolling()
     {
         var scanner = new GL("127.0.0.1", Port, 1000);
