@@ -279,6 +279,19 @@ public class ContractsTests : IDisposable
         Assert.Equal((3, 2), (back.Matrix.SizeX, back.Matrix.SizeY));
         Assert.Equal("1.5 -2 3 4 5 6 ", back.Matrix.ToString());
         Assert.Equal("after", back.Name);
+        // A reader that keeps the indentation's whitespace nodes reads the same matrix.
+        var spaced = (MatrixHolder)serializer.Deserialize(System.Xml.XmlReader.Create(new StringReader(text.ToString())));
+        Assert.Equal(("1.5 -2 3 4 5 6 ", "after"), (spaced.Matrix.ToString(), spaced.Name));
+    }
+
+    [Fact]
+    public void Point2DIsUnequalToNullAndToOtherTypes()
+    {
+        var point = new Point2D<double>(1, 2, 3);
+
+        Assert.True(point.Equals((object)new Point2D<double>(1, 2, 3)));
+        Assert.False(point.Equals(null));
+        Assert.False(point.Equals("(X:1, Y:2)"));
     }
 
     [Fact]
@@ -354,6 +367,10 @@ public class ContractsTests : IDisposable
         // (±5, 12.2) lie 22.3° either side of the axis, inside a 45° sector.
         var narrow = new Sensor(CaptureModeEnum.cmSTOPPED, new() { LaserScannerCalibrations = { IntersectionSensorSectorAngle = 45, MaxY = 30 } });
         Assert.True(narrow.FeedUntilEvent(ref time, 5, 12.2));
+
+        // MaxY 0 stands for 8000 in the Y range too: a wall 1000 deep and 3000 wide is 10.8% of the sector.
+        var deepest = new Sensor(CaptureModeEnum.cmSTOPPED, new() { LaserScannerCalibrations = { MaxY = 0 } });
+        Assert.True(deepest.FeedUntilEvent(ref time, 1500, 1000));
     }
 
     [Fact]
@@ -424,7 +441,12 @@ public class ContractsTests : IDisposable
         Assert.Empty(loaded.Contours[1].Lines[0]);
         Assert.Same(contour, Assert.Single(other.Contours));
         loaded.Reflect(ReflectionType.Y);
-        Assert.Equal("(-100,0,0) (300,204,0)", Text(loaded.Contours[0].Lines[0]));
+        Assert.Equal("(-100,0,50) (300,204,255)", Text(loaded.Contours[0].Lines[0]));
+
+        // Contours of other types are left out of the file and of its count.
+        new ContourCcpFormat { Contours = { new ContourBase(), contour } }.SaveToFile(path);
+        loaded.LoadFromFile(path);
+        Assert.Equal(new[] { 0.25 }, loaded.Contours.Select(c => c.Timestamp));
     }
 
     // Console and network tools

@@ -158,9 +158,9 @@ namespace Contracts.Contours
                 {
                     {
                         // Each point becomes Max minus its coordinate, so with Max 10 a value of 3
-                        // becomes 7 and the largest value becomes 0. New points are built from X
-                        // and Y only.
-                        current.Lines[0] = new List<Point2D<double>>(current.Lines[0].Select(p => new Point2D<double>() { X = reflectionType == ReflectionType.X? Max - p.X : p.X, Y = reflectionType == ReflectionType.Y ? Max - p.Y : p.Y}));
+                        // becomes 7 and the largest value becomes 0. New points keep the
+                        // intensity.
+                        current.Lines[0] = new List<Point2D<double>>(current.Lines[0].Select(p => new Point2D<double>() { X = reflectionType == ReflectionType.X? Max - p.X : p.X, Y = reflectionType == ReflectionType.Y ? Max - p.Y : p.Y, Intensity = p.Intensity}));
                     }
                 }
                 

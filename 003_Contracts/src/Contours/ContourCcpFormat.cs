@@ -61,10 +61,8 @@ namespace Contracts.Contours
             {
                 binaryWriteer.Write(Signature);
                 int contourCount = Contours.Count;
-                // The count written is the whole list, including contours that are skipped below,
-                // so a list with non-CCP contours gives a file whose count does not match its
-                // records.
-                binaryWriteer.Write(contourCount);
+                // The count written is of the CCP contours only, as the others are skipped below.
+                binaryWriteer.Write(Contours.Count(c => c is ContourCcp));
                 for (int i = 0; i < contourCount; i++)
                 {
                     if (Contours[i] is not ContourCcp contour)

@@ -109,8 +109,8 @@ namespace Contracts.Models
 
 
                 // Each range test applies only when its Enable flag is set; a disabled range
-                // accepts every point.
-                if ((y > _parameters.LaserScannerCalibrations.MinY && y <= _parameters.LaserScannerCalibrations.MaxY) ||
+                // accepts every point. A MaxY of zero stands for MAXDEPTH, as in SetParameters.
+                if ((y > _parameters.LaserScannerCalibrations.MinY && y <= (_parameters.LaserScannerCalibrations.MaxY == 0 ? MAXDEPTH : _parameters.LaserScannerCalibrations.MaxY)) ||
                    (!_parameters.LaserScannerCalibrations.EnableYRange))
                 {
                     if ((x > _parameters.LaserScannerCalibrations.MinX && x <= _parameters.LaserScannerCalibrations.MaxX

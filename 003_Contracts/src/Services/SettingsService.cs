@@ -21,7 +21,7 @@ namespace Contracts.Services
             var serializer = new XmlSerializer(typeof(T));
             if (File.Exists(fileName))
             {
-                using (var fs = new FileStream(fileName, FileMode.Open))
+                using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {

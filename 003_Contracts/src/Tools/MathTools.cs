@@ -243,6 +243,9 @@ namespace Contracts.Tools
                 SizeY = 0;
                 while (reader.Read() && reader.Name != attr)
                 {
+                    // Whitespace and other non-element nodes are not rows.
+                    if (reader.NodeType != System.Xml.XmlNodeType.Element)
+                        continue;
                     // The column count is taken from the last row read, so rows of differing
                     // length give a wrong SizeX.
                     SizeX = reader.AttributeCount;
@@ -430,9 +433,8 @@ namespace Contracts.Tools
             public override bool Equals(object obj) => Equals(obj as Point2D<T>);
             public bool Equals(Point2D<T> other)
             {
-                // Throws NullReferenceException when other is null, which includes Equals(object)
-                // called with null or with a different type.
-                if (other.X.Equals(X) && other.Y.Equals(Y) && other.Intensity == Intensity)
+                // Null, which includes Equals(object) called with a different type, is unequal.
+                if (other != null && other.X.Equals(X) && other.Y.Equals(Y) && other.Intensity == Intensity)
                 {
                     return true;
                 }
