@@ -23,6 +23,7 @@ namespace Contracts.Models
         protected MultiSensorParametersModel _parameters;
         protected CaptureModeEnum _captureMode;
         protected Tuple<bool, double, bool> _crossingHandler = new Tuple<bool, double, bool>(false, 0, true);
+        private Task _crossingTask = Task.CompletedTask;
 
         /// <summary>
         /// Must run before ProcessFrame, since the threshold and laser height used there are
@@ -68,10 +69,11 @@ namespace Contracts.Models
             }
 
             // The frame is copied before handing it to a background task, so later changes to the
-            // caller's line lists do not reach it.
+            // caller's line lists do not reach it. Each task follows the previous frame's, so the
+            // crossing state sees the frames one at a time and in order.
             var crossingFrame = (LaserScannerFrameModel)frame.Clone();
 
-            Task.Run(() => HandleCrossing(crossingFrame));
+            _crossingTask = _crossingTask.ContinueWith(t => HandleCrossing(crossingFrame), TaskScheduler.Default);
 
         }
 

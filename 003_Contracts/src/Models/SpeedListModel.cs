@@ -66,13 +66,12 @@ namespace Contracts.Models
         }
 
         /// <summary>
-        /// OpenOrCreate leaves a new empty file when the path is missing, and deserializing it then
-        /// throws.
+        /// A missing file throws and none is created.
         /// </summary>
         public void Load(string path)
         {
             var reader = new XmlSerializer(typeof(SpeedListModel));
-            using (var file = new FileStream(path, FileMode.OpenOrCreate))
+            using (var file = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 var record = reader.Deserialize(file) as SpeedListModel;
                 this.SpeedFrames = new List<SpeedFrameModel>(record.SpeedFrames);
