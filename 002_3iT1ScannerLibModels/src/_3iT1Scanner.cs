@@ -170,8 +170,8 @@ namespace _3iT1ScannerLib.Models
         }
 
         /// <summary>
-        /// Non-frame payloads are dropped. _deviceParameters must already be set by
-        /// GetActionParameters or SetActionParameters, or this handler dereferences null.
+        /// Non-frame payloads are dropped. Until GetActionParameters or SetActionParameters sets
+        /// _deviceParameters, no angle or distance filter is applied.
         /// </summary>
         private void DataReceivedHandler(object sender, NetworkDataReceivedEventArgs e)
         {
@@ -191,7 +191,7 @@ namespace _3iT1ScannerLib.Models
                 // With no spread set, the window is -90..270, a full 360 degrees.
                 var minangle = -90f;
                 var maxangle = 270f;
-                if (_deviceParameters.AngleSpread > 0)
+                if (_deviceParameters?.AngleSpread > 0)
                 {
                     // The window is centred on 90 degrees; for example, a spread of 60 keeps
                     // angles from 60 to 120 inclusive.
@@ -202,7 +202,7 @@ namespace _3iT1ScannerLib.Models
                 var maxdistance = float.MaxValue;
                 // Zero means no distance limit; the limit itself is kept, since only greater
                 // distances are skipped.
-                if (_deviceParameters.DistanceMax > 0)
+                if (_deviceParameters?.DistanceMax > 0)
                 {
                     maxdistance = _deviceParameters.DistanceMax;
                 }

@@ -46,6 +46,22 @@ public class _3iT1Tests
     }
 
     [Fact]
+    public void FramesComeWhenStartedWithoutReadingOrSettingParameters()
+    {
+        using var standIn = Program.Create("3IT1", new int[] { Port }, new Scene(2.0));
+        standIn.Start();
+        var scanner = new _3iT1Scanner("127.0.0.1", Port);
+        var received = new ManualResetEventSlim();
+        scanner.DataReceived += (s, e) => received.Set();
+
+        Assert.True(scanner.Connect());
+        Assert.True(scanner.StartAction());
+        Assert.True(received.Wait(10000));
+        Assert.True(scanner.StopAction());
+        Assert.True(scanner.Disconnect());
+    }
+
+    [Fact]
     public void DeviceClosingTheConnectionLeavesTheProcessAlive()
     {
         var standIn = Program.Create("3IT1", new int[] { Port }, new Scene(2.0));
@@ -71,6 +87,7 @@ public class _3iT1Tests
         Assert.False(scanner.IsConnected);
         Assert.False(scanner.StartAction());
         Assert.Equal(2, errors.Count);
+        Assert.False(scanner.SetActionParameters(new _3iT1ScannerParametersModel { FrameRate = 5 }));
     }
 
     [Fact]

@@ -133,7 +133,7 @@ namespace Torsator.Ldcp
 			int blockIndex = 0;
 
 			// A frame is made of blocks 0 to 7 in order; any block out of sequence throws away the
-			// partial frame and waits again for block 0.
+			// partial frame; a block 0 out of sequence starts a new one, any other waits for block 0.
 			while(blockIndex < 8)
 			{
 				ScanBlock block = ReadScanBlock();
@@ -141,7 +141,8 @@ namespace Torsator.Ldcp
 				if(block.BlockId != blockIndex)
 				{
 					blockIndex = 0;
-					continue;
+					if(block.BlockId != 0)
+						continue;
 				}
 
 				if(blockIndex == 0)

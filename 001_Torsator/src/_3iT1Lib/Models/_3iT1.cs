@@ -152,7 +152,7 @@ namespace _3iT1Lib.Models
 
                             }
                         }
-                        catch { }
+                        catch { result = false; }
                         finally
                         {
                             // If the caller had the session open and the reboot closed it, it is
