@@ -46,22 +46,6 @@ public class _3iT1Tests
     }
 
     [Fact]
-    public void FramesComeWhenStartedWithoutReadingOrSettingParameters()
-    {
-        using var standIn = Program.Create("3IT1", new int[] { Port }, new Scene(2.0));
-        standIn.Start();
-        var scanner = new _3iT1Scanner("127.0.0.1", Port);
-        var received = new ManualResetEventSlim();
-        scanner.DataReceived += (s, e) => received.Set();
-
-        Assert.True(scanner.Connect());
-        Assert.True(scanner.StartAction());
-        Assert.True(received.Wait(10000));
-        Assert.True(scanner.StopAction());
-        Assert.True(scanner.Disconnect());
-    }
-
-    [Fact]
     public void DeviceClosingTheConnectionLeavesTheProcessAlive()
     {
         var standIn = Program.Create("3IT1", new int[] { Port }, new Scene(2.0));
@@ -73,6 +57,26 @@ public class _3iT1Tests
         // A read loop that kept reading the closed stream would overflow the stack within this wait.
         Thread.Sleep(3000);
 
+        Assert.True(scanner.Disconnect());
+    }
+
+    [Fact]
+    public void FramesComeWithoutParametersSetAndStopAndStartFailOnceTheDeviceClosedTheConnection()
+    {
+        using var standIn = Program.Create("3IT1", new int[] { Port }, new Scene(2.0));
+        standIn.Start();
+        var scanner = new _3iT1Scanner("127.0.0.1", Port);
+        var received = new ManualResetEventSlim();
+        scanner.DataReceived += (s, e) => received.Set();
+
+        // Neither GetActionParameters nor SetActionParameters is called first.
+        Assert.True(scanner.Connect());
+        Assert.True(scanner.StartAction());
+        Assert.True(received.Wait(10000));
+
+        standIn.Dispose();
+        Assert.False(scanner.StopAction());
+        Assert.False(scanner.StartAction());
         Assert.True(scanner.Disconnect());
     }
 

@@ -208,8 +208,18 @@ namespace _3iT1Lib.Models
                 {
                     if (_device != null && _device.Opened)
                     {
-                        _device.StartStreaming();
-
+                        try
+                        {
+                            _device.StartStreaming();
+                        }
+                        catch (Exception ex)
+                        {
+                            CallErrorRaisedEvent(this, new ErrorRaisedEventArgs()
+                            {
+                                ErrorText = $"Ошибка запуска захвата {Name}: {ex.Message}"
+                            });
+                            result = false;
+                        }
                     }
                     else
                     {
@@ -265,7 +275,18 @@ namespace _3iT1Lib.Models
             {
                 if (_device.Opened)
                 {
-                    _device.StopStreaming();
+                    try
+                    {
+                        _device.StopStreaming();
+                    }
+                    catch (Exception ex)
+                    {
+                        CallErrorRaisedEvent(this, new ErrorRaisedEventArgs()
+                        {
+                            ErrorText = $"Ошибка остановки захвата {Name}: {ex.Message}"
+                        });
+                        result = false;
+                    }
                 }
             }
             return result;
