@@ -239,7 +239,8 @@ namespace SickLmc5xxLib.Models
             // Запрос подтверждения готовности сканера
             if (res)
             {
-                // This waits until the device reports a ready state before measuring starts.
+                // This waits, for at most Timeout, until the device reports a ready state before
+                // measuring starts.
                 res = Sick_Ready();
                 if (!res)
                 {
@@ -417,10 +418,11 @@ namespace SickLmc5xxLib.Models
             // Статус действия
             bool res = false;
 
-            // The loop keeps polling while the state token is neither "6" nor "7". It leaves only
-            // on a ready state or a short reply, and an empty reply (read error) sends it round
-            // again.
-            while (true)
+            // The loop keeps polling while the state token is neither "6" nor "7". It leaves on a
+            // ready state or a short reply, or once Timeout has passed; an empty reply (read error)
+            // takes a whole Timeout.
+            Stopwatch waiting = Stopwatch.StartNew();
+            while (waiting.ElapsedMilliseconds < Timeout)
             {
                 // Запрос текущего состояния системы
                 string cmd = Sick_Handle_Command("sRN STlms");
@@ -654,7 +656,7 @@ namespace SickLmc5xxLib.Models
                     // Чтение из потока
                     int bytes_read = 0;
                     // A read timeout or closed socket ends the wait; the result is then empty and
-                    // nothing is removed from the buffer.
+                    // nothing is removed from the buffer. A closed socket also ends the frame loop.
                     try
                     {
                         bytes_read = _ns.Read(buffer, 0, buffer.Length);
@@ -669,6 +671,11 @@ namespace SickLmc5xxLib.Models
                     {
                         _buffer.AddRange(buffer.ToList().GetRange(0, bytes_read));
                         index = _buffer.FindIndex(b => b == 0x03);
+                    }
+                    else
+                    {
+                        IsStarted = false;
+                        break;
                     }
                 }
 
@@ -704,9 +711,19 @@ namespace SickLmc5xxLib.Models
                 });
                 if (!string.IsNullOrEmpty(response))
                 {
+                    SickLmc5xxScannerFrameModel frame;
+                    try
+                    {
+                        frame = Sick_Parse_Frame(response);
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                    {
+                        // A telegram with a field that is no hex number of its size is skipped.
+                        continue;
+                    }
                     CallDataReceivedEvent(this,
                         new NetworkDataReceivedEventArgs(NetworkDataReceivedEventArgs.DataTypeEnum.dtANY,
-                    Sick_Parse_Frame(response)));
+                    frame));
                 }
             }
         }
