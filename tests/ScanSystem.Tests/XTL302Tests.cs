@@ -1,8 +1,11 @@
 using System.Collections.Concurrent;
+using System.Net;
 using System.Net.Sockets;
 using Contracts;
 using ScannerStandIn;
+using XTL302Lib.Enums;
 using XTL302Lib.Models;
+using static Contracts.Tools.MathTools;
 using Xunit;
 
 namespace ScanSystem.Tests;
@@ -61,5 +64,93 @@ public class XTL302Tests
         Assert.False(device.Connect());
         Assert.False(device.IsConnected);
         Assert.Single(errors);
+    }
+
+    [Fact]
+    public void ConnectFailsWhenTheDeviceDoesNotIdentifyItself()
+    {
+        // It sends its heartbeats and echoes each request's payload, but never answers the identification.
+        var port = Device(request => request.Function == Function.Identification ? null : request.Data, true);
+        using var device = new XTL302("127.0.0.1", port, 1000);
+
+        Assert.False(device.Connect());
+    }
+
+    [Fact]
+    public void WhenTheDeviceFallsSilentTheErrorIsRaisedAndRequestsFailInsteadOfWaiting()
+    {
+        // It identifies itself, grants access and takes the idle state, then answers nothing and sends no heartbeats.
+        var identity = new byte[34];
+        identity[32] = 1;
+        var port = Device(request => request.Function switch
+        {
+            Function.Identification => identity,
+            Function.Authentication => new byte[] { 1 },
+            Function.SendCommand => request.Data,
+            _ => null,
+        });
+        using var device = new XTL302("127.0.0.1", port, 1000);
+        var errors = new BlockingCollection<ErrorRaisedEventArgs>();
+        device.ErrorRaised += (s, e) => errors.Add(e);
+
+        Assert.True(device.Connect());
+        Assert.True(errors.TryTake(out var error, 30000));
+        Assert.Equal("Process", error.MethodName);
+        var set = Task.Run(() => device.SetActionParameters(new XTL302ScannerParametersModel()));
+        Assert.True(set.Wait(30000));
+        Assert.False(set.Result);
+    }
+
+    [Fact]
+    public void ACloneKeepsItsPointsWhenTheOriginalsAreCleared()
+    {
+        var frame = new XTL302ScannerFrameModel();
+        frame.LaserScanerFrame.Lines[0].Add(new Point3D<double> { X = 1 });
+        var clone = (XTL302ScannerFrameModel)frame.Clone();
+
+        frame.LaserScanerFrame.Lines[0].Clear();
+        Assert.Single(clone.LaserScanerFrame.Lines[0]);
+    }
+
+    /// <summary>
+    /// A device on a free loopback port that answers each request with the payload reply gives for
+    /// it, or not at all for null, and with beat sends a heartbeat every 200 ms.
+    /// </summary>
+    private static int Device(Func<BasePacketModel, byte[]> reply, bool beat = false)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task.Run(() =>
+        {
+            using var client = listener.AcceptTcpClient();
+            listener.Stop();
+            var stream = client.GetStream();
+            var reader = new BinaryReader(stream);
+            void Send(FrameType type, Function function, byte[] data)
+            {
+                lock (stream)
+                {
+                    stream.Write(new byte[] { 0xFE, (byte)type, (byte)function, (byte)data.Length }.Concat(data).Concat(new byte[2]).ToArray());
+                }
+            }
+            Task.Run(() =>
+            {
+                for (; beat; Thread.Sleep(200))
+                {
+                    Send(FrameType.Stream, Function.GetVersionOrHeartbeat, new byte[10]);
+                }
+            });
+            while (true)
+            {
+                var request = new BasePacketModel();
+                request.Read(reader);
+                var data = reply(request);
+                if (data != null)
+                {
+                    Send(FrameType.Response, request.Function, data);
+                }
+            }
+        });
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
     }
 }

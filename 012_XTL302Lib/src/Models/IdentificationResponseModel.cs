@@ -60,10 +60,10 @@ public class IdentificationResponseModel : BasePacketModel
   /// </summary>
   private void UpdateHMAC()
   {
-    var pbkdf2 = new Rfc2898DeriveBytes(SecretKey, this.Salt, this.IterationNumber);
+    using var pbkdf2 = new Rfc2898DeriveBytes(SecretKey, this.Salt, this.IterationNumber);
     var buf = pbkdf2.GetBytes(0x10);
 
-    var hmac = HMAC.Create("HMACSHA1")!;
+    using var hmac = HMAC.Create("HMACSHA1")!;
     hmac.Key = this.Random!;
 
     this.Password = hmac.ComputeHash(buf);

@@ -271,7 +271,7 @@ namespace XTL302Lib.Models
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.ToString());
+                CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Приём данных прерван. {1}", Name, e.Message));
             }
         }
 
@@ -283,7 +283,7 @@ namespace XTL302Lib.Models
 
             if (!_syncer.WaitOne(_timeout))
             {
-                return true;
+                return false;
             }
 
             var response0 = new IdentificationResponseModel(_lastDataPacket);
@@ -292,7 +292,10 @@ namespace XTL302Lib.Models
             var request1 = new AuthenticationRequestModel(RemoteHost, (ushort)RemotePort, (ushort)RemotePort, response0.Password);
             request1.Write(_writer);
             _writer.Flush();
-            _syncer.WaitOne();
+            if (!_syncer.WaitOne(_timeout))
+            {
+                return false;
+            }
 
             var response1 = new AuthenticationResponseModel(_lastDataPacket);
             response1.ProcessData();
@@ -304,7 +307,10 @@ namespace XTL302Lib.Models
             var request = new GetIPRequestModel();
             request.Write(_writer);
             _writer.Flush();
-            _syncer.WaitOne();
+            if (!_syncer.WaitOne(_timeout))
+            {
+                return new XTL302NetworkParametersModel();
+            }
 
             var response = new GetIPResponseModel(_lastDataPacket);
             response.ProcessData();
@@ -323,7 +329,10 @@ namespace XTL302Lib.Models
             var request = new SetIPRequestModel(parameters.Ip, parameters.Mask, parameters.Gateway, parameters.Port);
             request.Write(_writer);
             _writer.Flush();
-            _syncer.WaitOne();
+            if (!_syncer.WaitOne(_timeout))
+            {
+                return false;
+            }
 
             var response = new SetParametersResponseModel(_lastDataPacket);
             response.ProcessData();
@@ -336,7 +345,10 @@ namespace XTL302Lib.Models
             var request = new GetParametersRequestModel();
             request.Write(_writer);
             _writer.Flush();
-            _syncer.WaitOne();
+            if (!_syncer.WaitOne(_timeout))
+            {
+                return new XTL302ScannerParametersModel();
+            }
 
             var response = new GetParametersResponseModel(_lastDataPacket);
             response.ProcessData();
@@ -356,7 +368,10 @@ namespace XTL302Lib.Models
             var request = new SetParametersRequestModel(parameters.StartAngle, parameters.EndAngle, parameters.PointsPerDegree, parameters.RotateSpeed, parameters.EnableIntensity);
             request.Write(_writer);
             _writer.Flush();
-            _syncer.WaitOne();
+            if (!_syncer.WaitOne(_timeout))
+            {
+                return false;
+            }
 
             var response = new SetParametersResponseModel(_lastDataPacket);
             response.ProcessData();
@@ -369,7 +384,10 @@ namespace XTL302Lib.Models
             var request = new StateRequestModel(state);
             request.Write(_writer);
             _writer.Flush();
-            _syncer.WaitOne();
+            if (!_syncer.WaitOne(_timeout))
+            {
+                return false;
+            }
 
             var response = new StateResponseModel(_lastDataPacket);
             response.ProcessData();

@@ -48,11 +48,7 @@ namespace XTL302Lib.Models
         {
             return new XTL302ScannerFrameModel()
             {
-                LaserScanerFrame = new LaserScannerFrameModel()
-                {
-                    Timestamp = LaserScanerFrame.Timestamp,
-                    Lines = new List<List<Point3D<double>>>(LaserScanerFrame.Lines)
-                },
+                LaserScanerFrame = (LaserScannerFrameModel)LaserScanerFrame.Clone(),
                 RawPoints = new ObservableCollection<RawPointModel>(RawPoints)
             };
         }
