@@ -97,7 +97,7 @@ public class SickLmc5xxTests
         IEnumerable<string> Stream()
         {
             yield return "sEA LMDscandata 1";
-            for (var i = 0; i < 5; i++)
+            for (var i = 0; i < 10; i++)
             {
                 Thread.Sleep(300);
                 yield return scan + " 100";
