@@ -103,9 +103,10 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                 var property = arg as CX1S3ScannerParametersModel;
                 if (property!=null)
                 {
-                    // SetParameters blocks until the device reports back valid parameters, or
-                    // returns at once if no parameter packet has been received yet.
-                    SetParameters(property);
+                    // SetParameters blocks until the device reports back valid parameters, at most
+                    // Timeout, or returns at once if no parameter packet has been received yet;
+                    // either failure makes the result false.
+                    isok &= SetParameters(property);
                     _deviceParameters.EchoMode = property.EchoMode;
                 }
                 else if (arg is ushort echoMode)
@@ -283,11 +284,11 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                 var receivedBuffer = _msopClient.Receive(ref remoteEp);
                 totalBinFrame.AddRange(receivedBuffer);
 
-                // Packets are only handled at exactly 1212 bytes. Any other size stays in the
-                // buffer and is merged with the next packet, so one odd-sized packet throws off
-                // every comparison that follows.
+                // Packets are only handled at exactly 1212 bytes. A packet of any other size is
+                // dropped, so it cannot throw off the packets that follow.
                 if (totalBinFrame.Count != ReceivedMsopBufferSize)
                 {
+                    totalBinFrame.Clear();
                     continue;
                 }
 
@@ -535,6 +536,11 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                     }
                 }
             }
+            catch (SocketException ex) when (ex.SocketErrorCode == SocketError.TimedOut)
+            {
+                // No parameter packet within Timeout: the loop keeps listening while connected, so
+                // later parameter writes still get their answer.
+            }
             catch (Exception ex)
             {
                 CallErrorRaisedEvent(this,
@@ -549,11 +555,11 @@ public class CX1S3 : Contracts.AbstractNetworkClient
     /// Builds a write packet on top of the last read packet, so bytes not set here keep their
     /// received values.
     /// </summary>
-    private void SetParameters(CX1S3ScannerParametersModel parameters)
+    private bool SetParameters(CX1S3ScannerParametersModel parameters)
     {
         if (_lastParametersBuffer == null || _lastParametersBuffer.Length < ReceivedDifopBufferSize)
         {
-            return;
+            return false;
         }
 
         var buffer = _lastParametersBuffer;
@@ -634,10 +640,12 @@ public class CX1S3 : Contracts.AbstractNetworkClient
 
         _ucwpClient.Send(buffer, buffer.Length);
         // The pause lets the device apply the change before a fresh parameter read is requested;
-        // the wait then blocks until valid data returns.
+        // the wait then blocks until valid data returns, at most Timeout. A signal left from an
+        // earlier read that came too late is cleared first.
         Thread.Sleep(1000);
 
+        _syncer.Reset();
         _isScanParametersUpdateRequired = true;
-        _syncer.WaitOne();
+        return _syncer.WaitOne(Timeout);
     }
 }
