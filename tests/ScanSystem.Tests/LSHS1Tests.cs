@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using LSHS1Lib.Models;
 using ScannerStandIn;
 using Xunit;
@@ -46,7 +48,8 @@ public class LSHS1Tests
         Assert.True(scanner.StopAction());
         Assert.True(scanner.Disconnect());
 
-        foreach (var turn in turns.Skip(1))
+        // Every frame, the first too, is a whole turn.
+        foreach (var turn in turns)
         {
             var points = Assert.Single(turn.LaserScanerFrame.Lines);
             Assert.InRange(points.Count, 300, 349);
@@ -73,5 +76,43 @@ public class LSHS1Tests
         standIn.Start();
         using var again = new LSHS1(6699, 7788, "127.0.0.1", 2000);
         Assert.True(again.Connect());
+    }
+
+    [Fact]
+    public void ParametersSetWhileTheDeviceIsSilentFailInTimeAndSucceedOnceItAnswersAgain()
+    {
+        using var scanner = new LSHS1(6699, 7788, "127.0.0.1", 2000);
+        using (var standIn = Program.Create("LSHS1", [6699, 7788], new Scene(3.5)))
+        {
+            standIn.Start();
+            Assert.True(scanner.Connect());
+        }
+        var set = new LSHS1ScannerParametersModel
+        {
+            RotateSpeed = 80, RemoteIP = "10.0.0.7", LocalIP = "10.0.0.8", MacAddress = [1, 2, 3, 4, 5, 6],
+            PortMsop = 6000, PortDifop = 6001, IsRotate = true, IsDevicePacketSent = true,
+        };
+
+        // A device that takes the write but sends no control packet.
+        using (new UdpClient(new IPEndPoint(IPAddress.Loopback, 2368)))
+        {
+            var unanswered = Task.Run(() => scanner.SetActionParameters(set));
+            Assert.True(unanswered.Wait(20000));
+            Assert.False(unanswered.Result);
+        }
+
+        // The device answers again only after the control socket's receive timeout has passed, and
+        // is listening before the write is sent.
+        Thread.Sleep(1000);
+        using var again = Program.Create("LSHS1", [6699, 7788], new Scene(3.5));
+        again.Start();
+        Thread.Sleep(1000);
+        var answered = Task.Run(() => scanner.SetActionParameters(set));
+        Assert.True(answered.Wait(20000));
+        Assert.True(answered.Result);
+        object[] parameters = null;
+        Assert.True(scanner.GetActionParameters(ref parameters));
+        var back = (LSHS1ScannerParametersModel)parameters[0];
+        Assert.Equal((80, "10.0.0.7", 6000), (back.RotateSpeed, back.RemoteIP, back.PortMsop));
     }
 }

@@ -161,8 +161,8 @@ namespace LSHS1Lib.Models
                     if (param is LSHS1ScannerParametersModel parameter)
                     {
                         // Each parameters object blocks in SetParameters until the next control
-                        // packet has been parsed.
-                        SetParameters(parameter);
+                        // packet has been parsed, at most Timeout; none makes the result false.
+                        isSuccess &= SetParameters(parameter);
                     }
                 }
             }
@@ -187,7 +187,7 @@ namespace LSHS1Lib.Models
                     {
                         _msopClient = new UdpClient(LocalMsopPort);
                         // The receive timeout is in milliseconds. A timeout throws on the receive
-                        // threads and ends their loops.
+                        // threads; it ends the data loop, while the control loop keeps listening.
                         _msopClient.Client.ReceiveTimeout = Timeout;
                         _msopClient.Connect(RemoteHost, RemoteMsopPort);
 
@@ -338,10 +338,12 @@ namespace LSHS1Lib.Models
 
                             // The first wrap after start becomes time zero, so frame timestamps
                             // are seconds since the first complete turn began.
+                            // The points before it are only part of a turn and are dropped.
                             if (_isInitialFrame)
                             {
                                 _startTime = currentTime;
                                 _isInitialFrame = false;
+                                frame.RawPoints.Clear();
                             }
 
                             // The clone is sent so the receiver never sees the next frame's points
@@ -456,6 +458,11 @@ namespace LSHS1Lib.Models
                     // A packet with a different header is discarded as well.
                     bytesList.Clear();
                 }
+                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.TimedOut)
+                {
+                    // No control packet within Timeout: the loop keeps listening while connected,
+                    // so later parameter writes still get their answer.
+                }
                 catch (Exception ex)
                 {
                     CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Ошибка получения данных устройства: {1}.", Name, ex.Message));
@@ -468,7 +475,7 @@ namespace LSHS1Lib.Models
         /// Отправка параметров на сканер
         /// </summary>
         /// <param name="parameters"></param>
-        private void SetParameters(LSHS1ScannerParametersModel parameters)
+        private bool SetParameters(LSHS1ScannerParametersModel parameters)
         {
             // Буфер для формата установки параметров
             byte[] bytesToSend = new byte[ReceivedBufferSize];
@@ -530,9 +537,11 @@ namespace LSHS1Lib.Models
             foreach (var item in Sdk.Sdk.GetSetParametersTail) bytesToSend[i_byte++] = item;
 
             _difopClient.Send(bytesToSend, bytesToSend.Length);
+            // A signal left from an earlier read that came too late is cleared first.
+            _syncer.Reset();
             _isScanParametersUpdateRequired = true;
-            // This waits with no timeout until ProcessDifop parses a control packet.
-            _syncer.WaitOne();
+            // This waits at most Timeout until ProcessDifop parses a control packet.
+            return _syncer.WaitOne(Timeout);
         }
     }
 }
