@@ -88,14 +88,17 @@ namespace ILSF13Lib.Models
 
             // Distance
             var distlength = BinaryPrimitives.ReadUInt16BigEndian(new byte[] { Data[6], Data[7] });
-            if (distlength > (Data.Length - 8) / 2)
+            var distsize = replytype == 0 ? 4 : 2;
+            if (distlength > (Data.Length - 8) / distsize)
             {
                 return;
             }
             var dist = new List<int>();
             for (var k = 0; k < distlength; k++)
             {
-                var val = BinaryPrimitives.ReadUInt16BigEndian(new byte[] { Data[8 + 2 * k], Data[8 + 2 * k + 1] });
+                var val = distsize == 4
+                    ? BinaryPrimitives.ReadInt32BigEndian(new byte[] { Data[8 + 4 * k], Data[8 + 4 * k + 1], Data[8 + 4 * k + 2], Data[8 + 4 * k + 3] })
+                    : BinaryPrimitives.ReadUInt16BigEndian(new byte[] { Data[8 + 2 * k], Data[8 + 2 * k + 1] });
                 dist.Add(val);
             }
 
@@ -108,7 +111,7 @@ namespace ILSF13Lib.Models
             }
 
             // Timestamp
-            var timestampindex = 8 + 2 * distlength;
+            var timestampindex = 8 + distsize * distlength;
             if (timestampindex >= Data.Length)
             {
                 return;

@@ -146,6 +146,9 @@ namespace ILSF13Lib.Models
                     {
                         CallErrorRaisedEvent(this, new ErrorRaisedEventArgs("{0}: Устройство недоступно для подключения. {1}", Name, e.Message));
 
+                        // Открытые до ошибки соединения закрываются: Disconnect их не закроет.
+                        _msopClient?.Close();
+                        _dfopClient?.Close();
                         isconnected = false;
                         IsConnected = false;
                     }
@@ -323,6 +326,8 @@ namespace ILSF13Lib.Models
             catch (Exception e)
             {
                 CallErrorRaisedEvent(this, new ErrorRaisedEventArgs(e.Message));
+                // Захват прекращён: флаг сбрасывается, чтобы его можно было запустить снова.
+                base.StopAction();
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Sockets;
 
 namespace ILSF13Lib.Models
 {
@@ -8,12 +9,13 @@ namespace ILSF13Lib.Models
 
         public SetIPRequestModel(string ip)
         {
-            var ippart = new byte[4];
-
-            if (IPAddress.TryParse(ip, out IPAddress address))
+            // Неверная строка или адрес не IPv4 не отправляются: Parse бросает FormatException.
+            var address = IPAddress.Parse(ip);
+            if (address.AddressFamily != AddressFamily.InterNetwork)
             {
-                ippart = address.GetAddressBytes();
+                throw new FormatException($"{ip}: требуется адрес IPv4.");
             }
+            var ippart = address.GetAddressBytes();
 
             Data = new byte[4];
             Data[0] = ippart[0];

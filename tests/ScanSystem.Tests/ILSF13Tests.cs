@@ -52,6 +52,36 @@ public class ILSF13Tests
     }
 
     [Fact]
+    public void FrameOfLongDataReadsFourByteDistances()
+    {
+        // Reply type 0 (long data), start -10°, 0.1° step, three distances of 4 bytes, timestamp
+        var data = new byte[] { 0, 0, 0xFC, 0x18, 0, 4, 0, 3, 0, 1, 0x11, 0x70, 0, 0, 0, 200, 0, 0, 0x30, 0x39, 1, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+        var frame = new GetFrameResponseModel { Data = data };
+        frame.ProcessData();
+
+        Assert.Equal(new[] { 70000, 200, 12345 }, frame.Points.Select(p => p.Item2));
+        Assert.Equal(-9.8f, frame.Points[^1].Item1, 0.001f);
+        Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 }, frame.Timestamp);
+    }
+
+    [Theory]
+    [InlineData("127.0.0.300")]
+    [InlineData("::1")]
+    public void AddressThatIsNoIPv4IsRefusedAndNotSent(string ip)
+    {
+        using var standIn = Program.Create("ILSF13", new[] { Port }, new Scene(2.0));
+        standIn.Start();
+        using var device = new ILSF13("127.0.0.1", Port, 2000);
+        Assert.True(device.Connect());
+
+        Assert.Throws<FormatException>(() => device.SetActionParameters(new ILSF13NetworkParametersModel { Ip = ip, Port = 4001 }));
+        object[] parameters = null;
+        Assert.True(device.GetActionParameters(ref parameters));
+        Assert.Equal("127.0.0.1", ((ILSF13NetworkParametersModel)parameters[1]).Ip);
+        Assert.True(device.Disconnect());
+    }
+
+    [Fact]
     public void ConnectWhereNoDeviceAnswersFailsWithAnError()
     {
         var closedPort = Loopback.ClosedPort();
