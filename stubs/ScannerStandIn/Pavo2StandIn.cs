@@ -133,7 +133,7 @@ public class Pavo2StandIn : IStandIn
 
     /// <summary>
     /// EB 90 C0 00, 8 bytes, data type (0: intensity and distance), resolution, start and end
-    /// angle in hundredths, the points and the 4 bytes the decoder skips.
+    /// angle in hundredths, the points and the 20-byte closing part opening with a timestamp (ms).
     /// </summary>
     private byte[] Frame()
     {
@@ -144,7 +144,7 @@ public class Pavo2StandIn : IStandIn
         var intensity = Get(Function.Intensity) > 0;
         var count = (int)Math.Round((end - start) * 100 / resolution) + 1;
         var size = intensity ? 4 : 2;
-        var data = new byte[20 + count * size + 4];
+        var data = new byte[20 + count * size + 20];
         Sdk.DataFlags[(int)Function.Frame].CopyTo(data, 0);
         BinaryPrimitives.WriteInt16BigEndian(data.AsSpan(12), (short)(intensity ? 0 : 1));
         BinaryPrimitives.WriteInt16BigEndian(data.AsSpan(14), (short)resolution);
@@ -158,6 +158,7 @@ public class Pavo2StandIn : IStandIn
             }
             BinaryPrimitives.WriteInt16BigEndian(data.AsSpan(20 + i * size + size - 2), raw);
         }
+        BinaryPrimitives.WriteInt32BigEndian(data.AsSpan(data.Length - 20), (int)Environment.TickCount64);
         return data;
     }
 

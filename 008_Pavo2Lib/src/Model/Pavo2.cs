@@ -81,23 +81,28 @@ namespace Pavo2Lib.Model
             bool isok = true;
 
 
-            var scanner_prm = new Pavo2ScannerParametersModel();
-            scanner_prm.RotateSpeed = GetMotorSpeed();
-            scanner_prm.AngleResolution = GetAngleResolution();
+            // The exchange holds the frame loop's lock, so a running capture does not read the
+            // replies as frames.
+            lock (_locker)
+            {
+                var scanner_prm = new Pavo2ScannerParametersModel();
+                scanner_prm.RotateSpeed = GetMotorSpeed();
+                scanner_prm.AngleResolution = GetAngleResolution();
 
-            var angle = GetAngleRange();
-            scanner_prm.StartAngle = angle.Item1;
-            scanner_prm.EndAngle = angle.Item2;
-            scanner_prm.IsOutdoor = GetOutdoorStrengthenState();
-            scanner_prm.IsEcho = GetEchoState();
-            scanner_prm.IsIntensity = GetIntensityState();
+                var angle = GetAngleRange();
+                scanner_prm.StartAngle = angle.Item1;
+                scanner_prm.EndAngle = angle.Item2;
+                scanner_prm.IsOutdoor = GetOutdoorStrengthenState();
+                scanner_prm.IsEcho = GetEchoState();
+                scanner_prm.IsIntensity = GetIntensityState();
 
-            var n_prm = new Pavo2NetworkParametersModel();
-            n_prm.Ip = GetIP();
-            n_prm.Port = GetPort();
+                var n_prm = new Pavo2NetworkParametersModel();
+                n_prm.Ip = GetIP();
+                n_prm.Port = GetPort();
 
-            // The order is fixed: scanner settings first, network settings second.
-            parameters = new object[] { scanner_prm, n_prm };
+                // The order is fixed: scanner settings first, network settings second.
+                parameters = new object[] { scanner_prm, n_prm };
+            }
 
             return isok;
         }
@@ -106,28 +111,32 @@ namespace Pavo2Lib.Model
         public override bool SetActionParameters(params object?[]? args)
         {
             bool isok = true;
-            if (args != null)
+            // As in GetActionParameters, the writes and read-backs hold the frame loop's lock.
+            lock (_locker)
             {
-                // Arguments of other types are skipped. The first failed group stops the loop, and
-                // settings from earlier groups stay applied on the device.
-                foreach (var arg in args)
+                if (args != null)
                 {
-                    if (arg is Pavo2ScannerParametersModel) //установка параметров управления сканером
+                    // Arguments of other types are skipped. The first failed group stops the loop, and
+                    // settings from earlier groups stay applied on the device.
+                    foreach (var arg in args)
                     {
-                        isok = SetScanParameters((Pavo2ScannerParametersModel)arg);
-                        if (!isok)
+                        if (arg is Pavo2ScannerParametersModel) //установка параметров управления сканером
                         {
-                            CallErrorRaisedEvent(this, new Contracts.ErrorRaisedEventArgs("{0}: Ошибка установки параметров сканирования.", Name));
-                            break;
+                            isok = SetScanParameters((Pavo2ScannerParametersModel)arg);
+                            if (!isok)
+                            {
+                                CallErrorRaisedEvent(this, new Contracts.ErrorRaisedEventArgs("{0}: Ошибка установки параметров сканирования.", Name));
+                                break;
+                            }
                         }
-                    }
-                    else if (arg is Pavo2NetworkParametersModel) //установка параметров сети устройства
-                    {
-                        isok = SetNetworkParameters((Pavo2NetworkParametersModel)arg);
-                        if (!isok)
+                        else if (arg is Pavo2NetworkParametersModel) //установка параметров сети устройства
                         {
-                            CallErrorRaisedEvent(this, new Contracts.ErrorRaisedEventArgs("{0}: Ошибка установки сетевыхпараметров.", Name));
-                            break;
+                            isok = SetNetworkParameters((Pavo2NetworkParametersModel)arg);
+                            if (!isok)
+                            {
+                                CallErrorRaisedEvent(this, new Contracts.ErrorRaisedEventArgs("{0}: Ошибка установки сетевыхпараметров.", Name));
+                                break;
+                            }
                         }
                     }
                 }
@@ -243,8 +252,17 @@ namespace Pavo2Lib.Model
             }
 
             // Capture is switched off only after the loop has let go of the reader, so this
-            // exchange does not mix with frame data.
-            SetCaptureState(false);
+            // exchange does not mix with frame data. A lost link fails the exchange: the stop then
+            // reports false, and Disconnect still closes the streams.
+            try
+            {
+                SetCaptureState(false);
+            }
+            catch (Exception ex)
+            {
+                CallErrorRaisedEvent(this, new Contracts.ErrorRaisedEventArgs("Scanner " + Name + ": " + ex.Message));
+                isok = false;
+            }
 
             return isok;
         }

@@ -50,8 +50,8 @@ namespace Pavo2Lib.Models
             // Model 0 carries an intensity and a distance per point (4 bytes); other models carry
             // only a distance (2 bytes), with intensity left at 0.
             short step = model == 00 ? (short)4 : (short)2;
-            var length = Data.Length - 24;
-            // Points start at byte 20 and the loop reads over Data.Length - 24 bytes; reads past
+            var length = Data.Length - 40;
+            // Points start at byte 20 and end where the 20-byte closing part begins; reads past
             // the end throw and are caught per point so earlier points are kept.
             for (int i = 0; i < length; i += step)
             {

@@ -1,6 +1,7 @@
 using Pavo2Lib.Sdk;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 
 namespace Pavo2Lib.Models
 {
@@ -12,13 +13,14 @@ namespace Pavo2Lib.Models
             fun.AddRange(Sdk.Sdk.DataFlags[(int)Function.Ip]);
             fun[Sdk.Sdk.CmdSetGetIndex] = Sdk.Sdk.CmdSet;
 
-            var v = new byte[4];
-            // An unparsable string sends four zero bytes; an IPv6 address would add sixteen bytes
-            // instead of four.
-            if (IPAddress.TryParse(ip, out var address))
+            // An unparsable string or an address other than IPv4 is not sent: Parse throws a
+            // FormatException, as does this check, so the 4-byte field never holds a bogus address.
+            var address = IPAddress.Parse(ip);
+            if (address.AddressFamily != AddressFamily.InterNetwork)
             {
-                v = address.GetAddressBytes();
+                throw new FormatException($"{ip}: an IPv4 address is required.");
             }
+            var v = address.GetAddressBytes();
             fun.AddRange(v);
 
             Data = fun.ToArray();
