@@ -117,10 +117,13 @@ public class _3iT1Tests
                 ns.Write("\r\n"u8);
             }
         });
-        var device = new Device(new NetworkLocation(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port)) { Timeout = 1000 };
+        var device = new Device(new NetworkLocation(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port)) { Timeout = 10000 };
 
+        // Only the persist waits 1 s, so a slow machine still opens and reads within the long timeout.
         device.Open();
+        device.Timeout = 1000;
         Assert.Throws<TimeoutException>(device.PersistSettings);
+        device.Timeout = 10000;
         Thread.Sleep(1500);
         Assert.Equal(10, device.GetScanFrequency());
         Assert.Equal(10, device.GetScanFrequency());
