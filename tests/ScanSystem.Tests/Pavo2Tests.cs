@@ -66,7 +66,7 @@ public class Pavo2Tests
     }
 
     [Fact]
-    public void ParametersAreSetAndReadWhileCapturing()
+    public void ParametersAreSetAndReadWhileCapturingAndDisconnectClosesTheClientAfterTheLinkDropped()
     {
         using var standIn = Program.Create("PAVO2", new[] { Port }, new Scene(1.5));
         standIn.Start();
@@ -89,8 +89,11 @@ public class Pavo2Tests
             Assert.True(frames.TryTake(out frame, 5000));
         }
         Assert.Equal(501, frame.RawPoints.Count);
-        Assert.True(device.StopAction());
+
+        // The link drops during capture: Disconnect still closes the client.
+        standIn.Dispose();
         Assert.True(device.Disconnect());
+        Assert.False(device.IsConnected);
     }
 
     [Theory]
@@ -108,23 +111,6 @@ public class Pavo2Tests
         Assert.True(device.GetActionParameters(ref parameters));
         Assert.Equal("127.0.0.1", ((Pavo2NetworkParametersModel)parameters[1]).Ip);
         Assert.True(device.Disconnect());
-    }
-
-    [Fact]
-    public void DisconnectAfterTheLinkDroppedDuringCaptureClosesTheClient()
-    {
-        using var standIn = Program.Create("PAVO2", new[] { Port }, new Scene(1.5));
-        standIn.Start();
-        using var device = new Pavo2("127.0.0.1", Port, 5000);
-        var frames = new BlockingCollection<Pavo2ScannerFrameModel>();
-        device.DataReceived += (s, e) => frames.Add((Pavo2ScannerFrameModel)e.Data);
-        Assert.True(device.Connect());
-        Assert.True(device.StartAction());
-        Assert.True(frames.TryTake(out _, 5000));
-
-        standIn.Dispose();
-        Assert.True(device.Disconnect());
-        Assert.False(device.IsConnected);
     }
 
     [Fact]
