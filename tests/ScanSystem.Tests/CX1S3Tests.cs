@@ -39,6 +39,8 @@ public class CX1S3Tests
         var back = (CX1S3ScannerParametersModel)parameters[0];
         Assert.Equal((60, "10.0.0.7", "10.0.0.8", "01-02-03-04-05-06", 6000, 6001, true, 3),
             (back.RotateSpeed, back.RemoteIP, back.LocalIP, back.MacAddressS, back.PortMsop, back.PortDifop, back.IsRotate, back.EchoMode));
+        // A mistyped address is refused, not written as 0.0.0.0.
+        Assert.Throws<FormatException>(() => scanner.SetActionParameters(new CX1S3ScannerParametersModel { RemoteIP = "10.0.0.7", LocalIP = "10.0.0.300" }));
         Assert.True(scanner.SetActionParameters((ushort)2));
         Assert.True(scanner.GetActionParameters(ref parameters));
         Assert.Equal(2, ((CX1S3ScannerParametersModel)parameters[0]).EchoMode);

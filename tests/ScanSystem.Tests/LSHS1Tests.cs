@@ -36,6 +36,8 @@ public class LSHS1Tests
         var back = (LSHS1ScannerParametersModel)parameters[0];
         Assert.Equal((80, "10.0.0.7", "10.0.0.8", "01-02-03-04-05-06", 6000, 6001, true, true),
             (back.RotateSpeed, back.RemoteIP, back.LocalIP, back.MacAddressS, back.PortMsop, back.PortDifop, back.IsRotate, back.IsDevicePacketSent));
+        // A mistyped address is refused, not written as 0.0.0.0.
+        Assert.Throws<FormatException>(() => scanner.SetActionParameters(new LSHS1ScannerParametersModel { RemoteIP = "10.0.0.300", LocalIP = "10.0.0.8" }));
 
         Assert.True(scanner.StartAction());
         var turns = new List<LSHS1ScannerFrameModel>();

@@ -35,6 +35,10 @@ public class XTL302Tests
         Assert.True(device.GetActionParameters(ref parameters));
         Assert.Equivalent(scan, parameters[0], strict: true);
         Assert.Equivalent(network, parameters[1], strict: true);
+        // A mistyped address is refused, and the device keeps the one it has.
+        Assert.Throws<FormatException>(() => device.SetActionParameters(new XTL302NetworkParametersModel { Ip = "127.0.0.300", Mask = "255.255.0.0", Gateway = "127.0.0.3", Port = 8011 }));
+        Assert.True(device.GetActionParameters(ref parameters));
+        Assert.Equivalent(network, parameters[1], strict: true);
 
         Assert.True(device.StartAction());
         Assert.True(frames.TryTake(out var frame, 5000));

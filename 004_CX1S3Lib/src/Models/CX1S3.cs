@@ -580,20 +580,23 @@ public class CX1S3 : Contracts.AbstractNetworkClient
         }
 
         var remoteIp = new byte[] { 0x00, 0x00, 0x00, 0x00 };
-        if (IPAddress.TryParse(parameters.RemoteIP, out var remoteIpObject))
+        // An address that fails to parse or is no IPv4 is refused, not written as zero bytes.
+        if (!IPAddress.TryParse(parameters.RemoteIP, out var remoteIpObject) || remoteIpObject.AddressFamily != AddressFamily.InterNetwork)
         {
-            remoteIp = remoteIpObject.GetAddressBytes();
+            throw new FormatException($"{parameters.RemoteIP}: an IPv4 address is required.");
         }
+        remoteIp = remoteIpObject.GetAddressBytes();
         foreach (var item in remoteIp)
         {
             buffer[index++] = item;
         }
 
         var localIp = new byte[] { 0x00, 0x00, 0x00, 0x00 };
-        if (IPAddress.TryParse(parameters.LocalIP, out var localIpObject))
+        if (!IPAddress.TryParse(parameters.LocalIP, out var localIpObject) || localIpObject.AddressFamily != AddressFamily.InterNetwork)
         {
-            localIp = localIpObject.GetAddressBytes();
+            throw new FormatException($"{parameters.LocalIP}: an IPv4 address is required.");
         }
+        localIp = localIpObject.GetAddressBytes();
         
         foreach (var item in localIp)
         {

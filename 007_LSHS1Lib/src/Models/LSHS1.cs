@@ -496,17 +496,19 @@ namespace LSHS1Lib.Models
             
             // получаем адрес
             byte[] remoteIpBytes = new byte[4];
-            // An unparsable IP leaves four zero bytes in its place.
-            if (IPAddress.TryParse(parameters.RemoteIP, out IPAddress ipAddress))
+            // An IP that fails to parse or is no IPv4 is refused, not written as zero bytes.
+            if (!IPAddress.TryParse(parameters.RemoteIP, out IPAddress ipAddress) || ipAddress.AddressFamily != AddressFamily.InterNetwork)
             {
-                remoteIpBytes = ipAddress.GetAddressBytes();
+                throw new FormatException($"{parameters.RemoteIP}: an IPv4 address is required.");
             }
+            remoteIpBytes = ipAddress.GetAddressBytes();
             foreach (var item in remoteIpBytes) bytesToSend[i_byte++] = item;   // IP адрес сканера
             byte[] localIpBytes = new byte[4];
-            if (IPAddress.TryParse(parameters.LocalIP, out IPAddress localIpAddress))
+            if (!IPAddress.TryParse(parameters.LocalIP, out IPAddress localIpAddress) || localIpAddress.AddressFamily != AddressFamily.InterNetwork)
             {
-                localIpBytes = localIpAddress.GetAddressBytes();
+                throw new FormatException($"{parameters.LocalIP}: an IPv4 address is required.");
             }
+            localIpBytes = localIpAddress.GetAddressBytes();
             
             foreach (var item in localIpBytes) bytesToSend[i_byte++] = item;    // IP сервера получения данных
 

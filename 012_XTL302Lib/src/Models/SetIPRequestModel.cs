@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 using XTL302Lib.Enums;
 
 namespace XTL302Lib.Models;
@@ -18,24 +19,27 @@ public class SetIPRequestModel : BasePacketModel
 
     var addr = new byte[4];
 
-    // Any address that fails to parse is sent as four zero bytes, without error.
-    if (IPAddress.TryParse(ip, out var address)) {
-      addr = address.GetAddressBytes();
+    // An address that fails to parse or is no IPv4 is refused, not sent as zero bytes.
+    if (!IPAddress.TryParse(ip, out var address) || address.AddressFamily != AddressFamily.InterNetwork) {
+      throw new FormatException($"{ip}: an IPv4 address is required.");
     }
+    addr = address.GetAddressBytes();
     tmp.AddRange(addr);
 
     var msk = new byte[4];
 
-    if (IPAddress.TryParse(mask, out var maskd)) {
-      msk = maskd.GetAddressBytes();
+    if (!IPAddress.TryParse(mask, out var maskd) || maskd.AddressFamily != AddressFamily.InterNetwork) {
+      throw new FormatException($"{mask}: an IPv4 mask is required.");
     }
+    msk = maskd.GetAddressBytes();
     tmp.AddRange(msk);
 
     var gate = new byte[4];
 
-    if (IPAddress.TryParse(gateway, out var gatewayd)) {
-      gate = gatewayd.GetAddressBytes();
+    if (!IPAddress.TryParse(gateway, out var gatewayd) || gatewayd.AddressFamily != AddressFamily.InterNetwork) {
+      throw new FormatException($"{gateway}: an IPv4 address is required.");
     }
+    gate = gatewayd.GetAddressBytes();
     tmp.AddRange(gate);
 
     // Port bytes follow machine byte order, read back as little-endian by GetIPResponseModel.
