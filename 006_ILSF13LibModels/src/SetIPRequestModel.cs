@@ -1,5 +1,5 @@
 using System.Net;
-using System.Net.Sockets;
+using Contracts.Tools;
 
 namespace ILSF13Lib.Models
 {
@@ -9,13 +9,8 @@ namespace ILSF13Lib.Models
 
         public SetIPRequestModel(string ip)
         {
-            // Неверная строка или адрес не IPv4 не отправляются: Parse бросает FormatException.
-            var address = IPAddress.Parse(ip);
-            if (address.AddressFamily != AddressFamily.InterNetwork)
-            {
-                throw new FormatException($"{ip}: требуется адрес IPv4.");
-            }
-            var ippart = address.GetAddressBytes();
+            // Неверная строка или адрес не IPv4 не отправляются: IPv4Bytes бросает FormatException.
+            var ippart = NetworkTools.IPv4Bytes(ip);
 
             Data = new byte[4];
             Data[0] = ippart[0];

@@ -20,5 +20,16 @@ namespace Contracts.Tools
 
             return result;
         }
+
+        /// <summary>
+        /// The four bytes of an IPv4 address. A string that does not parse, or an address of
+        /// another family, throws a FormatException, so no device field gets a bogus address.
+        /// </summary>
+        public static byte[] IPv4Bytes(string sip)
+        {
+            if (!IPAddress.TryParse(sip, out var ip) || ip.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+                throw new FormatException($"{sip}: an IPv4 address is required.");
+            return ip.GetAddressBytes();
+        }
     }
 }

@@ -579,24 +579,14 @@ public class CX1S3 : Contracts.AbstractNetworkClient
             buffer[index++] = item;
         }
 
-        var remoteIp = new byte[] { 0x00, 0x00, 0x00, 0x00 };
-        // An address that fails to parse or is no IPv4 is refused, not written as zero bytes.
-        if (!IPAddress.TryParse(parameters.RemoteIP, out var remoteIpObject) || remoteIpObject.AddressFamily != AddressFamily.InterNetwork)
-        {
-            throw new FormatException($"{parameters.RemoteIP}: an IPv4 address is required.");
-        }
-        remoteIp = remoteIpObject.GetAddressBytes();
+        // An address that fails to parse or is no IPv4 is refused (FormatException), not written as zero bytes.
+        var remoteIp = Contracts.Tools.NetworkTools.IPv4Bytes(parameters.RemoteIP);
         foreach (var item in remoteIp)
         {
             buffer[index++] = item;
         }
 
-        var localIp = new byte[] { 0x00, 0x00, 0x00, 0x00 };
-        if (!IPAddress.TryParse(parameters.LocalIP, out var localIpObject) || localIpObject.AddressFamily != AddressFamily.InterNetwork)
-        {
-            throw new FormatException($"{parameters.LocalIP}: an IPv4 address is required.");
-        }
-        localIp = localIpObject.GetAddressBytes();
+        var localIp = Contracts.Tools.NetworkTools.IPv4Bytes(parameters.LocalIP);
         
         foreach (var item in localIp)
         {

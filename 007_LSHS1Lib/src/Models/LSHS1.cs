@@ -495,20 +495,10 @@ namespace LSHS1Lib.Models
             foreach (var item in rotateSpeedBytes) bytesToSend[i_byte++] = item;   // количество оборотов
             
             // получаем адрес
-            byte[] remoteIpBytes = new byte[4];
-            // An IP that fails to parse or is no IPv4 is refused, not written as zero bytes.
-            if (!IPAddress.TryParse(parameters.RemoteIP, out IPAddress ipAddress) || ipAddress.AddressFamily != AddressFamily.InterNetwork)
-            {
-                throw new FormatException($"{parameters.RemoteIP}: an IPv4 address is required.");
-            }
-            remoteIpBytes = ipAddress.GetAddressBytes();
+            // An IP that fails to parse or is no IPv4 is refused (FormatException), not written as zero bytes.
+            byte[] remoteIpBytes = Contracts.Tools.NetworkTools.IPv4Bytes(parameters.RemoteIP);
             foreach (var item in remoteIpBytes) bytesToSend[i_byte++] = item;   // IP адрес сканера
-            byte[] localIpBytes = new byte[4];
-            if (!IPAddress.TryParse(parameters.LocalIP, out IPAddress localIpAddress) || localIpAddress.AddressFamily != AddressFamily.InterNetwork)
-            {
-                throw new FormatException($"{parameters.LocalIP}: an IPv4 address is required.");
-            }
-            localIpBytes = localIpAddress.GetAddressBytes();
+            byte[] localIpBytes = Contracts.Tools.NetworkTools.IPv4Bytes(parameters.LocalIP);
             
             foreach (var item in localIpBytes) bytesToSend[i_byte++] = item;    // IP сервера получения данных
 

@@ -1,7 +1,7 @@
 using Pavo2Lib.Sdk;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
+using Contracts.Tools;
 
 namespace Pavo2Lib.Models
 {
@@ -13,14 +13,9 @@ namespace Pavo2Lib.Models
             fun.AddRange(Sdk.Sdk.DataFlags[(int)Function.Ip]);
             fun[Sdk.Sdk.CmdSetGetIndex] = Sdk.Sdk.CmdSet;
 
-            // An unparsable string or an address other than IPv4 is not sent: Parse throws a
-            // FormatException, as does this check, so the 4-byte field never holds a bogus address.
-            var address = IPAddress.Parse(ip);
-            if (address.AddressFamily != AddressFamily.InterNetwork)
-            {
-                throw new FormatException($"{ip}: an IPv4 address is required.");
-            }
-            var v = address.GetAddressBytes();
+            // An unparsable string or an address other than IPv4 is not sent: IPv4Bytes throws a
+            // FormatException, so the 4-byte field never holds a bogus address.
+            var v = NetworkTools.IPv4Bytes(ip);
             fun.AddRange(v);
 
             Data = fun.ToArray();

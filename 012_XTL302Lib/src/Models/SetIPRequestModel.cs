@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
+using Contracts.Tools;
 using XTL302Lib.Enums;
 
 namespace XTL302Lib.Models;
@@ -17,29 +17,14 @@ public class SetIPRequestModel : BasePacketModel
 
     var tmp = new List<byte>();
 
-    var addr = new byte[4];
-
-    // An address that fails to parse or is no IPv4 is refused, not sent as zero bytes.
-    if (!IPAddress.TryParse(ip, out var address) || address.AddressFamily != AddressFamily.InterNetwork) {
-      throw new FormatException($"{ip}: an IPv4 address is required.");
-    }
-    addr = address.GetAddressBytes();
+    // An address that fails to parse or is no IPv4 is refused (FormatException), not sent as zero bytes.
+    var addr = NetworkTools.IPv4Bytes(ip);
     tmp.AddRange(addr);
 
-    var msk = new byte[4];
-
-    if (!IPAddress.TryParse(mask, out var maskd) || maskd.AddressFamily != AddressFamily.InterNetwork) {
-      throw new FormatException($"{mask}: an IPv4 mask is required.");
-    }
-    msk = maskd.GetAddressBytes();
+    var msk = NetworkTools.IPv4Bytes(mask);
     tmp.AddRange(msk);
 
-    var gate = new byte[4];
-
-    if (!IPAddress.TryParse(gateway, out var gatewayd) || gatewayd.AddressFamily != AddressFamily.InterNetwork) {
-      throw new FormatException($"{gateway}: an IPv4 address is required.");
-    }
-    gate = gatewayd.GetAddressBytes();
+    var gate = NetworkTools.IPv4Bytes(gateway);
     tmp.AddRange(gate);
 
     // Port bytes follow machine byte order, read back as little-endian by GetIPResponseModel.
