@@ -16,4 +16,20 @@ public static class Loopback
         listener.Stop();
         return port;
     }
+
+    /// <summary>
+    /// A peer on a free loopback port that takes one client and runs serve on its stream.
+    /// </summary>
+    public static int Serve(Action<NetworkStream> serve)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task.Run(() =>
+        {
+            using var client = listener.AcceptTcpClient();
+            listener.Stop();
+            serve(client.GetStream());
+        });
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Contracts;
@@ -124,41 +123,32 @@ public class SickLmc5xxTests
     /// A device on a free loopback port: each command telegram is answered with the telegrams reply
     /// gives for it; a null one closes the connection.
     /// </summary>
-    private static int Device(Func<string, IEnumerable<string>> reply)
+    private static int Device(Func<string, IEnumerable<string>> reply) => Loopback.Serve(stream =>
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Task.Run(() =>
+        var telegram = new StringBuilder();
+        for (int b; (b = stream.ReadByte()) >= 0;)
         {
-            using var client = listener.AcceptTcpClient();
-            listener.Stop();
-            var stream = client.GetStream();
-            var telegram = new StringBuilder();
-            for (int b; (b = stream.ReadByte()) >= 0;)
+            if (b == 0x02)
             {
-                if (b == 0x02)
+                telegram.Clear();
+            }
+            else if (b != 0x03)
+            {
+                telegram.Append((char)b);
+            }
+            else
+            {
+                foreach (var r in reply(telegram.ToString()))
                 {
-                    telegram.Clear();
-                }
-                else if (b != 0x03)
-                {
-                    telegram.Append((char)b);
-                }
-                else
-                {
-                    foreach (var r in reply(telegram.ToString()))
+                    if (r == null)
                     {
-                        if (r == null)
-                        {
-                            return;
-                        }
-                        stream.Write(Encoding.ASCII.GetBytes("\u0002" + r + "\u0003"));
+                        return;
                     }
+                    stream.Write(Encoding.ASCII.GetBytes("\u0002" + r + "\u0003"));
                 }
             }
-        });
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
-    }
+        }
+    });
 
     /// <summary>
     /// A ready device's reply to each command the library sends to connect, start and stop.

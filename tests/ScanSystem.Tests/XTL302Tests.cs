@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Net;
 using System.Net.Sockets;
 using Contracts;
 using ScannerStandIn;
@@ -120,41 +119,32 @@ public class XTL302Tests
     /// A device on a free loopback port that answers each request with the payload reply gives for
     /// it, or not at all for null, and with beat sends a heartbeat every 200 ms.
     /// </summary>
-    private static int Device(Func<BasePacketModel, byte[]> reply, bool beat = false)
+    private static int Device(Func<BasePacketModel, byte[]> reply, bool beat = false) => Loopback.Serve(stream =>
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
+        var reader = new BinaryReader(stream);
+        void Send(FrameType type, Function function, byte[] data)
+        {
+            lock (stream)
+            {
+                stream.Write(new byte[] { 0xFE, (byte)type, (byte)function, (byte)data.Length }.Concat(data).Concat(new byte[2]).ToArray());
+            }
+        }
         Task.Run(() =>
         {
-            using var client = listener.AcceptTcpClient();
-            listener.Stop();
-            var stream = client.GetStream();
-            var reader = new BinaryReader(stream);
-            void Send(FrameType type, Function function, byte[] data)
+            for (; beat; Thread.Sleep(200))
             {
-                lock (stream)
-                {
-                    stream.Write(new byte[] { 0xFE, (byte)type, (byte)function, (byte)data.Length }.Concat(data).Concat(new byte[2]).ToArray());
-                }
-            }
-            Task.Run(() =>
-            {
-                for (; beat; Thread.Sleep(200))
-                {
-                    Send(FrameType.Stream, Function.GetVersionOrHeartbeat, new byte[10]);
-                }
-            });
-            while (true)
-            {
-                var request = new BasePacketModel();
-                request.Read(reader);
-                var data = reply(request);
-                if (data != null)
-                {
-                    Send(FrameType.Response, request.Function, data);
-                }
+                Send(FrameType.Stream, Function.GetVersionOrHeartbeat, new byte[10]);
             }
         });
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
-    }
+        while (true)
+        {
+            var request = new BasePacketModel();
+            request.Read(reader);
+            var data = reply(request);
+            if (data != null)
+            {
+                Send(FrameType.Response, request.Function, data);
+            }
+        }
+    });
 }
