@@ -1,5 +1,5 @@
 // Stand-in for the 3iT1 scanner (a device stand-in, not the device's firmware): speaks LDCP as
-// 001_Torsator implements it. One TCP connection at a time, one JSON-RPC 2.0 object per line;
+// Torsator implements it. One TCP connection at a time, one JSON-RPC 2.0 object per line;
 // settings/get (transport.oob.enabled: false, scan.frequency), settings/set, settings/persist,
 // device/reboot (answers, then closes the connection), scan/startStreaming, scan/stopStreaming.
 // While streaming it sends scan.frequency frames a second, each as notification/laserScan blocks
