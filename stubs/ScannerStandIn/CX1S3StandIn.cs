@@ -1,5 +1,5 @@
 // Stand-in for the CX1S3 scanner (a device stand-in, not the device's firmware): speaks UDP as
-// 004_CX1S3Lib implements it. From 127.0.0.1:2368 it sends a parameter packet (1206 bytes,
+// CX1S3Lib implements it. From 127.0.0.1:2368 it sends a parameter packet (1206 bytes,
 // Sdk.GetParametersHeader, then speed x20 (600..3000), device IP, host IP, MAC, MSOP and DIFOP
 // ports, rotation word at payload offset 40) twice a second to the host's DIFOP port, and it
 // applies a write packet (Sdk.SetParametersHeader, the same fields, rotation word at packet offset
