@@ -1,5 +1,5 @@
 // Replacement of the GL scanner's vendor SDK (namespace Ladar2d), which no package registry here
-// serves, written from the calls 005_GLLibModels/src/GL.cs makes: only those members, in those
+// serves, written from the calls GLLib/Models/GL.cs makes: only those members, in those
 // forms. It connects by TCP to the device (or stubs/ScannerStandIn's GL mode) and hands each frame
 // to the frame callback. Frame layout (little-endian), as this replacement defines it:
 //   0-1 sync 0xAA 0x55; 2-3 message type (uint16); 4-7 whole frame length in bytes (uint32);
