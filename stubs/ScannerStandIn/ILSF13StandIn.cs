@@ -1,5 +1,5 @@
 // Device stand-in for the ILSF13 laser scanner (not the device's firmware), speaking the packets
-// of 006_ILSF13LibModels: AA 88 88 AA | command (2) | length int32 BE (data + 15) | data | XOR of all
+// of ILSF13Lib: AA 88 88 AA | command (2) | length int32 BE (data + 15) | data | XOR of all
 // before | 88 AA AA 88; a reply's command is the request's first byte + 0x10. The parameter port
 // (4002, fixed in the library) answers get config, get network, rotate speed, angle range, IP and
 // port; the data port streams frame packets (D5 01) of the Scene to every client, unrequested,
