@@ -1,5 +1,5 @@
 // Stand-in for the LSHS1 scanner (a device stand-in, not the device's firmware): speaks UDP as
-// 007_LSHS1Lib implements it. From 127.0.0.1:2368 it sends a parameter packet (1206 bytes,
+// LSHS1Lib implements it. From 127.0.0.1:2368 it sends a parameter packet (1206 bytes,
 // Sdk.GetParametersHeader, then speed x15, device IP, host IP, MAC, MSOP and DIFOP ports, rotation
 // and packet-sent words at payload offsets 46 and 50) twice a second to the host's DIFOP port, and
 // it applies a write packet (Sdk.SetParametersHeader, the same fields, rotation and packet-sent at
