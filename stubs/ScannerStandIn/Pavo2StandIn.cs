@@ -1,5 +1,5 @@
 // Stand-in for the Pavo2 scanner (not its firmware): one TCP socket on 127.0.0.1 (default port
-// 8020) speaking the packets of 008_Pavo2Lib: header | version | length (big-endian) | payload |
+// 8020) speaking the packets of Pavo2Lib: header | version | length (big-endian) | payload |
 // tail. A get (EB 90 B0 code) is answered with EB 90 B0 code and the int32 value; a set
 // (EB 90 A0 code value) is kept while unlocked and not answered. While capture is on, frames
 // EB 90 C0 00 of the Scene (2 mm distance units, intensity when on). Device angle a looks along
