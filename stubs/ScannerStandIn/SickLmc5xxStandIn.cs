@@ -1,5 +1,5 @@
 // Device stand-in for the SICK LMC5xx laser scanner (not the device's firmware): CoLa-A over TCP
-// as 010_SickLmc5xxLib implements it. Telegrams are STX, ASCII tokens split by single spaces, ETX;
+// as SickLmc5xxLib implements it. Telegrams are STX, ASCII tokens split by single spaces, ETX;
 // numbers are hex unless the library writes them in signed decimal. It answers the commands the
 // library sends, keeps what is set, and after "sEN LMDscandata 1" pushes one "sSN LMDscandata"
 // telegram per revolution (one encoder block, DIST1 in mm, RSSI1) computed from the Scene.
