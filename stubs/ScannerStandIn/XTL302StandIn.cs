@@ -1,5 +1,5 @@
 // Stand-in for the XTL302 scanner (not its firmware): one TCP socket on 127.0.0.1 (default port
-// 8010) speaking the packets of 012_XTL302Lib: FE | type | function | length | payload | CRC-16.
+// 8010) speaking the packets of XTL302Lib: FE | type | function | length | payload | CRC-16.
 // Identify/authenticate (the password derived as IdentificationResponseModel does), state,
 // scan and IP parameters kept as set; while measuring, revolutions of the Scene in stream packets
 // (distance in mm, intensity), and heartbeats at all times. Device azimuth a looks along the
