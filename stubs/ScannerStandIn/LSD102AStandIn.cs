@@ -1,5 +1,5 @@
 // Device stand-in for the LSD102A scanner (not the device's firmware): speaks the project's own
-// TCP exchange exactly as 013_LSD102ALib/src/Models/LSD102A.cs implements it, on 127.0.0.1 (port
+// TCP exchange exactly as LSD102ALib/Models/LSD102A.cs implements it, on 127.0.0.1 (port
 // 8050 by default). It keeps the parameters it is given (a new address or port is reported by the
 // next get and answered "applied after restart", while it goes on listening where it started) and,
 // while the stream is on, sends RotateSpeed scans of the Scene per second.
