@@ -187,14 +187,14 @@ namespace Torsator.Ldcp
 				// odd last byte is ignored.
 				for(int j = 0; j < rawRanges.Length / 2; ++j)
 				{
-					block.Layers[i].Ranges.Add((int)System.BitConverter.ToUInt16(rawRanges, 2 * j));
+					block.Layers[i].Ranges.Add(System.BitConverter.ToUInt16(rawRanges, 2 * j));
 				}
 
 				byte[] rawIntensities = System.Convert.FromBase64String(layer["intensities"].Value<string>());
 				// Intensities take one byte each.
 				for(int j = 0; j < rawIntensities.Length; ++j)
 				{
-					block.Layers[i].Intensities.Add((int)rawIntensities[j]);
+					block.Layers[i].Intensities.Add(rawIntensities[j]);
 				}
 			}
 
