@@ -115,8 +115,7 @@ namespace Torsator.Ldcp
 					throw new TimeoutException();
 				}
 
-				JObject notification = _scanBlockQueue.Dequeue();
-				return notification;
+				return _scanBlockQueue.Dequeue();
 			}
 		}
 

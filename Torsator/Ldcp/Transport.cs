@@ -218,7 +218,7 @@ namespace Torsator.Ldcp
 			try
 			{
 				// The received datagram is thrown away and only the receive loop is kept going.
-				byte[] receiveBuffer = state._oobClient.EndReceive(result, ref state._senderAddress);
+				state._oobClient.EndReceive(result, ref state._senderAddress);
 				state._oobClient.BeginReceive(new AsyncCallback(OobChannelReadCallback), state);
 			}
 			catch(ObjectDisposedException)
