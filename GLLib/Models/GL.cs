@@ -323,7 +323,7 @@ namespace GLLib.Models
                     {
                         // The range is multiplied by 100, e.g. 2.5 becomes 250, and that scaled
                         // value is used both as Distance and for X and Y.
-                        var lenght = ranges.wave_data[wave].ranges[i]*100;
+                        var distance = ranges.wave_data[wave].ranges[i]*100;
                         // Radians to degrees for the raw point; X and Y below still use the radian
                         // angle.
                         var azimuth = (float)(angle * 180 / Math.PI);
@@ -337,13 +337,13 @@ namespace GLLib.Models
                         msg.RawPoints.Add(new RawPointModel
                         {
                             Azimuth = azimuth,
-                            Distance = lenght,
+                            Distance = distance,
                             Intensity = intens
                         });
                         msg.LaserScanerFrame.Lines[wave].Add(new Point3D<double>
                         {
-                            X = lenght * Math.Cos(angle),
-                            Y = lenght * Math.Sin(angle),
+                            X = distance * Math.Cos(angle),
+                            Y = distance * Math.Sin(angle),
                             Z = 0,
                             Intensity = (byte) intens
                         });
