@@ -288,8 +288,8 @@ namespace GLLib.Models
 
         unsafe private void HandleLadarData(Ladar ladar, byte* frameData, int frameLength)
         {
-            LadarData110 ranges;
-            var irc = ladar.Parse110(out ranges, frameData, frameLength);
+            LadarData110 data;
+            var irc = ladar.Parse110(out data, frameData, frameLength);
             
             // Frames that Parse110 does not accept (result of zero or less) are dropped without an
             // event.
@@ -315,24 +315,24 @@ namespace GLLib.Models
 
                 // Only the first wave is read; Lines holds a single list, so indexing Lines[wave]
                 // for a higher wave would fail.
-                for (int wave = 0;wave < Math.Min(ranges.wave_data.Length,1) ;wave++ )
+                for (int wave = 0;wave < Math.Min(data.wave_data.Length,1) ;wave++ )
                 {
-                    var angle = ranges.angle_min;
-                    var step = ranges.angle_increment;
-                    for (int i = 0; i < ranges.wave_data[wave].ranges.Length; i++)
+                    var angle = data.angle_min;
+                    var step = data.angle_increment;
+                    for (int i = 0; i < data.wave_data[wave].ranges.Length; i++)
                     {
                         // The range is multiplied by 100, e.g. 2.5 becomes 250, and that scaled
                         // value is used both as Distance and for X and Y.
-                        var distance = ranges.wave_data[wave].ranges[i]*100;
+                        var distance = data.wave_data[wave].ranges[i]*100;
                         // Radians to degrees for the raw point; X and Y below still use the radian
                         // angle.
                         var azimuth = (float)(angle * 180 / Math.PI);
 
                         // 255 is used when the wave has no intensity data.
                         float intens = 255f;
-                        if (i < ranges.wave_data[wave].intensities.Length)
+                        if (i < data.wave_data[wave].intensities.Length)
                         {
-                            intens = ranges.wave_data[wave].intensities[i];
+                            intens = data.wave_data[wave].intensities[i];
                         }
                         msg.RawPoints.Add(new RawPointModel
                         {
