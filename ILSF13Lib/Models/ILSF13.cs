@@ -434,7 +434,7 @@ namespace ILSF13Lib.Models
         /// Установить tcp-протокол.
         /// </summary>
         /// <returns>Успешность установки.</returns>
-        private bool SetPortocolType()
+        private bool SetProtocolType()
         {
             var cmdsetprotocoltype = new SetProtocolTypeRequestModel();
             cmdsetprotocoltype.Write(_dfopWriter);
