@@ -563,19 +563,19 @@ namespace ILSF13Lib.Models
             cmdsetip.Write(_dfopWriter);
 
             // Ждем ответ от сканера.
-            var rangeresp = new SetIPResponseModel();
-            while (!rangeresp.IsValidCommand)
+            var ipresp = new SetIPResponseModel();
+            while (!ipresp.IsValidCommand)
             {
-                rangeresp.Read(_dfopReader);
+                ipresp.Read(_dfopReader);
 
                 // Если данные не подходят, то пытаемся заново обработать блок.
-                if (!rangeresp.IsValidHeader)
+                if (!ipresp.IsValidHeader)
                 {
                     break;
                 }
             }
 
-            if (rangeresp == null || rangeresp.Data == null || !rangeresp.Data.Any() || rangeresp.Data[0] != 0)
+            if (ipresp == null || ipresp.Data == null || !ipresp.Data.Any() || ipresp.Data[0] != 0)
             {
                 return false;
             }
@@ -585,23 +585,23 @@ namespace ILSF13Lib.Models
 
         private bool SetPort(ushort port)
         {
-            var cmdsetip = new SetPortRequestModel(port);
-            cmdsetip.Write(_dfopWriter);
+            var cmdsetport = new SetPortRequestModel(port);
+            cmdsetport.Write(_dfopWriter);
 
             // Ждем ответ от сканера.
-            var rangeresp = new SetPortResponseModel();
-            while (!rangeresp.IsValidCommand)
+            var portresp = new SetPortResponseModel();
+            while (!portresp.IsValidCommand)
             {
-                rangeresp.Read(_dfopReader);
+                portresp.Read(_dfopReader);
 
                 // Если данные не подходят, то пытаемся заново обработать блок.
-                if (!rangeresp.IsValidHeader)
+                if (!portresp.IsValidHeader)
                 {
                     break;
                 }
             }
 
-            if (rangeresp == null || rangeresp.Data == null || !rangeresp.Data.Any() || rangeresp.Data[0] != 0)
+            if (portresp == null || portresp.Data == null || !portresp.Data.Any() || portresp.Data[0] != 0)
             {
                 return false;
             }
