@@ -301,10 +301,10 @@ namespace ILSF13Lib.Models
 
                         scannerframe.RawPoints.Clear();
 
-                        foreach (var aap in framepacket.Points)
+                        foreach (var point in framepacket.Points)
                         {
-                            var azimuth = aap.Item1;
-                            var distance = aap.Item2;
+                            var azimuth = point.Item1;
+                            var distance = point.Item2;
                             scannerframe.RawPoints.Add(new RawPointModel { Azimuth = azimuth, Distance = distance, Intensity = 255 });
 
                             var azimuthrad = azimuth * Math.PI / 180;
