@@ -13,7 +13,7 @@ namespace ILSF13Lib.Models
             uint updateinterval = 0;
             if (rotateSpeed > 0)
             {
-                updateinterval = (uint)(1000 / (int)rotateSpeed);
+                updateinterval = (uint)(1000 / rotateSpeed);
             }
 
             var span = new byte[4];
