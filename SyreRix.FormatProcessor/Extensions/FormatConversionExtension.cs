@@ -18,7 +18,7 @@ namespace SyreRix.FormatProcessor.Extensions
             {
                 Contours = new List<IContour2D>()
             };
-            var number = 0;
+            var frameInterval = 0;
             var counter = 0u;
             double timestamp = 0;
             foreach (var contour in format.Contours)
@@ -28,14 +28,14 @@ namespace SyreRix.FormatProcessor.Extensions
                 // first contour gets 0.
                 if (counter > 0)
                 {
-                    number = (int)Math.Round((contour.Timestamp - timestamp) * 1000000);
+                    frameInterval = (int)Math.Round((contour.Timestamp - timestamp) * 1000000);
                 }
                 timestamp = contour.Timestamp;
 
                 var contourBcp = new ContourBcp()
                 {
                     PacketCounter = ++counter,
-                    FrameInterval = (uint)number,
+                    FrameInterval = (uint)frameInterval,
                 };
                 // A contour whose first line has no points stays empty.
                 if (contour.Lines.Count > 0 && contour.Lines[0].Count > 0)
