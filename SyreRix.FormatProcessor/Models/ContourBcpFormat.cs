@@ -82,8 +82,8 @@ namespace SyreRix.FormatProcessor.Models
                         {
                             // The point count wraps above 65535, and X and Y are truncated to
                             // ushort when written.
-                            var lengthI = (ushort)contourBcp.Lines[0].Count;
-                            writer.Write(lengthI);
+                            var length = (ushort)contourBcp.Lines[0].Count;
+                            writer.Write(length);
                             foreach (var point in contourBcp.Lines[0])
                             {
                                 writer.Write((ushort)point.X);

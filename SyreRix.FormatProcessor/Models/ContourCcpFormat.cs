@@ -69,8 +69,8 @@ namespace SyreRix.FormatProcessor.Models
                         writer.Write(contourCcp.Timestamp);
                         if (contourCcp.Lines.Count > 0)
                         {
-                            var lengthI = (ushort)contourCcp.Lines[0].Count;
-                            writer.Write(lengthI);
+                            var length = (ushort)contourCcp.Lines[0].Count;
+                            writer.Write(length);
                             foreach (var point in contourCcp.Lines[0])
                             {
                                 // Coordinates are truncated to short, which drops fractions and
