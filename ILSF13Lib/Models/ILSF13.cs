@@ -301,10 +301,10 @@ namespace ILSF13Lib.Models
 
                         scannerframe.RawPoints.Clear();
 
-                        foreach (var aap in framepacket.Points)
+                        foreach (var point in framepacket.Points)
                         {
-                            var azimuth = aap.Item1;
-                            var distance = aap.Item2;
+                            var azimuth = point.Item1;
+                            var distance = point.Item2;
                             scannerframe.RawPoints.Add(new RawPointModel { Azimuth = azimuth, Distance = distance, Intensity = 255 });
 
                             var azimuthrad = azimuth * Math.PI / 180;
@@ -434,7 +434,7 @@ namespace ILSF13Lib.Models
         /// Установить tcp-протокол.
         /// </summary>
         /// <returns>Успешность установки.</returns>
-        private bool SetPortocolType()
+        private bool SetProtocolType()
         {
             var cmdsetprotocoltype = new SetProtocolTypeRequestModel();
             cmdsetprotocoltype.Write(_dfopWriter);
@@ -563,19 +563,19 @@ namespace ILSF13Lib.Models
             cmdsetip.Write(_dfopWriter);
 
             // Ждем ответ от сканера.
-            var rangeresp = new SetIPResponseModel();
-            while (!rangeresp.IsValidCommand)
+            var ipresp = new SetIPResponseModel();
+            while (!ipresp.IsValidCommand)
             {
-                rangeresp.Read(_dfopReader);
+                ipresp.Read(_dfopReader);
 
                 // Если данные не подходят, то пытаемся заново обработать блок.
-                if (!rangeresp.IsValidHeader)
+                if (!ipresp.IsValidHeader)
                 {
                     break;
                 }
             }
 
-            if (rangeresp == null || rangeresp.Data == null || !rangeresp.Data.Any() || rangeresp.Data[0] != 0)
+            if (ipresp == null || ipresp.Data == null || !ipresp.Data.Any() || ipresp.Data[0] != 0)
             {
                 return false;
             }
@@ -585,23 +585,23 @@ namespace ILSF13Lib.Models
 
         private bool SetPort(ushort port)
         {
-            var cmdsetip = new SetPortRequestModel(port);
-            cmdsetip.Write(_dfopWriter);
+            var cmdsetport = new SetPortRequestModel(port);
+            cmdsetport.Write(_dfopWriter);
 
             // Ждем ответ от сканера.
-            var rangeresp = new SetPortResponseModel();
-            while (!rangeresp.IsValidCommand)
+            var portresp = new SetPortResponseModel();
+            while (!portresp.IsValidCommand)
             {
-                rangeresp.Read(_dfopReader);
+                portresp.Read(_dfopReader);
 
                 // Если данные не подходят, то пытаемся заново обработать блок.
-                if (!rangeresp.IsValidHeader)
+                if (!portresp.IsValidHeader)
                 {
                     break;
                 }
             }
 
-            if (rangeresp == null || rangeresp.Data == null || !rangeresp.Data.Any() || rangeresp.Data[0] != 0)
+            if (portresp == null || portresp.Data == null || !portresp.Data.Any() || portresp.Data[0] != 0)
             {
                 return false;
             }
