@@ -14,7 +14,7 @@ public class GetAngleRangeRequestModel : BasePacketModel
     {
         // The request starts from the flag-table entry for angle range. The reply is recognised by
         // the same four leading bytes.
-        Data = Pavo2Lib.Sdk.Sdk.DataFlags[7];
+        Data = Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.AngleRange];
         // This sets the get marker at the command index.
         Data[Pavo2Lib.Sdk.Sdk.CmdSetGetIndex] = Pavo2Lib.Sdk.Sdk.CmdGet;
     }

@@ -28,7 +28,7 @@ public class GetAngleRangeResponseModel : BasePacketModel
         {
             if (Data == null || Data.Length < 4) return false;
             // Only the first four bytes are checked, against this request's flag entry.
-            return Data.Take(4).SequenceEqual(Pavo2Lib.Sdk.Sdk.DataFlags[7]);
+            return Data.Take(4).SequenceEqual(Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.AngleRange]);
         }
     }
 

@@ -14,7 +14,7 @@ public class GetAngleResolutionRequestModel : BasePacketModel
     {
         // The request starts from the flag-table entry for angle resolution, with the get marker
         // written at the command index.
-        Data = Pavo2Lib.Sdk.Sdk.DataFlags[8];
+        Data = Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.AngleResolution];
         Data[Pavo2Lib.Sdk.Sdk.CmdSetGetIndex] = Pavo2Lib.Sdk.Sdk.CmdGet;
     }
 }

@@ -24,7 +24,7 @@ public class GetAngleResolutionResponseModel : BasePacketModel
             if (Data == null || Data.Length < 4) return false;
 
             // The reply must begin with the same flag entry the request used.
-            return Data.Take(4).SequenceEqual(Pavo2Lib.Sdk.Sdk.DataFlags[8]);
+            return Data.Take(4).SequenceEqual(Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.AngleResolution]);
         }
     }
 

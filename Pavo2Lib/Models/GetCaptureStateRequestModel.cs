@@ -13,7 +13,7 @@ public class GetCaptureStateRequestModel : BasePacketModel
     public GetCaptureStateRequestModel()
     {
         // The capture-state flag entry, with the get marker placed at the command index.
-        Data = Pavo2Lib.Sdk.Sdk.DataFlags[6];
+        Data = Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.Capture];
         Data[Pavo2Lib.Sdk.Sdk.CmdSetGetIndex] = Pavo2Lib.Sdk.Sdk.CmdGet; //Get
     }
 }

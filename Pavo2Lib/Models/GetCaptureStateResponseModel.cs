@@ -23,7 +23,7 @@ public class GetCaptureStateResponseModel : BasePacketModel
         {
             if (Data == null || Data.Length < 4) return false;
             // The reply is matched on its four leading bytes only.
-            return Data.Take(4).SequenceEqual(Pavo2Lib.Sdk.Sdk.DataFlags[6]);
+            return Data.Take(4).SequenceEqual(Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.Capture]);
         }
     }
 

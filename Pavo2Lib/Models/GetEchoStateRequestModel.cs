@@ -13,7 +13,7 @@ public class GetEchoStateRequestModel : BasePacketModel
     public GetEchoStateRequestModel()
     {
         // The echo flag entry, with the get marker placed at the command index.
-        Data = Pavo2Lib.Sdk.Sdk.DataFlags[13];
+        Data = Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.Echo];
         Data[Pavo2Lib.Sdk.Sdk.CmdSetGetIndex] = Pavo2Lib.Sdk.Sdk.CmdGet;
     }
 }

@@ -13,7 +13,7 @@ public class GetIntensityStateRequestModel : BasePacketModel
     public GetIntensityStateRequestModel()
     {
         // The intensity flag entry, with the get marker placed at the command index.
-        Data = Pavo2Lib.Sdk.Sdk.DataFlags[10];
+        Data = Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.Intensity];
         Data[Pavo2Lib.Sdk.Sdk.CmdSetGetIndex] = Pavo2Lib.Sdk.Sdk.CmdGet;
     }
 }

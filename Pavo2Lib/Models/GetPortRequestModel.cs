@@ -13,7 +13,7 @@ public class GetPortRequestModel : BasePacketModel
     public GetPortRequestModel()
     {
         // The port flag entry, with the get marker placed at the command index.
-        Data = Pavo2Lib.Sdk.Sdk.DataFlags[16];
+        Data = Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.Port];
         Data[Pavo2Lib.Sdk.Sdk.CmdSetGetIndex] = Pavo2Lib.Sdk.Sdk.CmdGet;
     }
 }

@@ -23,7 +23,7 @@ public class GetPortResponseModel : BasePacketModel
         {
             if (Data == null || Data.Length < 4) return false;
             // The reply is matched on its four leading bytes only.
-            return Data.Take(4).SequenceEqual(Pavo2Lib.Sdk.Sdk.DataFlags[16]);
+            return Data.Take(4).SequenceEqual(Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.Port]);
         }
     }
 
