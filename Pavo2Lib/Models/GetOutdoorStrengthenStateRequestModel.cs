@@ -13,7 +13,7 @@ public class GetOutdoorStrengthenStateRequestModel : BasePacketModel
     public GetOutdoorStrengthenStateRequestModel()
     {
         // The outdoor-mode flag entry, with the get marker placed at the command index.
-        Data = Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.OutdoorStrenthen];
+        Data = Pavo2Lib.Sdk.Sdk.DataFlags[(int)Function.OutdoorStrengthen];
         Data[Pavo2Lib.Sdk.Sdk.CmdSetGetIndex] = Pavo2Lib.Sdk.Sdk.CmdGet;
     }
 }

@@ -16,7 +16,7 @@ namespace Pavo2Lib.Models
                 // function code alone, whatever follows.
                 if (Data == null || Data.Length < 4) return false;
                 var fun = Data.Take(4);
-                return fun.SequenceEqual(Sdk.Sdk.DataFlags[(int)Function.OutdoorStrenthen]);
+                return fun.SequenceEqual(Sdk.Sdk.DataFlags[(int)Function.OutdoorStrengthen]);
             }
         }
 

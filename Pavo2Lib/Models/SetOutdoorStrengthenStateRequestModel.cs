@@ -9,7 +9,7 @@ namespace Pavo2Lib.Models
         public SetOutdoorStrengthenStateRequestModel(bool enabledOutdoorStrengthen)
         {
             var fun = new List<byte>();
-            fun.AddRange(Sdk.Sdk.DataFlags[(int)Function.OutdoorStrenthen]);
+            fun.AddRange(Sdk.Sdk.DataFlags[(int)Function.OutdoorStrengthen]);
             fun[Sdk.Sdk.CmdSetGetIndex] = Sdk.Sdk.CmdSet;
 
             // Sent as 1 or 0; the matching response treats any positive value as enabled.

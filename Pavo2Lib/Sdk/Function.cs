@@ -15,7 +15,7 @@ namespace Pavo2Lib.Sdk
         Echo = 13,
         Ip = 15,
         Port = 16,
-        OutdoorStrenthen = 18,
+        OutdoorStrengthen = 18,
         Frame = 23
     }
 }

@@ -34,7 +34,7 @@ public class Pavo2StandIn : IStandIn
         Set(Function.Echo, 0);
         Set(Function.Ip, 127 << 24 | 1);
         Set(Function.Port, port);
-        Set(Function.OutdoorStrenthen, 0);
+        Set(Function.OutdoorStrengthen, 0);
     }
 
     public void Start()
