@@ -57,19 +57,19 @@ namespace Pavo2Lib.Models
             {
                 try
                 {
-                    short x = 0;
-                    short d = 0;
+                    short intensity = 0;
+                    short distance = 0;
                     if (model == 00)
                     {
-                        x = BinaryPrimitives.ReadInt16BigEndian(new byte[] { Data[20 + i], Data[20 + i + 1] });
-                        d = BinaryPrimitives.ReadInt16BigEndian(new byte[] { Data[20 + i + 2], Data[20 + i + 3] });
+                        intensity = BinaryPrimitives.ReadInt16BigEndian(new byte[] { Data[20 + i], Data[20 + i + 1] });
+                        distance = BinaryPrimitives.ReadInt16BigEndian(new byte[] { Data[20 + i + 2], Data[20 + i + 3] });
                     }
                     else
                     {
-                        d = BinaryPrimitives.ReadInt16BigEndian(new byte[] { Data[20 + i], Data[20 + i + 1] });
+                        distance = BinaryPrimitives.ReadInt16BigEndian(new byte[] { Data[20 + i], Data[20 + i + 1] });
                     }
                     // Item1 is the intensity (0 when absent) and Item2 the distance.
-                    Blocks.Add(new Tuple<short, short>(x, d));
+                    Blocks.Add(new Tuple<short, short>(intensity, distance));
                 }
                 catch (Exception e)
                 {
