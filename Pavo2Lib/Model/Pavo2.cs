@@ -371,7 +371,7 @@ namespace Pavo2Lib.Model
 
                                 // Example: a frame start angle of 40 gives a first azimuth of -50.
                                 var angle = frame.StartAngle - 90; //угол первой точки (смещение на 90 градусов)
-                                var anglestep = (float)frame.AngleResolution; //шаг точек
+                                var anglestep = frame.AngleResolution; //шаг точек
 
                                 for (int i = 0, iTop = frame.Blocks.Count; i < iTop; i++)
                                 {
