@@ -333,19 +333,19 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                 // Block sizes are 7 bytes for single echo and 11 for double. The bounds keep
                 // indexes inside the packet: for single echo the last block starts at 1197-1-...
                 // stepping 0,7,…,1190, which reads up to byte 1196.
-                int condition = 1197;
-                int forStep = 7;
+                int blockStartLimit = 1197;
+                int blockSize = 7;
                 
                 byte[] frameMarker = Sdk.Sdk.SingleEchoInitialFrame;
                 if (_echoValue == 2)
                 {
-                    condition = 1199;
-                    forStep = 11;
+                    blockStartLimit = 1199;
+                    blockSize = 11;
 
                     frameMarker = Sdk.Sdk.DoubleEchoInitialFrame;
                 }
                 
-                for (int absIndex = 0; absIndex < condition; absIndex += forStep)
+                for (int absIndex = 0; absIndex < blockStartLimit; absIndex += blockSize)
                 {
                     if (totalBinFrame.Skip(absIndex)
                         .Take(frameMarker.Length)
