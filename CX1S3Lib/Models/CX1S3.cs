@@ -442,7 +442,7 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                             X = x,
                             Y = y,
                             Z = z,
-                            Intensity = (byte)Math.Min(intensity1, (byte)255)
+                            Intensity = Math.Min(intensity1, (byte)255)
                         });
                     }
                     
@@ -468,7 +468,7 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                                 X = x,
                                 Y = y,
                                 Z = z,
-                                Intensity = (byte)Math.Min(intensity2, (byte)255)
+                                Intensity = Math.Min(intensity2, (byte)255)
                             });
                         }
                     }
