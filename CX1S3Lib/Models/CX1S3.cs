@@ -100,14 +100,14 @@ public class CX1S3 : Contracts.AbstractNetworkClient
         {
             foreach (var arg in args)
             {
-                var property = arg as CX1S3ScannerParametersModel;
-                if (property!=null)
+                var parameters = arg as CX1S3ScannerParametersModel;
+                if (parameters!=null)
                 {
                     // SetParameters blocks until the device reports back valid parameters, at most
                     // Timeout, or returns at once if no parameter packet has been received yet;
                     // either failure makes the result false.
-                    isok &= SetParameters(property);
-                    _deviceParameters.EchoMode = property.EchoMode;
+                    isok &= SetParameters(parameters);
+                    _deviceParameters.EchoMode = parameters.EchoMode;
                 }
                 else if (arg is ushort echoMode)
                 {
