@@ -366,9 +366,9 @@ namespace LSHS1Lib.Models
                             frame.RawPoints.Clear();
                         }
 
-                        ushort offset = BinaryPrimitives.ReadUInt16BigEndian(new byte[] { bytesList[i + 3], bytesList[i + 4] });
+                        ushort wholeDistance = BinaryPrimitives.ReadUInt16BigEndian(new byte[] { bytesList[i + 3], bytesList[i + 4] });
                         // дистанция
-                        float Distance = offset + bytesList[i + 5] / 256f;
+                        float Distance = wholeDistance + bytesList[i + 5] / 256f;
                         // интенсивность
                         byte Intensity = bytesList[i + 6];
                         frame.RawPoints.Add(new RawPointModel
