@@ -391,7 +391,7 @@ namespace LSHS1Lib.Models
                             X = Xt,
                             Y = Yt,
                             Z = Zt,
-                            Intensity = (byte)Math.Min((short)Intensity, (short)255)
+                            Intensity = (byte)Math.Min(Intensity, (short)255)
                         });
 
                         // фиксируем последний занчение по абсолютному азимуту
