@@ -443,10 +443,10 @@ namespace LSHS1Lib.Models
                     // Нам сказали, что парамерты могут обновляться, нам пришел правильный пакет
                     // Данный пакет содержит в себе лишь нужный Sdk.GetParametersHeader 
                     // 8 байт
-                    if (bytesList.Take(8).SequenceEqual(Sdk.Sdk.GetParametersHeader))
+                    if (bytesList.Take(Sdk.Sdk.GetParametersHeader.Length).SequenceEqual(Sdk.Sdk.GetParametersHeader))
                     {
                         // Говорим, что можем парасить
-                        var data = bytesList.Skip(8).ToArray();
+                        var data = bytesList.Skip(Sdk.Sdk.GetParametersHeader.Length).ToArray();
                         // The 8 header bytes are removed, so Parse sees offsets relative to the
                         // payload.
                         _deviceParameters.Parse(data);
