@@ -100,14 +100,14 @@ public class CX1S3 : Contracts.AbstractNetworkClient
         {
             foreach (var arg in args)
             {
-                var property = arg as CX1S3ScannerParametersModel;
-                if (property!=null)
+                var parameters = arg as CX1S3ScannerParametersModel;
+                if (parameters!=null)
                 {
                     // SetParameters blocks until the device reports back valid parameters, at most
                     // Timeout, or returns at once if no parameter packet has been received yet;
                     // either failure makes the result false.
-                    isok &= SetParameters(property);
-                    _deviceParameters.EchoMode = property.EchoMode;
+                    isok &= SetParameters(parameters);
+                    _deviceParameters.EchoMode = parameters.EchoMode;
                 }
                 else if (arg is ushort echoMode)
                 {
@@ -333,19 +333,19 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                 // Block sizes are 7 bytes for single echo and 11 for double. The bounds keep
                 // indexes inside the packet: for single echo the last block starts at 1197-1-...
                 // stepping 0,7,…,1190, which reads up to byte 1196.
-                int condition = 1197;
-                int forStep = 7;
+                int blockStartLimit = 1197;
+                int blockSize = 7;
                 
                 byte[] frameMarker = Sdk.Sdk.SingleEchoInitialFrame;
                 if (_echoValue == 2)
                 {
-                    condition = 1199;
-                    forStep = 11;
+                    blockStartLimit = 1199;
+                    blockSize = 11;
 
                     frameMarker = Sdk.Sdk.DoubleEchoInitialFrame;
                 }
                 
-                for (int absIndex = 0; absIndex < condition; absIndex += forStep)
+                for (int absIndex = 0; absIndex < blockStartLimit; absIndex += blockSize)
                 {
                     if (totalBinFrame.Skip(absIndex)
                         .Take(frameMarker.Length)
@@ -442,7 +442,7 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                             X = x,
                             Y = y,
                             Z = z,
-                            Intensity = (byte)Math.Min(intensity1, (byte)255)
+                            Intensity = Math.Min(intensity1, (byte)255)
                         });
                     }
                     
@@ -468,7 +468,7 @@ public class CX1S3 : Contracts.AbstractNetworkClient
                                 X = x,
                                 Y = y,
                                 Z = z,
-                                Intensity = (byte)Math.Min(intensity2, (byte)255)
+                                Intensity = Math.Min(intensity2, (byte)255)
                             });
                         }
                     }

@@ -366,9 +366,9 @@ namespace LSHS1Lib.Models
                             frame.RawPoints.Clear();
                         }
 
-                        ushort offset = BinaryPrimitives.ReadUInt16BigEndian(new byte[] { bytesList[i + 3], bytesList[i + 4] });
+                        ushort wholeDistance = BinaryPrimitives.ReadUInt16BigEndian(new byte[] { bytesList[i + 3], bytesList[i + 4] });
                         // дистанция
-                        float Distance = offset + bytesList[i + 5] / 256f;
+                        float Distance = wholeDistance + bytesList[i + 5] / 256f;
                         // интенсивность
                         byte Intensity = bytesList[i + 6];
                         frame.RawPoints.Add(new RawPointModel
@@ -391,7 +391,7 @@ namespace LSHS1Lib.Models
                             X = Xt,
                             Y = Yt,
                             Z = Zt,
-                            Intensity = (byte)Math.Min((short)Intensity, (short)255)
+                            Intensity = (byte)Math.Min(Intensity, (short)255)
                         });
 
                         // фиксируем последний занчение по абсолютному азимуту
@@ -443,10 +443,10 @@ namespace LSHS1Lib.Models
                     // Нам сказали, что парамерты могут обновляться, нам пришел правильный пакет
                     // Данный пакет содержит в себе лишь нужный Sdk.GetParametersHeader 
                     // 8 байт
-                    if (bytesList.Take(8).SequenceEqual(Sdk.Sdk.GetParametersHeader))
+                    if (bytesList.Take(Sdk.Sdk.GetParametersHeader.Length).SequenceEqual(Sdk.Sdk.GetParametersHeader))
                     {
                         // Говорим, что можем парасить
-                        var data = bytesList.Skip(8).ToArray();
+                        var data = bytesList.Skip(Sdk.Sdk.GetParametersHeader.Length).ToArray();
                         // The 8 header bytes are removed, so Parse sees offsets relative to the
                         // payload.
                         _deviceParameters.Parse(data);
