@@ -393,16 +393,16 @@ namespace SickLmc5xxLib.Models
             bool res = false;
 
             // Запрос уровня авторизации
-            string cmd = Sick_Handle_Command("sMN SetAccessMode 03 F4724744");
+            string reply = Sick_Handle_Command("sMN SetAccessMode 03 F4724744");
             // Если ответ не пуст, обработка ответа
-            if (!string.IsNullOrEmpty(cmd))
+            if (!string.IsNullOrEmpty(reply))
             {
                 // A successful reply has exactly three tokens and the last one is "1"; any other
                 // shape counts as refused.
-                string[] resCmds = cmd.Split(' ');
-                if (resCmds.Length == 3)
+                string[] tokens = reply.Split(' ');
+                if (tokens.Length == 3)
                 {
-                    res = resCmds[2] == "1";
+                    res = tokens[2] == "1";
                 }
             }
 
@@ -425,14 +425,14 @@ namespace SickLmc5xxLib.Models
             while (waiting.ElapsedMilliseconds < Timeout)
             {
                 // Запрос текущего состояния системы
-                string cmd = Sick_Handle_Command("sRN STlms");
+                string reply = Sick_Handle_Command("sRN STlms");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    string[] resCmds = cmd.Split(' ');
-                    if (resCmds.Length > 2)
+                    string[] tokens = reply.Split(' ');
+                    if (tokens.Length > 2)
                     {
-                        res = resCmds[2] == "6" || resCmds[2] == "7";
+                        res = tokens[2] == "6" || tokens[2] == "7";
                         if (res)
                         {
                             break;
@@ -461,11 +461,11 @@ namespace SickLmc5xxLib.Models
             if (Sick_Authorization())
             {
                 // Запрос текущего состояния системы
-                string cmd = Sick_Handle_Command("sWN LMDscandatacfg 0 0 1 0 0 1 0 0 0 0 0 +1");
+                string reply = Sick_Handle_Command("sWN LMDscandatacfg 0 0 1 0 0 1 0 0 0 0 0 +1");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    res = cmd.Split(' ').Length == 2;
+                    res = reply.Split(' ').Length == 2;
                 }
             }
 
@@ -484,14 +484,14 @@ namespace SickLmc5xxLib.Models
 
             // Argument 1 makes the device push scans on its own; 0 stops that. The echoed third
             // token must match the request.
-            string cmd = Sick_Handle_Command($"sEN LMDscandata {(isscaning ? "1" : "0")}");
+            string reply = Sick_Handle_Command($"sEN LMDscandata {(isscaning ? "1" : "0")}");
             // Если ответ не пуст, обработка ответа
-            if (!string.IsNullOrEmpty(cmd))
+            if (!string.IsNullOrEmpty(reply))
             {
-                string[] resCmds = cmd.Split(' ');
-                if (resCmds.Length > 2)
+                string[] tokens = reply.Split(' ');
+                if (tokens.Length > 2)
                 {
-                    res = resCmds[2] == (isscaning ? "1" : "0");
+                    res = tokens[2] == (isscaning ? "1" : "0");
                 }
             }
 
@@ -511,28 +511,28 @@ namespace SickLmc5xxLib.Models
             if (Sick_Authorization())
             {
                 // Запрос состояния системы
-                string cmd = Sick_Handle_Command("sMN LMCstartmeas");
+                string reply = Sick_Handle_Command("sMN LMCstartmeas");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    string[] resCmds = cmd.Split(' ');
-                    if (resCmds.Length > 2)
+                    string[] tokens = reply.Split(' ');
+                    if (tokens.Length > 2)
                     {
-                        res = resCmds[2] == "0";
+                        res = tokens[2] == "0";
                     }
                 }
 
                 if (res)
                 {
                     // Запрос состояния системы
-                    cmd = Sick_Handle_Command("sMN Run");
+                    reply = Sick_Handle_Command("sMN Run");
                     // Если ответ не пуст, обработка ответа
-                    if (!string.IsNullOrEmpty(cmd))
+                    if (!string.IsNullOrEmpty(reply))
                     {
-                        string[] resCmds = cmd.Split(' ');
-                        if (resCmds.Length > 2)
+                        string[] tokens = reply.Split(' ');
+                        if (tokens.Length > 2)
                         {
-                            res &= resCmds[2] == "1";
+                            res &= tokens[2] == "1";
                         }
                     }
                 }
@@ -559,16 +559,16 @@ namespace SickLmc5xxLib.Models
             lock (_locker)
             {
                 // Запрос текущего состояния системы
-                string cmd = Sick_Handle_Command("sRN LMDscandata");
+                string reply = Sick_Handle_Command("sRN LMDscandata");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    if (cmd.Split(' ').Length > 2)
+                    if (reply.Split(' ').Length > 2)
                     {
-                        if (cmd != _lastframe)
+                        if (reply != _lastframe)
                         {
-                            _lastframe = cmd;
-                            res = cmd;
+                            _lastframe = reply;
+                            res = reply;
                         }
                     }
                 }
@@ -591,14 +591,14 @@ namespace SickLmc5xxLib.Models
             if (Sick_Set_Mode(false) && Sick_Authorization())
             {
                 // Запрос состояния системы
-                string cmd = Sick_Handle_Command("sMN LMCstopmeas");
+                string reply = Sick_Handle_Command("sMN LMCstopmeas");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    string[] resCmds = cmd.Split(' ');
-                    if (resCmds.Length > 2)
+                    string[] tokens = reply.Split(' ');
+                    if (tokens.Length > 2)
                     {
-                        res = resCmds[2] == "0";
+                        res = tokens[2] == "0";
                     }
                 }
             }
