@@ -614,18 +614,18 @@ namespace SickLmc5xxLib.Models
         private string Sick_Handle_Command(string cmd)
         {
             // Запрос
-            List<byte> res = new List<byte>();
+            List<byte> request = new List<byte>();
             // STX, then the ASCII command, then ETX, which is how the device frames its telegrams.
-            res.Add(0x02);
-            res.AddRange(Encoding.ASCII.GetBytes(cmd));
-            res.Add(0x03);
+            request.Add(0x02);
+            request.AddRange(Encoding.ASCII.GetBytes(cmd));
+            request.Add(0x03);
 
             // The command is written and its reply read under one lock, so the frame loop cannot
             // take the reply; scan telegrams queued before the reply are passed over.
             lock (_locker)
             {
                 // Отправка команды
-                _ns.Write(res.ToArray(), 0, res.Count);
+                _ns.Write(request.ToArray(), 0, request.Count);
 
                 string reply;
                 while ((reply = Sick_Get_Response()).StartsWith("sSN LMDscandata")) { }
@@ -859,8 +859,8 @@ namespace SickLmc5xxLib.Models
             // Валидация IP-адреса
             if (IPAddress.TryParse(networkParameters.Ip, out IPAddress ip))
             {
-                byte[] b = ip.GetAddressBytes();
-                cmd += " " + System.BitConverter.ToString(b).Replace("-", " ");
+                byte[] addressBytes = ip.GetAddressBytes();
+                cmd += " " + System.BitConverter.ToString(addressBytes).Replace("-", " ");
 
                 // Отправка команды на сменк IP-адреса
                 string param = Sick_Handle_Command(cmd);
@@ -881,9 +881,9 @@ namespace SickLmc5xxLib.Models
                 res = false;
                 // The port is written only after the address write succeeded; it is sent in
                 // decimal with a sign.
-                string cmd2 = "sWN EIHstPort";
-                cmd2 += $" +{networkParameters.Port}";
-                string param = Sick_Handle_Command(cmd2);
+                string portCmd = "sWN EIHstPort";
+                portCmd += $" +{networkParameters.Port}";
+                string param = Sick_Handle_Command(portCmd);
                 // Если ответ не пуст, обработка ответа
                 if (!string.IsNullOrEmpty(param))
                 {
@@ -975,7 +975,7 @@ namespace SickLmc5xxLib.Models
             if (parameters.Length > index + 2)
             {
                 // Стартовый угол в зафиксированных единицах
-                int dfixedAngle = int.Parse(parameters[index++], NumberStyles.HexNumber);
+                int fixedStartAngle = int.Parse(parameters[index++], NumberStyles.HexNumber);
                 // Разрешение в зафиксированных единицах
                 ushort resangle = ushort.Parse(parameters[index++], NumberStyles.HexNumber);
                 
@@ -1017,7 +1017,7 @@ namespace SickLmc5xxLib.Models
                 }
 
                 // Перевод знач. углов в градусы
-                double firstAngle = dfixedAngle / 10000.0;
+                double firstAngle = fixedStartAngle / 10000.0;
                 // 10000 units per degree, so 0x683 = 1667 gives 0.1667 degrees between points.
                 double deltaAngle = resangle / 10000.0;
 
