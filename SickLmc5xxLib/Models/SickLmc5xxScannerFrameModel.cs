@@ -55,12 +55,11 @@ namespace SickLmc5xxLib.Models
         public object Clone()
         {
             // The list is copied but the point objects are shared with the source.
-            var res = new SickLmc5xxScannerFrameModel()
+            return new SickLmc5xxScannerFrameModel()
             {
                 LaserScanerFrame = (LaserScannerFrameModel)this.LaserScanerFrame.Clone(),
                 RawPoints = new List<SphericPointModel<double>>(RawPoints)
             };
-            return res;
         }
 
         /// <summary>
