@@ -277,8 +277,8 @@ namespace XTL302Lib.Models
 
         private bool Authentication()
         {
-            var request0 = new IdentificationRequestModel();
-            request0.Write(_writer);
+            var identificationRequest = new IdentificationRequestModel();
+            identificationRequest.Write(_writer);
             _writer.Flush();
 
             if (!_syncer.WaitOne(_timeout))
@@ -286,20 +286,20 @@ namespace XTL302Lib.Models
                 return false;
             }
 
-            var response0 = new IdentificationResponseModel(_lastDataPacket);
-            response0.ProcessData();
+            var identificationResponse = new IdentificationResponseModel(_lastDataPacket);
+            identificationResponse.ProcessData();
 
-            var request1 = new AuthenticationRequestModel(RemoteHost, (ushort)RemotePort, (ushort)RemotePort, response0.Password);
-            request1.Write(_writer);
+            var authenticationRequest = new AuthenticationRequestModel(RemoteHost, (ushort)RemotePort, (ushort)RemotePort, identificationResponse.Password);
+            authenticationRequest.Write(_writer);
             _writer.Flush();
             if (!_syncer.WaitOne(_timeout))
             {
                 return false;
             }
 
-            var response1 = new AuthenticationResponseModel(_lastDataPacket);
-            response1.ProcessData();
-            return response1.IsSuccessful;
+            var authenticationResponse = new AuthenticationResponseModel(_lastDataPacket);
+            authenticationResponse.ProcessData();
+            return authenticationResponse.IsSuccessful;
         }
 
         private XTL302NetworkParametersModel GetIP()
