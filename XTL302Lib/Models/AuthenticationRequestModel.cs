@@ -15,7 +15,7 @@ public class AuthenticationRequestModel : BasePacketModel
     FrameType = FrameType.Request;
     Function = Function.Authentication;
 
-    var tmp = new List<byte>();
+    var payload = new List<byte>();
 
     var addr = new byte[4];
 
@@ -24,12 +24,12 @@ public class AuthenticationRequestModel : BasePacketModel
       addr = address.GetAddressBytes();
     }
 
-    tmp.AddRange(addr);
+    payload.AddRange(addr);
     // Ports are written in machine byte order.
-    tmp.AddRange(System.BitConverter.GetBytes(localPort));
-    tmp.AddRange(System.BitConverter.GetBytes(remotePort));
-    tmp.AddRange(password);
+    payload.AddRange(System.BitConverter.GetBytes(localPort));
+    payload.AddRange(System.BitConverter.GetBytes(remotePort));
+    payload.AddRange(password);
 
-    Data = tmp.ToArray();
+    Data = payload.ToArray();
   }
 }

@@ -15,21 +15,21 @@ public class SetIPRequestModel : BasePacketModel
     FrameType = FrameType.Request;
     Function = Function.SetIp;
 
-    var tmp = new List<byte>();
+    var payload = new List<byte>();
 
     // An address that fails to parse or is no IPv4 is refused (FormatException), not sent as zero bytes.
     var addr = NetworkTools.IPv4Bytes(ip);
-    tmp.AddRange(addr);
+    payload.AddRange(addr);
 
     var msk = NetworkTools.IPv4Bytes(mask);
-    tmp.AddRange(msk);
+    payload.AddRange(msk);
 
     var gate = NetworkTools.IPv4Bytes(gateway);
-    tmp.AddRange(gate);
+    payload.AddRange(gate);
 
     // Port bytes follow machine byte order, read back as little-endian by GetIPResponseModel.
-    tmp.AddRange(System.BitConverter.GetBytes(port));
+    payload.AddRange(System.BitConverter.GetBytes(port));
 
-    Data = tmp.ToArray();
+    Data = payload.ToArray();
   }
 }

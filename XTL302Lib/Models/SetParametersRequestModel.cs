@@ -16,15 +16,15 @@ public class SetParametersRequestModel : BasePacketModel
     FrameType = FrameType.Request;
     Function = Function.SetMeasurementParameter;
 
-    var tmp = new List<byte>();
+    var payload = new List<byte>();
     // Angles are written in machine byte order; the payload is always 7 bytes.
-    tmp.AddRange(System.BitConverter.GetBytes(startAngle));
-    tmp.AddRange(System.BitConverter.GetBytes(endAngle));
-    tmp.Add(pointsPerDegree);
-    tmp.Add(rotateSpeed);
+    payload.AddRange(System.BitConverter.GetBytes(startAngle));
+    payload.AddRange(System.BitConverter.GetBytes(endAngle));
+    payload.Add(pointsPerDegree);
+    payload.Add(rotateSpeed);
     // Intensity is 1 when on and 0 when off.
-    tmp.Add((byte)(enableIntensity ? 0x01 : 0x00));
+    payload.Add((byte)(enableIntensity ? 0x01 : 0x00));
 
-    Data = tmp.ToArray();
+    Data = payload.ToArray();
   }
 }
