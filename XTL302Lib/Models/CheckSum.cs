@@ -97,9 +97,9 @@ public class CheckSum
   }
   public static bool CheckCrc16(byte[] data, byte[] crc)
   {
-    var crcRow = GetCrc16(data);
+    var computedCrc = GetCrc16(data);
     // Compares the first two bytes only; crc must hold at least two bytes.
-    return crcRow[0] == crc[0] && crcRow[1] == crc[1];
+    return computedCrc[0] == crc[0] && computedCrc[1] == crc[1];
   }
   public static byte[] GetCrc16(ReadOnlyMemory<byte> data)
   {
@@ -107,7 +107,7 @@ public class CheckSum
   }
   public static bool CheckCrc16(ReadOnlyMemory<byte> data, ReadOnlyMemory<byte> crc)
   {
-    var crcRow = GetCrc16(data);
-    return crcRow[0] == crc.Span[0] && crcRow[1] == crc.Span[1];
+    var computedCrc = GetCrc16(data);
+    return computedCrc[0] == crc.Span[0] && computedCrc[1] == crc.Span[1];
   }
 }
