@@ -61,11 +61,11 @@ public class IdentificationResponseModel : BasePacketModel
   private void UpdateHMAC()
   {
     using var pbkdf2 = new Rfc2898DeriveBytes(SecretKey, this.Salt, this.IterationNumber);
-    var buf = pbkdf2.GetBytes(0x10);
+    var derivedKey = pbkdf2.GetBytes(0x10);
 
     using var hmac = HMAC.Create("HMACSHA1")!;
     hmac.Key = this.Random!;
 
-    this.Password = hmac.ComputeHash(buf);
+    this.Password = hmac.ComputeHash(derivedKey);
   }
 }
