@@ -393,16 +393,16 @@ namespace SickLmc5xxLib.Models
             bool res = false;
 
             // Запрос уровня авторизации
-            string cmd = Sick_Handle_Command("sMN SetAccessMode 03 F4724744");
+            string reply = Sick_Handle_Command("sMN SetAccessMode 03 F4724744");
             // Если ответ не пуст, обработка ответа
-            if (!string.IsNullOrEmpty(cmd))
+            if (!string.IsNullOrEmpty(reply))
             {
                 // A successful reply has exactly three tokens and the last one is "1"; any other
                 // shape counts as refused.
-                string[] resCmds = cmd.Split(' ');
-                if (resCmds.Length == 3)
+                string[] tokens = reply.Split(' ');
+                if (tokens.Length == 3)
                 {
-                    res = resCmds[2] == "1";
+                    res = tokens[2] == "1";
                 }
             }
 
@@ -425,14 +425,14 @@ namespace SickLmc5xxLib.Models
             while (waiting.ElapsedMilliseconds < Timeout)
             {
                 // Запрос текущего состояния системы
-                string cmd = Sick_Handle_Command("sRN STlms");
+                string reply = Sick_Handle_Command("sRN STlms");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    string[] resCmds = cmd.Split(' ');
-                    if (resCmds.Length > 2)
+                    string[] tokens = reply.Split(' ');
+                    if (tokens.Length > 2)
                     {
-                        res = resCmds[2] == "6" || resCmds[2] == "7";
+                        res = tokens[2] == "6" || tokens[2] == "7";
                         if (res)
                         {
                             break;
@@ -461,11 +461,11 @@ namespace SickLmc5xxLib.Models
             if (Sick_Authorization())
             {
                 // Запрос текущего состояния системы
-                string cmd = Sick_Handle_Command("sWN LMDscandatacfg 0 0 1 0 0 1 0 0 0 0 0 +1");
+                string reply = Sick_Handle_Command("sWN LMDscandatacfg 0 0 1 0 0 1 0 0 0 0 0 +1");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    res = cmd.Split(' ').Length == 2;
+                    res = reply.Split(' ').Length == 2;
                 }
             }
 
@@ -484,14 +484,14 @@ namespace SickLmc5xxLib.Models
 
             // Argument 1 makes the device push scans on its own; 0 stops that. The echoed third
             // token must match the request.
-            string cmd = Sick_Handle_Command($"sEN LMDscandata {(isscaning ? "1" : "0")}");
+            string reply = Sick_Handle_Command($"sEN LMDscandata {(isscaning ? "1" : "0")}");
             // Если ответ не пуст, обработка ответа
-            if (!string.IsNullOrEmpty(cmd))
+            if (!string.IsNullOrEmpty(reply))
             {
-                string[] resCmds = cmd.Split(' ');
-                if (resCmds.Length > 2)
+                string[] tokens = reply.Split(' ');
+                if (tokens.Length > 2)
                 {
-                    res = resCmds[2] == (isscaning ? "1" : "0");
+                    res = tokens[2] == (isscaning ? "1" : "0");
                 }
             }
 
@@ -511,28 +511,28 @@ namespace SickLmc5xxLib.Models
             if (Sick_Authorization())
             {
                 // Запрос состояния системы
-                string cmd = Sick_Handle_Command("sMN LMCstartmeas");
+                string reply = Sick_Handle_Command("sMN LMCstartmeas");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    string[] resCmds = cmd.Split(' ');
-                    if (resCmds.Length > 2)
+                    string[] tokens = reply.Split(' ');
+                    if (tokens.Length > 2)
                     {
-                        res = resCmds[2] == "0";
+                        res = tokens[2] == "0";
                     }
                 }
 
                 if (res)
                 {
                     // Запрос состояния системы
-                    cmd = Sick_Handle_Command("sMN Run");
+                    reply = Sick_Handle_Command("sMN Run");
                     // Если ответ не пуст, обработка ответа
-                    if (!string.IsNullOrEmpty(cmd))
+                    if (!string.IsNullOrEmpty(reply))
                     {
-                        string[] resCmds = cmd.Split(' ');
-                        if (resCmds.Length > 2)
+                        string[] tokens = reply.Split(' ');
+                        if (tokens.Length > 2)
                         {
-                            res &= resCmds[2] == "1";
+                            res &= tokens[2] == "1";
                         }
                     }
                 }
@@ -559,16 +559,16 @@ namespace SickLmc5xxLib.Models
             lock (_locker)
             {
                 // Запрос текущего состояния системы
-                string cmd = Sick_Handle_Command("sRN LMDscandata");
+                string reply = Sick_Handle_Command("sRN LMDscandata");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    if (cmd.Split(' ').Length > 2)
+                    if (reply.Split(' ').Length > 2)
                     {
-                        if (cmd != _lastframe)
+                        if (reply != _lastframe)
                         {
-                            _lastframe = cmd;
-                            res = cmd;
+                            _lastframe = reply;
+                            res = reply;
                         }
                     }
                 }
@@ -591,14 +591,14 @@ namespace SickLmc5xxLib.Models
             if (Sick_Set_Mode(false) && Sick_Authorization())
             {
                 // Запрос состояния системы
-                string cmd = Sick_Handle_Command("sMN LMCstopmeas");
+                string reply = Sick_Handle_Command("sMN LMCstopmeas");
                 // Если ответ не пуст, обработка ответа
-                if (!string.IsNullOrEmpty(cmd))
+                if (!string.IsNullOrEmpty(reply))
                 {
-                    string[] resCmds = cmd.Split(' ');
-                    if (resCmds.Length > 2)
+                    string[] tokens = reply.Split(' ');
+                    if (tokens.Length > 2)
                     {
-                        res = resCmds[2] == "0";
+                        res = tokens[2] == "0";
                     }
                 }
             }
@@ -614,18 +614,18 @@ namespace SickLmc5xxLib.Models
         private string Sick_Handle_Command(string cmd)
         {
             // Запрос
-            List<byte> res = new List<byte>();
+            List<byte> request = new List<byte>();
             // STX, then the ASCII command, then ETX, which is how the device frames its telegrams.
-            res.Add(0x02);
-            res.AddRange(Encoding.ASCII.GetBytes(cmd));
-            res.Add(0x03);
+            request.Add(0x02);
+            request.AddRange(Encoding.ASCII.GetBytes(cmd));
+            request.Add(0x03);
 
             // The command is written and its reply read under one lock, so the frame loop cannot
             // take the reply; scan telegrams queued before the reply are passed over.
             lock (_locker)
             {
                 // Отправка команды
-                _ns.Write(res.ToArray(), 0, res.Count);
+                _ns.Write(request.ToArray(), 0, request.Count);
 
                 string reply;
                 while ((reply = Sick_Get_Response()).StartsWith("sSN LMDscandata")) { }
@@ -859,8 +859,8 @@ namespace SickLmc5xxLib.Models
             // Валидация IP-адреса
             if (IPAddress.TryParse(networkParameters.Ip, out IPAddress ip))
             {
-                byte[] b = ip.GetAddressBytes();
-                cmd += " " + System.BitConverter.ToString(b).Replace("-", " ");
+                byte[] addressBytes = ip.GetAddressBytes();
+                cmd += " " + System.BitConverter.ToString(addressBytes).Replace("-", " ");
 
                 // Отправка команды на сменк IP-адреса
                 string param = Sick_Handle_Command(cmd);
@@ -881,9 +881,9 @@ namespace SickLmc5xxLib.Models
                 res = false;
                 // The port is written only after the address write succeeded; it is sent in
                 // decimal with a sign.
-                string cmd2 = "sWN EIHstPort";
-                cmd2 += $" +{networkParameters.Port}";
-                string param = Sick_Handle_Command(cmd2);
+                string portCmd = "sWN EIHstPort";
+                portCmd += $" +{networkParameters.Port}";
+                string param = Sick_Handle_Command(portCmd);
                 // Если ответ не пуст, обработка ответа
                 if (!string.IsNullOrEmpty(param))
                 {
@@ -975,7 +975,7 @@ namespace SickLmc5xxLib.Models
             if (parameters.Length > index + 2)
             {
                 // Стартовый угол в зафиксированных единицах
-                int dfixedAngle = int.Parse(parameters[index++], NumberStyles.HexNumber);
+                int fixedStartAngle = int.Parse(parameters[index++], NumberStyles.HexNumber);
                 // Разрешение в зафиксированных единицах
                 ushort resangle = ushort.Parse(parameters[index++], NumberStyles.HexNumber);
                 
@@ -1017,7 +1017,7 @@ namespace SickLmc5xxLib.Models
                 }
 
                 // Перевод знач. углов в градусы
-                double firstAngle = dfixedAngle / 10000.0;
+                double firstAngle = fixedStartAngle / 10000.0;
                 // 10000 units per degree, so 0x683 = 1667 gives 0.1667 degrees between points.
                 double deltaAngle = resangle / 10000.0;
 
