@@ -1123,8 +1123,8 @@ namespace ScanViewer.ViewModels
                         }
                         break;
                     case ScannerType.GL:
-                        GLParametersModel p6 = new GLParametersModel();
-                        speed = p6.RotateSpeed;
+                        GLParametersModel glParameters = new GLParametersModel();
+                        speed = glParameters.RotateSpeed;
                         break;
                     case ScannerType._3i:
                         foreach (object param in parameters)
@@ -1319,65 +1319,65 @@ namespace ScanViewer.ViewModels
         /// <param name="e">Аргументы события</param>
         private void OnScannerData(object sender, NetworkDataReceivedEventArgs e)
         {
-            if (e.Data is XTL302Lib.Models.XTL302ScannerFrameModel p)
+            if (e.Data is XTL302Lib.Models.XTL302ScannerFrameModel xtl302Frame)
             {
-                HandleFrame(p.LaserScanerFrame);
+                HandleFrame(xtl302Frame.LaserScanerFrame);
 
                 return;
             }
 
-            if (e.Data is Pavo2ScannerFrameModel p2)
+            if (e.Data is Pavo2ScannerFrameModel pavo2Frame)
             {
-                HandleFrame(p2.LaserScanerFrame);
+                HandleFrame(pavo2Frame.LaserScanerFrame);
 
                 return;
             }
 
-            if (e.Data is LSD102AScannerFrameModel p3)
+            if (e.Data is LSD102AScannerFrameModel lsd102AFrame)
             {
-                HandleFrame(p3.LaserScanerFrame);
+                HandleFrame(lsd102AFrame.LaserScanerFrame);
 
                 return;
             }
 
-            if (e.Data is LSHS1ScannerFrameModel p4)
+            if (e.Data is LSHS1ScannerFrameModel lshs1Frame)
             {
-                HandleFrame(p4.LaserScanerFrame);
+                HandleFrame(lshs1Frame.LaserScanerFrame);
 
                 return;
             }
 
-            if (e.Data is SickLmc5xxScannerFrameModel p5)
+            if (e.Data is SickLmc5xxScannerFrameModel sickLmc5xxFrame)
             {
-                HandleFrame(p5.LaserScanerFrame);
+                HandleFrame(sickLmc5xxFrame.LaserScanerFrame);
 
                 return;
             }
 
-            if (e.Data is GLScannerFrameModel p6)
+            if (e.Data is GLScannerFrameModel glFrame)
             {
-                HandleFrame(p6.LaserScanerFrame);
+                HandleFrame(glFrame.LaserScanerFrame);
 
                 return;
             }
 
-            if (e.Data is _3iT1ScannerLib.Models._3iT1ScannerFrameModel p7)
+            if (e.Data is _3iT1ScannerLib.Models._3iT1ScannerFrameModel _3iT1Frame)
             {
-                HandleFrame(p7.LaserScanerFrame);
+                HandleFrame(_3iT1Frame.LaserScanerFrame);
 
                 return;
             }
 
-            if (e.Data is ILSF13Lib.Models.ILSF13ScannerFrameModel p8)
+            if (e.Data is ILSF13Lib.Models.ILSF13ScannerFrameModel ilsf13Frame)
             {
-                HandleFrame(p8.LaserScanerFrame);
+                HandleFrame(ilsf13Frame.LaserScanerFrame);
 
                 return;
             }
 
-            if (e.Data is CX1S3Lib.Models.CX1S3ScannerFrameModel p9)
+            if (e.Data is CX1S3Lib.Models.CX1S3ScannerFrameModel cx1S3Frame)
             {
-                HandleFrame(p9.LaserScanerFrame);
+                HandleFrame(cx1S3Frame.LaserScanerFrame);
             }
         }
 
@@ -1588,12 +1588,12 @@ namespace ScanViewer.ViewModels
                 frame.Lines = new List<List<SyreRix.FormatProcessor.Shared.Point2D>>();
                 foreach (List<Point3D<double>> line in recordedFrame.Lines)
                 {
-                    List<SyreRix.FormatProcessor.Shared.Point2D> clrP = new List<SyreRix.FormatProcessor.Shared.Point2D>();
+                    List<SyreRix.FormatProcessor.Shared.Point2D> linePoints = new List<SyreRix.FormatProcessor.Shared.Point2D>();
                     foreach (Point3D<double> point in line)
                     {
-                        clrP.Add(new SyreRix.FormatProcessor.Shared.Point2D(point.X, point.Y));
+                        linePoints.Add(new SyreRix.FormatProcessor.Shared.Point2D(point.X, point.Y));
                     }
-                    frame.Lines.Add(clrP);
+                    frame.Lines.Add(linePoints);
                 }
                 format.Contours.Add(frame);
             }
@@ -1640,13 +1640,13 @@ namespace ScanViewer.ViewModels
 
                 foreach (List<Point3D<double>> line in recordedFrame.Lines)
                 {
-                    List<SyreRix.FormatProcessor.Shared.Point2D> clrP = new List<SyreRix.FormatProcessor.Shared.Point2D>();
+                    List<SyreRix.FormatProcessor.Shared.Point2D> linePoints = new List<SyreRix.FormatProcessor.Shared.Point2D>();
                     foreach (Point3D<double> point in line)
                     {
-                        clrP.Add(new SyreRix.FormatProcessor.Shared.Point2D(point.X, point.Y));
+                        linePoints.Add(new SyreRix.FormatProcessor.Shared.Point2D(point.X, point.Y));
                     }
 
-                    frame.Lines.Add(clrP);
+                    frame.Lines.Add(linePoints);
                 }
 
                 bcp.Contours.Add(frame);
@@ -1720,10 +1720,10 @@ namespace ScanViewer.ViewModels
 
                     bw.Write((byte)1);
 
-                    int numer = sortedColoredPositions.Select(v => v.Z).Distinct().Count();
-                    bw.Write(numer);
+                    int contourCount = sortedColoredPositions.Select(v => v.Z).Distinct().Count();
+                    bw.Write(contourCount);
 
-                    if (numer > 0)
+                    if (contourCount > 0)
                     {
                         double z = double.MinValue;
                         List<Point2D<float>> contourPoints = new List<Point2D<float>>();
@@ -1789,7 +1789,7 @@ namespace ScanViewer.ViewModels
 
             _logger.Info($"Storing XYZ...");
 
-            List<string> zVs = new List<string>();
+            List<string> xyzLines = new List<string>();
             double zV = 0;
 
             foreach (LaserScannerFrameModel recordedFrame in _recordedFrames)
@@ -1798,21 +1798,21 @@ namespace ScanViewer.ViewModels
                 {
                     foreach (Point3D<double> point in line)
                     {
-                        zVs.Add($"C {point.X.ToString(CultureInfo.InvariantCulture)} {point.Y.ToString(CultureInfo.InvariantCulture)} {zV.ToString(CultureInfo.InvariantCulture)}");
+                        xyzLines.Add($"C {point.X.ToString(CultureInfo.InvariantCulture)} {point.Y.ToString(CultureInfo.InvariantCulture)} {zV.ToString(CultureInfo.InvariantCulture)}");
                     }
                 }
 
                 zV -= _zOffset;
             }
 
-            int contoursCount = zVs.Count;
+            int pointCount = xyzLines.Count;
 
-            zVs.Insert(0, "");
-            zVs.Insert(0, contoursCount.ToString());
+            xyzLines.Insert(0, "");
+            xyzLines.Insert(0, pointCount.ToString());
 
-            if (zVs.Any())
+            if (xyzLines.Any())
             {
-                File.WriteAllLines(fileName, zVs.ToArray());
+                File.WriteAllLines(fileName, xyzLines.ToArray());
             }
 
             _logger.Info($"File {fileName} has been stored.");
