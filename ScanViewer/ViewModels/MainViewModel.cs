@@ -83,7 +83,7 @@ namespace ScanViewer.ViewModels
                     {
                         // Bounds are saved before disconnecting. IsLoading is raised around the
                         // disconnect pass.
-                        SetConfig();
+                        StoreConfig();
 
                         IsLoading = true;
                         Disconnect();
@@ -268,7 +268,7 @@ namespace ScanViewer.ViewModels
         /// Mirrors RestoreConfig: while maximized only the flag changes, so the last normal bounds
         /// persist.
         /// </summary>
-        private void SetConfig()
+        private void StoreConfig()
         {
             if (_config == null)
                 return;
@@ -407,7 +407,7 @@ namespace ScanViewer.ViewModels
         private void About(object p)
         {
             // The dialog shares this GlobalConfig, so its stored bounds end up in the object that
-            // SetConfig later writes.
+            // StoreConfig later writes.
             new Views.AboutView(_config).ShowDialog();
         }
         #endregion Commands

@@ -297,7 +297,7 @@ namespace ScanViewer.ViewModels
             {
                 return _windowClosingEvent ??= new CommandHandler(p =>
                 {
-                    SetConfig();
+                    StoreConfig();
                 }, null);
             }
         }
@@ -963,7 +963,7 @@ namespace ScanViewer.ViewModels
         /// <summary>
         /// Сохранение настроек
         /// </summary>
-        private void SetConfig()
+        private void StoreConfig()
         {
             if (WindowState == WindowState.Maximized)
             {
