@@ -481,7 +481,7 @@ public class ScannerParametersViewModel : INotifyPropertyChanged
             _config.ScannerParametersConfig.FHeight = Height;
         }
 
-        using FileStream fs = new FileStream("config.xml", FileMode.Create);
+        using FileStream fs = new FileStream(GlobalConfig.ConfigFileName, FileMode.Create);
         System.Xml.Serialization.XmlSerializer formatter = new System.Xml.Serialization.XmlSerializer(typeof(GlobalConfig));
         formatter.Serialize(fs, _config);
     }

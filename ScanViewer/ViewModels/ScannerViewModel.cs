@@ -978,7 +978,7 @@ namespace ScanViewer.ViewModels
                 _config.ScannerExpandedConfig.FHeight = Height;
             }
 
-            using (FileStream fs = new FileStream("config.xml", FileMode.Create))
+            using (FileStream fs = new FileStream(GlobalConfig.ConfigFileName, FileMode.Create))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(GlobalConfig));
                 serializer.Serialize(fs, _config);

@@ -207,7 +207,7 @@ namespace ScanViewer.ViewModels
             }
             // FileMode.Create truncates the existing file, so a serialization failure partway
             // through leaves it incomplete.
-            using (var writer = new FileStream("config.xml", FileMode.Create))
+            using (var writer = new FileStream(GlobalConfig.ConfigFileName, FileMode.Create))
             {
                 var ser = new XmlSerializer(typeof(GlobalConfig));
                 ser.Serialize(writer, _config);
