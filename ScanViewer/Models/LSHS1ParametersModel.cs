@@ -67,7 +67,7 @@ namespace ScanViewer.Models
             DifopPort = 2369;
             RotateSpeed = 40;
             // Expected to hold 6 bytes, all zero by default.
-            MacAddress = new byte[6]; ;
+            MacAddress = new byte[6];
         }
         #endregion
 

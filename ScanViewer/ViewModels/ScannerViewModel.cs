@@ -1217,28 +1217,28 @@ namespace ScanViewer.ViewModels
             switch (ScannerType)
             {
                 case ScannerType.XTL302:
-                    device = new XTL302Lib.Models.XTL302(_scannerSettings.NetworkParameters.RemoteAddress, (int)_scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
+                    device = new XTL302Lib.Models.XTL302(_scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
                     break;
                 case ScannerType.Pavo2:
-                    device = new Pavo2(_scannerSettings.NetworkParameters.RemoteAddress, (int)_scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
+                    device = new Pavo2(_scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
                     break;
                 case ScannerType.LSD102A:
-                    device = new LSD102A(_scannerSettings.NetworkParameters.RemoteAddress, (int)_scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
+                    device = new LSD102A(_scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
                     break;
                 case ScannerType.LSHS1:
                     device = new LSHS1(_scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.DifopPort, _scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.Timeout);
                     break;
                 case ScannerType.SickLMC5xx:
-                    device = new SickLmc5xx(_scannerSettings.NetworkParameters.RemoteAddress, (int)_scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
+                    device = new SickLmc5xx(_scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
                     break;
                 case ScannerType.GL:
-                    device = new GLLib.Models.GL(_scannerSettings.NetworkParameters.RemoteAddress, (int)_scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
+                    device = new GLLib.Models.GL(_scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.Timeout);
                     break;
                 case ScannerType._3i:
                     device = new _3iT1ScannerLib.Models._3iT1Scanner(_scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.MsopPort);
                     break;
                 case ScannerType.ILSF13:
-                    device = new ILSF13Lib.Models.ILSF13(_scannerSettings.NetworkParameters.RemoteAddress, (int)_scannerSettings.NetworkParameters.MsopPort, 0);
+                    device = new ILSF13Lib.Models.ILSF13(_scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.MsopPort, 0);
                     break;
                 case ScannerType.CX1S3:
                     device = new CX1S3Lib.Models.CX1S3(_scannerSettings.NetworkParameters.MsopPort, _scannerSettings.NetworkParameters.DifopPort, _scannerSettings.NetworkParameters.RemoteAddress, _scannerSettings.NetworkParameters.Timeout);

@@ -16,7 +16,7 @@ namespace ScanViewer.Views
             // settings are silently ignored.
             if(DataContext is ViewModels.SettingsViewModel vm)
             {
-                vm.SetConfig((config));
+                vm.SetConfig(config);
                 vm.SetSettings(settings);
             }            
         }
