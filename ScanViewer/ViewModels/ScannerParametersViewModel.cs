@@ -299,14 +299,14 @@ public class ScannerParametersViewModel : INotifyPropertyChanged
     /// <summary>
     /// Choices offered for the LSHS1 rotation speed.
     /// </summary>
-    private ushort[] _lSHS1ARotateSpeeds = new ushort[] { 40, 80, 120 };
+    private ushort[] _lSHS1RotateSpeeds = new ushort[] { 40, 80, 120 };
 
     public ushort[] LSHS1RotateSpeeds
     {
-        get => _lSHS1ARotateSpeeds;
+        get => _lSHS1RotateSpeeds;
         set
         {
-            _lSHS1ARotateSpeeds = value;
+            _lSHS1RotateSpeeds = value;
             OnPropertyChanged(nameof(LSHS1RotateSpeeds));
         }
     }
@@ -602,22 +602,22 @@ public class ScannerParametersViewModel : INotifyPropertyChanged
                     });
                     break;
                 case ScannerType.LSHS1:
-                    LSHS1ParametersModel lshs1AParameters = new LSHS1ParametersModel();
+                    LSHS1ParametersModel lshs1Parameters = new LSHS1ParametersModel();
                     foreach (object obj in parameters)
                     {
                         if (obj is LSHS1ScannerParametersModel scannerParameters)
                         {
-                            lshs1AParameters.RemoteIp= scannerParameters.RemoteIP;
-                            lshs1AParameters.LocalIp= scannerParameters.LocalIP;
-                            lshs1AParameters.MsopPort= scannerParameters.PortMsop;
-                            lshs1AParameters.DifopPort= scannerParameters.PortDifop;
-                            lshs1AParameters.RotateSpeed = scannerParameters.RotateSpeed;
-                            lshs1AParameters.MacAddress = scannerParameters.MacAddress;
+                            lshs1Parameters.RemoteIp= scannerParameters.RemoteIP;
+                            lshs1Parameters.LocalIp= scannerParameters.LocalIP;
+                            lshs1Parameters.MsopPort= scannerParameters.PortMsop;
+                            lshs1Parameters.DifopPort= scannerParameters.PortDifop;
+                            lshs1Parameters.RotateSpeed = scannerParameters.RotateSpeed;
+                            lshs1Parameters.MacAddress = scannerParameters.MacAddress;
                         }
                     }
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        LSHS1Parameters = lshs1AParameters;
+                        LSHS1Parameters = lshs1Parameters;
                     });
                     break;
                 case ScannerType.SickLMC5xx:
