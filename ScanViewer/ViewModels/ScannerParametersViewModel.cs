@@ -739,9 +739,6 @@ public class ScannerParametersViewModel : INotifyPropertyChanged
         if (_device == null || !_device.IsConnected)
             return;
 
-        if (_device == null)
-            return;
-
         Application.Current.Dispatcher.Invoke(() =>
         {
             IsLoading = true;
