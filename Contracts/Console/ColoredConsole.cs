@@ -83,10 +83,10 @@ namespace Contracts.Console
             {
                 // Holds the current foreground color so it can be put back after the line is
                 // written.
-                ConsoleColor backgroundColor = System.Console.ForegroundColor;
+                ConsoleColor previousColor = System.Console.ForegroundColor;
                 System.Console.ForegroundColor = consoleColor;
                 System.Console.WriteLine(text + (showEstimatedTime ? _stopWatchText : ""));
-                System.Console.ForegroundColor = backgroundColor;
+                System.Console.ForegroundColor = previousColor;
             }
         }
 
