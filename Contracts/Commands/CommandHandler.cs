@@ -53,10 +53,10 @@ namespace Contracts.Commands
         public bool CanExecute(object parameter)
         {
             // Without a canexecute delegate the command is always enabled.
-            bool barrier = true;
+            bool canExecute = true;
             if (_canexecute != null)
-                barrier = _canexecute(parameter);
-            return barrier;
+                canExecute = _canexecute(parameter);
+            return canExecute;
         }
 
         /// <summary>
