@@ -86,9 +86,9 @@ namespace Contracts.Contours
         public virtual void SaveToFile(string path)
         {
             using (FileStream fileStream = new FileStream(path, FileMode.Create))
-            using (BinaryWriter binaryWriteer = new BinaryWriter(fileStream))
+            using (BinaryWriter binaryWriter = new BinaryWriter(fileStream))
             {
-                binaryWriteer.Write(Signature);
+                binaryWriter.Write(Signature);
 
                 int contourCount = Contours.Count;
                 for (int i = 0; i < contourCount; i++)
@@ -98,20 +98,20 @@ namespace Contracts.Contours
                     if (Contours[i] is not ContourBase contour)
                         continue;
 
-                    binaryWriteer.Write(contour.Timestamp);
+                    binaryWriter.Write(contour.Timestamp);
 
                     uint linesCount = (uint)contour.Lines.Count;
-                    binaryWriteer.Write(linesCount);
+                    binaryWriter.Write(linesCount);
 
                     foreach (var line in Contours[i].Lines)
                     {
                         uint pointsCount = (uint)(line.Count);
-                        binaryWriteer.Write(pointsCount);
+                        binaryWriter.Write(pointsCount);
 
                         foreach (var point in line)
                         {
-                            binaryWriteer.Write(point.X);
-                            binaryWriteer.Write(point.Y);
+                            binaryWriter.Write(point.X);
+                            binaryWriter.Write(point.Y);
                         }
                     }
                 }

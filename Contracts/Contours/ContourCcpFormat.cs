@@ -57,38 +57,38 @@ namespace Contracts.Contours
         public override void SaveToFile(string path)
         {
             using (FileStream fileStream = new FileStream(path, FileMode.Create))
-            using (BinaryWriter binaryWriteer = new BinaryWriter(fileStream))
+            using (BinaryWriter binaryWriter = new BinaryWriter(fileStream))
             {
-                binaryWriteer.Write(Signature);
+                binaryWriter.Write(Signature);
                 int contourCount = Contours.Count;
                 // The count written is of the CCP contours only, as the others are skipped below.
-                binaryWriteer.Write(Contours.Count(c => c is ContourCcp));
+                binaryWriter.Write(Contours.Count(c => c is ContourCcp));
                 for (int i = 0; i < contourCount; i++)
                 {
                     if (Contours[i] is not ContourCcp contour)
                         continue;
 
-                    binaryWriteer.Write(contour.Timestamp);
+                    binaryWriter.Write(contour.Timestamp);
 
                     if (contour.Lines.Count > 0)
                     {
                         // The count is cut to ushort, so a line with more than 65535 points writes
                         // a wrong count ahead of all its points.
                         ushort nPoints = (ushort)contour.Lines[0].Count;
-                        binaryWriteer.Write(nPoints);
+                        binaryWriter.Write(nPoints);
 
                         foreach (var point in contour.Lines[0])
                         {
                             // Casting to short drops fractions and wraps values outside
                             // -32768..32767, so the file keeps only whole coordinates in that
                             // range.
-                            binaryWriteer.Write((short)point.X);
-                            binaryWriteer.Write((short)point.Y);
-                            binaryWriteer.Write((byte)point.Intensity);
+                            binaryWriter.Write((short)point.X);
+                            binaryWriter.Write((short)point.Y);
+                            binaryWriter.Write((byte)point.Intensity);
                         }
                     }
                     else
-                        binaryWriteer.Write((ushort)0);
+                        binaryWriter.Write((ushort)0);
                 }
             }
         }
