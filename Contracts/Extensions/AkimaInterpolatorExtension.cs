@@ -32,45 +32,45 @@ namespace Contracts.Extensions
 
             // Интерполяция
             var prevZValue = double.MinValue; // Значение по координате, перпендикулярной плоскости среза
-            var akoordPoints = new List<Point2D<double>>(); // Точки по плоскости, отображаемой на текущий срез (Z)
+            var slicePoints = new List<Point2D<double>>(); // Точки по плоскости, отображаемой на текущий срез (Z)
             var prevPoint = new Point2D<double>(); // Предыдущая точка
             double currentZ = 0; // Координата перпендикулярная плоскости срезов
             // Squared distances are compared, so no square root is needed. Example: breakDistance
             // 3 gives 9. A step from (0,0) to (2,2) is 8 and stays in the slice, while a step to
             // (3,1) is 10 and starts a new one.
-            double sqrBreakDicance = breakDistance * breakDistance; // Квадраат расстояния между точек, который вызывает интерполяцию
+            double sqrBreakDistance = breakDistance * breakDistance; // Квадраат расстояния между точек, который вызывает интерполяцию
             foreach (var point in sortedPoints)
             {
                 currentZ = GetPointZ(point, interpolatedPlane);
-                var akotrPoint = new Point2D<double>(GetPointX(point, interpolatedPlane), GetPointY(point, interpolatedPlane));
+                var planePoint = new Point2D<double>(GetPointX(point, interpolatedPlane), GetPointY(point, interpolatedPlane));
 
-                double pointDistanceSqr = (akotrPoint.X - prevPoint.X) * (akotrPoint.X - prevPoint.X) + (akotrPoint.Y - prevPoint.Y) * (akotrPoint.Y - prevPoint.Y);
+                double pointDistanceSqr = (planePoint.X - prevPoint.X) * (planePoint.X - prevPoint.X) + (planePoint.Y - prevPoint.Y) * (planePoint.Y - prevPoint.Y);
                 // The slice coordinate is compared exactly, so values that differ only by rounding
                 // fall into separate slices. prevZValue starts at double.MinValue, so the first
                 // point opens a slice unless its coordinate is exactly that value.
-                if (currentZ != prevZValue || pointDistanceSqr > sqrBreakDicance)
+                if (currentZ != prevZValue || pointDistanceSqr > sqrBreakDistance)
                 {
                     // Начало нового среза
-                    if (akoordPoints.Any())
+                    if (slicePoints.Any())
                     {
                         // Интерполяция предыдущего среза
-                        Interpolate(akimaInterpolator, akoordPoints, resultPoints, prevZValue, interpolatedPlane, step);
+                        Interpolate(akimaInterpolator, slicePoints, resultPoints, prevZValue, interpolatedPlane, step);
                     }
 
-                    akoordPoints = new List<Point2D<double>>();
+                    slicePoints = new List<Point2D<double>>();
                     prevZValue = currentZ;
                 }
 
-                akoordPoints.Add(akotrPoint);
+                slicePoints.Add(planePoint);
                 // The gap rule compares each point with its neighbour in sorted order, not with
                 // the start of the slice.
-                prevPoint = new Point2D<double>(akotrPoint.X, akotrPoint.Y, akotrPoint.Intensity);
+                prevPoint = new Point2D<double>(planePoint.X, planePoint.Y, planePoint.Intensity);
             }
 
             // Интерполяция последнего среза
-            if (akoordPoints.Any())
+            if (slicePoints.Any())
             {
-                Interpolate(akimaInterpolator, akoordPoints, resultPoints, prevZValue, interpolatedPlane, step);
+                Interpolate(akimaInterpolator, slicePoints, resultPoints, prevZValue, interpolatedPlane, step);
             }
 
             return resultPoints;
