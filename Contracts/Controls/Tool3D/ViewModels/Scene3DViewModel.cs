@@ -675,24 +675,24 @@ namespace Contracts.Controls.Tool3D.ViewModels
                 var element = Elements[i];
                 var v = ((PointGeometryModel3D) element).Geometry.Positions;
                 var matrix = element.Transform.Value;
-                var ponits = v.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
-                matrix.Transform(ponits);
-                ponits = ponits.Where(p =>
+                var points = v.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
+                matrix.Transform(points);
+                points = points.Where(p =>
                     p.X >= RoiFilter.Left && p.X <= RoiFilter.Right && p.Y >= RoiFilter.Bottom && p.Y <= RoiFilter.Top
                 ).ToArray();
-                var x = Series.GetMedian(ponits.Select(p => (float) p.X).ToList());
+                var x = Series.GetMedian(points.Select(p => (float) p.X).ToList());
                 if (x.HasValue)
                 {
                     xs.Add((float) x.Value);
                 }
 
-                var y = Series.GetMedian(ponits.Select(p => (float) p.Y).ToList());
+                var y = Series.GetMedian(points.Select(p => (float) p.Y).ToList());
                 if (y.HasValue)
                 {
                     ys.Add((float) y.Value);
                 }
 
-                var z = Series.GetMedian(ponits.Select(p => (float) p.Z).ToList());
+                var z = Series.GetMedian(points.Select(p => (float) p.Z).ToList());
                 if (z.HasValue)
                 {
                     zs.Add((float) z.Value);
