@@ -600,7 +600,7 @@ namespace Contracts.Controls.Tool3D.ViewModels
                 Position = Camera.Position,
                 LookDirection = Camera.LookDirection,
                 UpDirection = Camera.UpDirection,
-                FoV = ((OrthographicCamera) Camera).Width
+                FoV = Camera.Width
             };
             _cameraStates.Enqueue(camera);
         }
@@ -616,7 +616,7 @@ namespace Contracts.Controls.Tool3D.ViewModels
             // anyway.
             var camera = _cameraStates.Dequeue();
 
-            ((OrthographicCamera) Camera).Width = camera.FoV;
+            Camera.Width = camera.FoV;
 
             Camera?.AnimateTo(camera.Position, camera.LookDirection, camera.UpDirection, animationTime);
         }
@@ -633,8 +633,8 @@ namespace Contracts.Controls.Tool3D.ViewModels
             // A zero width falls back to 50. GetZWidth never returns less than 1, so for this view
             // the fallback only matters when ViewAngleRatio is zero.
             var width = GetZWidth() * ViewAngleRatio;
-            ((OrthographicCamera) Camera).Width = width == 0 ? 50 : width;
-            ((OrthographicCamera) Camera).NearPlaneDistance = -InitialDistance;
+            Camera.Width = width == 0 ? 50 : width;
+            Camera.NearPlaneDistance = -InitialDistance;
             Camera?.AnimateTo(new Point3D(centerX + InitialDistance, centerY, centerZ),
                 new Vector3D(-InitialDistance, 0, 0),
                 new Vector3D(0, 1, 0), animationTime);
@@ -652,8 +652,8 @@ namespace Contracts.Controls.Tool3D.ViewModels
             // GetXWidth gives negative infinity when no point qualifies, so any width that is not
             // positive falls back to 50.
             var width = GetXWidth() * ViewAngleRatio;
-            ((OrthographicCamera) Camera).Width = width > 0 ? width : 50;
-            ((OrthographicCamera) Camera).NearPlaneDistance = -InitialDistance;
+            Camera.Width = width > 0 ? width : 50;
+            Camera.NearPlaneDistance = -InitialDistance;
             Camera?.AnimateTo(new Point3D(centerX, centerY, centerZ + InitialDistance),
                 new Vector3D(0, 0, -InitialDistance),
                 new Vector3D(0, 1, 0), animationTime);
