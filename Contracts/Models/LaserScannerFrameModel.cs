@@ -127,7 +127,7 @@ namespace Contracts.Models
         /// <summary>
         /// A negative lineIndex draws all lines; nothing is written when there are no points.
         /// </summary>
-        public void Save(string path, Color backgroungColor, Color pointColor, int offset = 2, int lineIndex = -1)
+        public void Save(string path, Color backgroundColor, Color pointColor, int offset = 2, int lineIndex = -1)
         {
             var points = new List<Point2D<double>>();
             var n = Lines.Count;
@@ -147,7 +147,7 @@ namespace Contracts.Models
 
             if (points.Any())
             {
-                DrawTools.SavePointsToPng(path, points, backgroungColor, pointColor, offset);
+                DrawTools.SavePointsToPng(path, points, backgroundColor, pointColor, offset);
             }
         }
 #endif

@@ -38,18 +38,18 @@ namespace Contracts.Tools
         /// <summary>
         /// Nothing is written for a null or empty point list.
         /// </summary>
-        public static void SavePointsToPng(string path, List<Point2D<Double>> points, System.Drawing.Color backgroungColor, System.Drawing.Color pointColor, int offset = 2)
+        public static void SavePointsToPng(string path, List<Point2D<Double>> points, System.Drawing.Color backgroundColor, System.Drawing.Color pointColor, int offset = 2)
         {
             if (points == null || points.Any() == false)
                 return;
 
-            using (Bitmap bmp = PointsToBitmap(points, backgroungColor, pointColor, offset))
+            using (Bitmap bmp = PointsToBitmap(points, backgroundColor, pointColor, offset))
             {
                 bmp.Save(path, ImageFormat.Png);
             }
         }
 
-        public static unsafe Bitmap PointsToBitmap(List<MathTools.Point2D<Double>> points, System.Drawing.Color backgroungColor, System.Drawing.Color pointColor, int offset = 2)
+        public static unsafe Bitmap PointsToBitmap(List<MathTools.Point2D<Double>> points, System.Drawing.Color backgroundColor, System.Drawing.Color pointColor, int offset = 2)
         {
             if (points == null || points.Any() == false)
                 return null;
@@ -83,7 +83,7 @@ namespace Contracts.Tools
 
             using (var g = System.Drawing.Graphics.FromImage(bmp))
             {
-                using (var brush = new System.Drawing.SolidBrush(backgroungColor))
+                using (var brush = new System.Drawing.SolidBrush(backgroundColor))
                 {
                     g.FillRectangle(brush, new System.Drawing.RectangleF(0, 0, bmp.Width, bmp.Height));
                     // Pixels are written as three bytes in blue, green, red order, which matches
