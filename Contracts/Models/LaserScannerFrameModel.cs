@@ -130,7 +130,6 @@ namespace Contracts.Models
         public void Save(string path, Color backgroundColor, Color pointColor, int offset = 2, int lineIndex = -1)
         {
             var points = new List<Point2D<double>>();
-            var n = Lines.Count;
             var start = lineIndex < 0 ? 0 : lineIndex;
             var stop = lineIndex < 0 ? Lines.Count - 1 : lineIndex;
 
