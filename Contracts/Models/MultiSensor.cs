@@ -91,9 +91,9 @@ namespace Contracts.Models
             var startAngle = 90 - _parameters.LaserScannerCalibrations.IntersectionSensorSectorAngle / 2.0;
             var stopAngle = 90 + _parameters.LaserScannerCalibrations.IntersectionSensorSectorAngle / 2.0;
 
-            int linesCount = source.Lines[0].Count;
+            int pointsCount = source.Lines[0].Count;
 
-            for (int pointNumber = 0; pointNumber < linesCount; pointNumber++)
+            for (int pointNumber = 0; pointNumber < pointsCount; pointNumber++)
             {
                 var point = source.Lines[0][pointNumber];
                 var x = point.X;
@@ -107,7 +107,7 @@ namespace Contracts.Models
                     angle += 2 * Math.PI;
                 }
 
-                var angleToref = angle * 180 / Math.PI;
+                var angleInDegrees = angle * 180 / Math.PI;
 
 
                 // Each range test applies only when its Enable flag is set; a disabled range
@@ -118,7 +118,7 @@ namespace Contracts.Models
                     if ((x > _parameters.LaserScannerCalibrations.MinX && x <= _parameters.LaserScannerCalibrations.MaxX
                         ) || (!_parameters.LaserScannerCalibrations.EnableXRange))
                     {
-                        if (angleToref.CompareTo(startAngle) >= 0 && angleToref.CompareTo(stopAngle) <= 0)
+                        if (angleInDegrees.CompareTo(startAngle) >= 0 && angleInDegrees.CompareTo(stopAngle) <= 0)
                         {
                             data.Add(new Point2D<double>(x, y));
                         }
