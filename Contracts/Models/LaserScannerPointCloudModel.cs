@@ -34,8 +34,8 @@ namespace Contracts.Models
 						{
 							return;
 						}
-						int c = br.ReadInt32();
-						for (int i = 0; i < c; i++)
+						int frameCount = br.ReadInt32();
+						for (int i = 0; i < frameCount; i++)
 						{
 							Frames.Add(LaserScannerFrameModel.FromBinary(br));
 						}
