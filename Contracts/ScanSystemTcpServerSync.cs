@@ -43,9 +43,9 @@ namespace Contracts
         /// </summary>
         public ScanSystemTcpServerSync() : this(DEFAULTLOCALPORT)
         { }
-        public ScanSystemTcpServerSync(ushort _localport)
+        public ScanSystemTcpServerSync(ushort localport)
         {
-            LocalPort = _localport;
+            LocalPort = localport;
             IsStarted = false;
         }
 
