@@ -176,7 +176,7 @@ namespace Contracts
                             {
                                 _ns = null;
                                 if (ns != null)
-                                    ((IDisposable)ns).Dispose();
+                                    ns.Dispose();
                             }
                         }
 
