@@ -17,7 +17,6 @@ using System.Windows.Media.Media3D;
 using Point = System.Windows.Point;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
-using OrthographicCamera = HelixToolkit.Wpf.SharpDX.OrthographicCamera;
 using GeometryModel3D = HelixToolkit.Wpf.SharpDX.GeometryModel3D;
 
 namespace Contracts.Controls.Tool3D.ViewModels
