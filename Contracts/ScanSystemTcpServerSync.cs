@@ -43,9 +43,9 @@ namespace Contracts
         /// </summary>
         public ScanSystemTcpServerSync() : this(DEFAULTLOCALPORT)
         { }
-        public ScanSystemTcpServerSync(ushort _localport)
+        public ScanSystemTcpServerSync(ushort localport)
         {
-            LocalPort = _localport;
+            LocalPort = localport;
             IsStarted = false;
         }
 
@@ -176,7 +176,7 @@ namespace Contracts
                             {
                                 _ns = null;
                                 if (ns != null)
-                                    ((IDisposable)ns).Dispose();
+                                    ns.Dispose();
                             }
                         }
 

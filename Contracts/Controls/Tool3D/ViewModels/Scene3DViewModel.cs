@@ -17,7 +17,6 @@ using System.Windows.Media.Media3D;
 using Point = System.Windows.Point;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
-using OrthographicCamera = HelixToolkit.Wpf.SharpDX.OrthographicCamera;
 using GeometryModel3D = HelixToolkit.Wpf.SharpDX.GeometryModel3D;
 
 namespace Contracts.Controls.Tool3D.ViewModels
@@ -600,7 +599,7 @@ namespace Contracts.Controls.Tool3D.ViewModels
                 Position = Camera.Position,
                 LookDirection = Camera.LookDirection,
                 UpDirection = Camera.UpDirection,
-                FoV = ((OrthographicCamera) Camera).Width
+                FoV = Camera.Width
             };
             _cameraStates.Enqueue(camera);
         }
@@ -616,7 +615,7 @@ namespace Contracts.Controls.Tool3D.ViewModels
             // anyway.
             var camera = _cameraStates.Dequeue();
 
-            ((OrthographicCamera) Camera).Width = camera.FoV;
+            Camera.Width = camera.FoV;
 
             Camera?.AnimateTo(camera.Position, camera.LookDirection, camera.UpDirection, animationTime);
         }
@@ -633,8 +632,8 @@ namespace Contracts.Controls.Tool3D.ViewModels
             // A zero width falls back to 50. GetZWidth never returns less than 1, so for this view
             // the fallback only matters when ViewAngleRatio is zero.
             var width = GetZWidth() * ViewAngleRatio;
-            ((OrthographicCamera) Camera).Width = width == 0 ? 50 : width;
-            ((OrthographicCamera) Camera).NearPlaneDistance = -InitialDistance;
+            Camera.Width = width == 0 ? 50 : width;
+            Camera.NearPlaneDistance = -InitialDistance;
             Camera?.AnimateTo(new Point3D(centerX + InitialDistance, centerY, centerZ),
                 new Vector3D(-InitialDistance, 0, 0),
                 new Vector3D(0, 1, 0), animationTime);
@@ -652,8 +651,8 @@ namespace Contracts.Controls.Tool3D.ViewModels
             // GetXWidth gives negative infinity when no point qualifies, so any width that is not
             // positive falls back to 50.
             var width = GetXWidth() * ViewAngleRatio;
-            ((OrthographicCamera) Camera).Width = width > 0 ? width : 50;
-            ((OrthographicCamera) Camera).NearPlaneDistance = -InitialDistance;
+            Camera.Width = width > 0 ? width : 50;
+            Camera.NearPlaneDistance = -InitialDistance;
             Camera?.AnimateTo(new Point3D(centerX, centerY, centerZ + InitialDistance),
                 new Vector3D(0, 0, -InitialDistance),
                 new Vector3D(0, 1, 0), animationTime);
@@ -675,24 +674,24 @@ namespace Contracts.Controls.Tool3D.ViewModels
                 var element = Elements[i];
                 var v = ((PointGeometryModel3D) element).Geometry.Positions;
                 var matrix = element.Transform.Value;
-                var ponits = v.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
-                matrix.Transform(ponits);
-                ponits = ponits.Where(p =>
+                var points = v.Select(p => new Point3D(p.X, p.Y, p.Z)).ToArray();
+                matrix.Transform(points);
+                points = points.Where(p =>
                     p.X >= RoiFilter.Left && p.X <= RoiFilter.Right && p.Y >= RoiFilter.Bottom && p.Y <= RoiFilter.Top
                 ).ToArray();
-                var x = Series.GetMedian(ponits.Select(p => (float) p.X).ToList());
+                var x = Series.GetMedian(points.Select(p => (float) p.X).ToList());
                 if (x.HasValue)
                 {
                     xs.Add((float) x.Value);
                 }
 
-                var y = Series.GetMedian(ponits.Select(p => (float) p.Y).ToList());
+                var y = Series.GetMedian(points.Select(p => (float) p.Y).ToList());
                 if (y.HasValue)
                 {
                     ys.Add((float) y.Value);
                 }
 
-                var z = Series.GetMedian(ponits.Select(p => (float) p.Z).ToList());
+                var z = Series.GetMedian(points.Select(p => (float) p.Z).ToList());
                 if (z.HasValue)
                 {
                     zs.Add((float) z.Value);
